@@ -1,0 +1,103 @@
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace ControlCenter.WPF.CustomControl
+{
+    public class DragAndDropListBox : ListBox
+    {
+        public static readonly DependencyProperty DropCommandProperty =
+            DependencyProperty.Register(nameof(DropCommand), typeof(ICommand), typeof(DragAndDropListBox));
+
+        public ICommand DropCommand
+        {
+            get => (ICommand)GetValue(DropCommandProperty);
+            set => SetValue(DropCommandProperty, value);
+        }
+
+        /// <summary>
+        /// Drag handlers are added only when the new style sets AllowDrop and has no Drop
+        /// EventSetter. The derived style does contain a Drop setter, so assigning it below
+        /// re-enters this method and stops there instead of looping.
+        /// </summary>
+        protected override void OnItemContainerStyleChanged(Style oldItemContainerStyle, Style newItemContainerStyle)
+        {
+            base.OnItemContainerStyleChanged(oldItemContainerStyle, newItemContainerStyle);
+            if (newItemContainerStyle is not null)
+            {
+                if (!newItemContainerStyle.Setters.Any(s => s is EventSetter e && e.Event == DropEvent))
+                {
+                    if (newItemContainerStyle.Setters.Any(s => s is Setter e && e.Property == AllowDropProperty))
+                    {
+                        // A new style based on the given one is built rather than changing it,
+                        // because a style already in use is sealed and cannot take more setters.
+                        var style = new Style(typeof(ListBoxItem), newItemContainerStyle);
+                        var eventSetter1 = new EventSetter(DragEnterEvent, new DragEventHandler(OnDragEnter));
+                        var eventSetter2 = new EventSetter(DragLeaveEvent, new DragEventHandler(OnDragLeave));
+                        var eventSetter3 = new EventSetter(DropEvent, new DragEventHandler(OnDrop));
+                        style.Setters.Add(eventSetter1);
+                        style.Setters.Add(eventSetter2);
+                        style.Setters.Add(eventSetter3);
+                        ItemContainerStyle = style;
+                    }
+                }
+            }
+        }
+
+        private void OnDrop(object sender, DragEventArgs e)
+        {
+            if (sender is ListBoxItem item)
+            {
+                // Only the first data format is read. If the dragged object is not an item of this
+                // list, IndexOf gives -1, and that -1 is passed on unchanged.
+                var format = e.Data.GetFormats().FirstOrDefault();
+                var obj1 = e.Data.GetData(format);
+                var obj2 = item.DataContext;
+                var index1 = Items.IndexOf(obj1);
+                var index2 = Items.IndexOf(obj2);
+                // The parameter is a (dragged index, target index) tuple. For example, dragging
+                // item 0 onto item 3 sends (0, 3).
+                DropCommand?.Execute((index1, index2));
+                // The drop clears the highlight itself rather than leaving it to DragLeave.
+                SetIsDraggedOver(item, false);
+            }
+        }
+
+        private void OnDragEnter(object sender, DragEventArgs e)
+        {
+            if (sender is ListBoxItem item)
+            {
+                SetIsDraggedOver(item, true);
+            }
+        }
+
+        private void OnDragLeave(object sender, DragEventArgs e)
+        {
+            if (sender is ListBoxItem item)
+            {
+                SetIsDraggedOver(item, false);
+            }
+        }
+
+        /// <summary>
+        /// The property is read-only attached, so only this class can set it. Item styles can
+        /// trigger on it to mark the item under the cursor.
+        /// </summary>
+        private static readonly DependencyPropertyKey IsDraggedOverPropertyKey =
+            DependencyProperty.RegisterAttachedReadOnly("IsDraggedOver", typeof(bool), typeof(DragAndDropListBox),
+                new PropertyMetadata(false));
+
+        public static readonly DependencyProperty IsDraggedOverProperty = IsDraggedOverPropertyKey.DependencyProperty;
+
+        public static bool GetIsDraggedOver(DependencyObject obj)
+        {
+            return (bool)obj.GetValue(IsDraggedOverProperty);
+        }
+
+        private static void SetIsDraggedOver(DependencyObject obj, bool value)
+        {
+            obj.SetValue(IsDraggedOverPropertyKey, value);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace BaseClasses.UI
+{
+    public interface IPopOverWithOverrides
+    {
+        void StopPopoverFromClosing();
+        void AllowPopoverClosing();
+    }
+}

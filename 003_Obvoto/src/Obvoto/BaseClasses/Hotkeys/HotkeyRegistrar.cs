@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows.Input;
+using System.Windows.Interop;
+
+namespace Obvoto.BaseClasses.Hotkeys
+{
+    public class HotkeyRegistrar
+    {
+        private Action<int> processHotkey;
+        private IntPtr windowHandle = IntPtr.Zero;
+        private HwndSource source;
+        private readonly IList<HotkeyRegistrar.HotkeyInfo> hotkeys = (IList<HotkeyRegistrar.HotkeyInfo>)new List<HotkeyRegistrar.HotkeyInfo>();
+        private bool processingDisabled;
+
+        [DllImport("user32.dll")]
+        private static extern bool RegisterHotKey(IntPtr hWnd, int id, uint fsModifiers, uint vk);
+
+        [DllImport("user32.dll")]
+        private static extern bool UnregisterHotKey(IntPtr hWnd, int id);
+
+        /// <summary>
+        /// Lock-free subscription: retries the combine until no other thread swapped the delegate
+        /// in between.
+        /// </summary>
+        public event Action<int> ProcessHotkey
+        {
+            add
+            {
+                Action<int> action1 = this.processHotkey;
+                Action<int> action2;
+                do
+                {
+                    action2 = action1;
+                    Action<int> action3 = action2 + value;
+                    action1 = Interlocked.CompareExchange<Action<int>>(ref this.processHotkey, action3, action2);
+                }
+                while ((object)action1 != (object)action2);
+            }
+            remove
+            {
+                Action<int> action1 = this.processHotkey;
+                Action<int> action2;
+                do
+                {
+                    action2 = action1;
+                    Action<int> action3 = action2 - value;
+                    action1 = Interlocked.CompareExchange<Action<int>>(ref this.processHotkey, action3, action2);
+                }
+                while ((object)action1 != (object)action2);
+            }
+        }
+
+        public HotkeyRegistrar(IntPtr windowHandle, HwndSource source)
+        {
+            this.windowHandle = windowHandle;
+            this.source = source;
+            // Without a source no messages arrive, so registered hotkeys never raise
+            // ProcessHotkey.
+            if (source == null)
+                return;
+            source.AddHook(new HwndSourceHook(this.HwndHook));
+        }
+
+        /// <summary>
+        /// Runs on the finalizer thread; unregisters every recorded id against the stored window
+        /// handle.
+        /// </summary>
+        ~HotkeyRegistrar()
+        {
+            this.source?.RemoveHook(new HwndSourceHook(this.HwndHook));
+            foreach (HotkeyRegistrar.HotkeyInfo hotkey in (IEnumerable<HotkeyRegistrar.HotkeyInfo>)this.hotkeys)
+                HotkeyRegistrar.UnregisterHotKey(this.windowHandle, hotkey.Id);
+        }
+
+        public int RegisterHotKey(ModifierKeys modifierKeys, Key key)
+        {
+            int id = HotkeyRegistrar.IdGenerator.GetId();
+            // The return value of RegisterHotKey is ignored, so a failed registration is still
+            // recorded and its id returned.
+            HotkeyRegistrar.RegisterHotKey(this.windowHandle, id, (uint)modifierKeys, (uint)KeyInterop.VirtualKeyFromKey(key));
+            this.hotkeys.Add(new HotkeyRegistrar.HotkeyInfo((uint)KeyInterop.VirtualKeyFromKey(key), id));
+            return id;
+        }
+
+        public void DisableHotkeyProcessing() => this.processingDisabled = true;
+
+        public void EnableHotkeyProcessing() => this.processingDisabled = false;
+
+        private IntPtr HwndHook(
+          IntPtr hwnd,
+          int msg,
+          IntPtr wParam,
+          IntPtr lParam,
+          ref bool handled)
+        {
+            if (this.processingDisabled)
+                return IntPtr.Zero;
+            // 786 is the WM_HOTKEY message number; every other message passes through untouched.
+            if (msg == 786)
+            {
+                // High word of lParam holds the virtual-key code, e.g. 0x00410002 gives 0x41.
+                int num = (int)lParam >> 16 & (int)ushort.MaxValue;
+                foreach (HotkeyRegistrar.HotkeyInfo hotkey in (IEnumerable<HotkeyRegistrar.HotkeyInfo>)this.hotkeys)
+                {
+                    if (hotkey.Id == wParam.ToInt32())
+                    {
+                        // Both the id and the key must match before the handler runs; an id match
+                        // alone still marks the message handled.
+                        if ((long)hotkey.VirtualKey == (long)num)
+                        {
+                            Action<int> handler = this.processHotkey;
+                            if (handler != null)
+                                handler(hotkey.Id);
+                        }
+                        handled = true;
+                        break;
+                    }
+                }
+            }
+            return IntPtr.Zero;
+        }
+
+        private static class IdGenerator
+        {
+            /// <summary>
+            /// Ids are process-wide and only ever increase, starting at 9000, so registrars never
+            /// share an id.
+            /// </summary>
+            private static int nextId = 9000;
+            private static readonly object idLock = new object();
+
+            internal static int GetId()
+            {
+                lock (HotkeyRegistrar.IdGenerator.idLock)
+                    return HotkeyRegistrar.IdGenerator.nextId++;
+            }
+        }
+
+        private struct HotkeyInfo
+        {
+            public uint VirtualKey;
+            public int Id;
+
+            public HotkeyInfo(uint virtualKey, int id)
+            {
+                this.VirtualKey = virtualKey;
+                this.Id = id;
+            }
+        }
+    }
+}

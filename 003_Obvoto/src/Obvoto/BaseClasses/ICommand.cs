@@ -1,0 +1,7 @@
+namespace Obvoto.BaseClasses
+{
+    public interface ICommand
+    {
+        void Execute();
+    }
+}

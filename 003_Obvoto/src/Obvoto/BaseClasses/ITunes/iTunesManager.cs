@@ -1,0 +1,34 @@
+using System;
+
+using Obvoto.BaseClasses.Upload;
+using Obvoto.BaseClasses.iTunes;
+
+namespace Obvoto.BaseClasses.ITunes {
+	public class ITunesManager : UploadManager {
+
+		public ITunesManager(int id) : base(id) {}
+
+		/// <summary>
+		/// Opens the video view, releases the helper, then records the first output path and
+		/// reports success.
+		/// </summary>
+		protected override void UploadThread(Object threadUploadSettings) {
+			
+			try {
+				iTunesHelper iTunes = new iTunesHelper();
+				iTunes.Initialize();
+				iTunes.SetView_Videos();
+				iTunes.Release();
+				//--- Simply start iTunes... 
+				UploadSettings outUploadSettings = (UploadSettings)threadUploadSettings; 
+				if (outUploadSettings != null && outUploadSettings.outFilePathes.Count > 0) {
+					uploadUrl = outUploadSettings.outFilePathes[0];
+				}
+				OnFinished(UploadStatus.Succeeded, null);
+			} catch(Exception ex) {
+				// Failures are logged only, so no finished status is reported on this path.
+				Common.WriteExceptionToEventLog(ex);
+			}
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using Common;
+
+namespace Obvoto.BaseClasses.Streaming
+{
+    /// <summary>
+    /// Receives the obtained or refreshed AccessToken.
+    /// </summary>
+    public delegate void AccessTokenDelegate(AccessToken accessToken);
+}

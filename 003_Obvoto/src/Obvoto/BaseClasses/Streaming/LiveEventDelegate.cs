@@ -1,0 +1,9 @@
+using Common;
+
+namespace Obvoto.BaseClasses.Streaming
+{
+    /// <summary>
+    /// Receives a single live event after it is created or fetched.
+    /// </summary>
+    public delegate void LiveEventDelegate(StreamingLiveEvent liveEvent);    
+}

@@ -1,0 +1,9 @@
+using Obvoto.Data;
+
+namespace Obvoto.BaseClasses.Streaming
+{
+    /// <summary>
+    /// Receives a StreamingStatistics snapshot.
+    /// </summary>
+    public delegate void StreamingStatisticsDelegate(StreamingStatistics statistics);
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using Common;
+
+namespace Obvoto.BaseClasses.Streaming
+{
+    /// <summary>
+    /// Receives the full token list to write back into settings.
+    /// </summary>
+    public delegate void UpdateTokensInSettingsDelegate(List<AccessToken> tokens);
+}

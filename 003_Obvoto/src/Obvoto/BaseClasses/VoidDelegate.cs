@@ -1,0 +1,7 @@
+namespace Obvoto.BaseClasses
+{
+	/// <summary>
+	/// Callback with no arguments and no result.
+	/// </summary>
+	public delegate void VoidDelegate();
+}
