@@ -199,7 +199,7 @@ namespace ControlCenter.ViewModels
             App.TraceLine(System.Diagnostics.TraceLevel.Info, "Check for updates");
 
             // The update check runs asynchronously so the command returns without waiting for it.
-            _ = BaseClasses.ActionHelper.ExecuteAsync(() =>
+            BaseClasses.ActionHelper.ExecuteAsync(() =>
             {
                 if (this.OnCheckForUpdates != null)
                 {

@@ -64,14 +64,14 @@ namespace BaseClasses
 			}
 		}
 		
-		public static void ExecuteAsync<T>(Action<T> action, T parameter, TimeSpan? delay = null, bool enableIntermediateSteps = false, IEqualityComparer<T> parameterComparer = null)
+		public static void ExecuteAsync<T>(Action<T> action, T parameter, TimeSpan? delay = null, bool enableIntermediateSteps = false, IEqualityComparer<T> comparer = null)
 		{
-			ExecuteAsyncInternal(action, parameter, delay, enableIntermediateSteps, parameterComparer);
+			ExecuteAsyncInternal(action, parameter, delay, enableIntermediateSteps, comparer);
 		}
 		
-		public static void ExecuteAsync<T>(Func<T, Task> action, T parameter, TimeSpan? delay = null, bool enableIntermediateSteps = false, IEqualityComparer<T> parameterComparer = null)
+		public static void ExecuteAsync<T>(Func<T, Task> action, T parameter, TimeSpan? delay = null, bool enableIntermediateSteps = false, IEqualityComparer<T> comparer = null)
 		{
-			ExecuteAsyncInternal(action, parameter, delay, enableIntermediateSteps, parameterComparer);
+			ExecuteAsyncInternal(action, parameter, delay, enableIntermediateSteps, comparer);
 		}
 		
 		static readonly Dictionary<System.Delegate, List<object>> parameters = new Dictionary<System.Delegate, List<object>>();

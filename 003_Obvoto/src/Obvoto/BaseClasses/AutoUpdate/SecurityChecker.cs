@@ -4,6 +4,9 @@ namespace Obvoto.BaseClasses.AutoUpdate
 {
 	public class SecurityChecker
 	{
+		/// <summary>The signer name that the certificate of a trusted file must hold.</summary>
+		internal const string ExpectedSigner = "Elmetec Memory Inc.";
+
 		/// <summary>
 		/// Returns false instead of throwing; the reason is passed to the warning handler.
 		/// </summary>
@@ -14,7 +17,7 @@ namespace Obvoto.BaseClasses.AutoUpdate
 			try
 			{
 				// The signer name must match exactly, including the trailing period.
-				AuthenticodeValidator.EnsureValidAuthenticodeSignature(filePath, "Elmetec Memory Inc.");
+				AuthenticodeValidator.EnsureValidAuthenticodeSignature(filePath, ExpectedSigner);
 				isValid = true;
 			}
 			catch (Exception ex)
