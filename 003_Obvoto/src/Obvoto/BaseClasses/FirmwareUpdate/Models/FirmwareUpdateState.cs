@@ -1,8 +1,9 @@
 namespace Obvoto.BaseClasses.FirmwareUpdate.Models
 {
 	/// <summary>
-	/// States of a firmware update. The first group is walked by FirmwareUpdateViewModel; the
-	/// second group is set by programs that report the accessory's own update steps.
+	/// States of a firmware update, walked by FirmwareUpdateViewModel. The second group names the
+	/// same states in the words of programs whose accessory receives its firmware image in the
+	/// prepare phase.
 	/// </summary>
 	public enum FirmwareUpdateState
 	{
@@ -24,11 +25,11 @@ namespace Obvoto.BaseClasses.FirmwareUpdate.Models
 		UpToDate,
 		Shutdown,
 
-		ApplyingFirmwareUpdate,
-		TransferringFirmwareImage,
-		DataTransferFinished,
-		SuccessfullyFinished,
-		Failed,
-		FailedUpdateFilePathNotFound,
+		TransferringFirmwareImage = Preparing,
+		DataTransferFinished = PreparingDoneWithSuccess,
+		FailedUpdateFilePathNotFound = PreparingDoneWithError,
+		ApplyingFirmwareUpdate = Updating,
+		SuccessfullyFinished = UpdatingDoneWithSuccess,
+		Failed = UpdatingDoneWithError,
 	}
 }

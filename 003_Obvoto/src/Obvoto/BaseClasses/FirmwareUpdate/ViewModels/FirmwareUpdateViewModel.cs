@@ -1054,10 +1054,13 @@ namespace Obvoto.BaseClasses.FirmwareUpdate.ViewModels {
             Task.Run(() => PrepareFirmwareUpdate());
 
             // Waits for the derived PrepareFirmwareUpdate, running on its own task, to move the
-            // state to Preparing. Nothing bounds this wait except cancellation, and the timeout
-            // only starts once Preparing is seen, so the time spent before the state changes never
-            // counts against TimeOutPrepare.
-            while (FirmwareUpdateState.Preparing != FirmwareUpdateState && !ct.IsCancellationRequested) {
+            // state to Preparing, or to report its end without entering Preparing. Nothing bounds
+            // this wait except cancellation, and the timeout only starts once Preparing is seen,
+            // so the time spent before the state changes never counts against TimeOutPrepare.
+            while (FirmwareUpdateState.Preparing != FirmwareUpdateState
+                && FirmwareUpdateState.PreparingDoneWithSuccess != FirmwareUpdateState
+                && FirmwareUpdateState.PreparingDoneWithError != FirmwareUpdateState
+                && !ct.IsCancellationRequested) {
                 Thread.Sleep(10);
             }
             var end = DateTime.Now.Add(timeout);

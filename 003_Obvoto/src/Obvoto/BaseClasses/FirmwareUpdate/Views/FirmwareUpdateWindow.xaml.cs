@@ -7,7 +7,6 @@ using Obvoto.BaseClasses.FirmwareUpdate.Models;
 using System.Diagnostics;
 using System.Xml.Serialization;
 using System.Windows.Threading;
-using Sentry;
 using Application = System.Windows.Application;
 using Obvoto.BaseClasses.Localization;
 
