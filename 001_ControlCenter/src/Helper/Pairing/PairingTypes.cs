@@ -3,27 +3,6 @@ using ControlCenter.Configuration;
 namespace ControlCenter.Helper.Pairing
 {
     /// <summary>
-    /// Transport type for pairing operations.
-    /// </summary>
-    public enum PairingTransportType
-    {
-        /// <summary>
-        /// Wi-Fi transport (requires Wi-Fi adapter with AP support).
-        /// </summary>
-        WiFi,
-
-        /// <summary>
-        /// Bluetooth transport.
-        /// </summary>
-        Bluetooth,
-
-        /// <summary>
-        /// USB transport.
-        /// </summary>
-        USB
-    }
-
-    /// <summary>
     /// Represents a Wi-Fi network available for pairing/provisioning.
     /// </summary>
     public class WiFiNetworkInfo

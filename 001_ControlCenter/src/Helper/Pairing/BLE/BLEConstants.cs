@@ -51,6 +51,11 @@ namespace ControlCenter.Helper.Pairing.BLE
         public const string CertAck = "ACK";
         public const string CertNak = "NAK";
 
+        /// <summary>
+        /// How long the device may take to report the Wi-Fi networks it scanned.
+        /// </summary>
+        public const int ScanTimeoutMs = 30000;
+
         // Message size limits
         public const int MaxCertSegmentSize = 242;
         /// <summary>

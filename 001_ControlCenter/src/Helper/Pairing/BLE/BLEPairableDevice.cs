@@ -1,5 +1,6 @@
 using ControlCenter.Configuration;
 using ControlCenter.Helper.Utils;
+using ControlCenter.Models;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
@@ -15,7 +16,7 @@ namespace ControlCenter.Helper.Pairing.BLE
 	/// </summary>
 	public class BLEPairableDevice : IPairableDevice
 	{
-		private const ushort ObvotoManufacturerId = 0x0A82;
+		internal const ushort ObvotoManufacturerId = 0x0A82;
 
 		public ulong BluetoothAddress { get; }
 

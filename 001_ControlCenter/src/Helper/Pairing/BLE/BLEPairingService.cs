@@ -267,10 +267,10 @@ namespace ControlCenter.Helper.Pairing.BLE
 			};
 
 			// Filter for MelviTix devices
-			App.TraceLine(System.Diagnostics.TraceLevel.Info, $"[BLE] Setting manufacturer filter for CompanyId: 0x{BLEManufacturerData.COMPANY_ID:X4}");
+			App.TraceLine(System.Diagnostics.TraceLevel.Info, $"[BLE] Setting manufacturer filter for CompanyId: 0x{BLEPairableDevice.ObvotoManufacturerId:X4}");
 			var manufacturerFilter = new BluetoothLEManufacturerData
 			{
-				CompanyId = BLEManufacturerData.COMPANY_ID
+				CompanyId = BLEPairableDevice.ObvotoManufacturerId
 			};
 			_watcher.AdvertisementFilter.Advertisement.ManufacturerData.Add(manufacturerFilter);
 
@@ -555,7 +555,7 @@ namespace ControlCenter.Helper.Pairing.BLE
 					_cleanupTimer.Dispose();
 					_cleanupTimer = null;
 				}
-				State = PairingState.DeviceConnected;
+				State = PairingState.Connected;
 				return PairingResult.Succeeded();
 			}
 
@@ -610,14 +610,14 @@ namespace ControlCenter.Helper.Pairing.BLE
 				}
 
 				// Get pairing service
-				App.TraceLine(System.Diagnostics.TraceLevel.Info, $"[BLE] Discovering Pairing Service: {BLEPairingServiceHelper.SERVICE_UUID}...");
-				var serviceResult = await _bleDevice.GetGattServicesForUuidAsync(BLEPairingServiceHelper.MelvitixGuid);
+				App.TraceLine(System.Diagnostics.TraceLevel.Info, $"[BLE] Discovering Pairing Service: {BLEConstants.ServiceUuid}...");
+				var serviceResult = await _bleDevice.GetGattServicesForUuidAsync(BLEConstants.ServiceUuid);
 
 				if (serviceResult.Status != GattCommunicationStatus.Success || serviceResult.Services.Count == 0)
 				{
 					App.TraceLine(System.Diagnostics.TraceLevel.Warning, $"[BLE] Pairing service not found on device");
 					State = PairingState.Failed;
-					return PairingResult.Failed(PairingFailureReason.BLEServiceNotFound);
+					return PairingResult.Failed(PairingFailureReason.CharacteristicsNotInitialized);
 				}
 
 				_gattService = serviceResult.Services[0];
@@ -631,7 +631,7 @@ namespace ControlCenter.Helper.Pairing.BLE
 			{
 				App.TraceLine(System.Diagnostics.TraceLevel.Warning, $"[BLE] Failed to get characteristics: {characteristicsResult.Status}");
 				State = PairingState.Failed;
-				return PairingResult.Failed(PairingFailureReason.BLEServiceNotFound);
+				return PairingResult.Failed(PairingFailureReason.CharacteristicsNotInitialized);
 			}
 
 			// Store characteristics
@@ -640,16 +640,18 @@ namespace ControlCenter.Helper.Pairing.BLE
 				var uuid = characteristic.Uuid.ToString().ToUpperInvariant();
 				App.TraceLine(System.Diagnostics.TraceLevel.Info, $"[BLE]   Found characteristic: {uuid}");
 
-				if (uuid == BLEPairingServiceHelper.STATE_CHAR_UUID.ToUpper())
+				if (characteristic.Uuid == BLEConstants.StateCharUuid)
 					_stateChar = characteristic;
-				else if (uuid == BLEPairingServiceHelper.WIFI_SCAN_RESULTS_CHAR_UUID.ToUpper())
+				else if (characteristic.Uuid == BLEConstants.WiFiScanResultsCharUuid)
 					_wifiScanResultsChar = characteristic;
-				else if (uuid == BLEPairingServiceHelper.WIFI_CREDENTIAL_CHAR_UUID.ToUpper())
+				else if (characteristic.Uuid == BLEConstants.WiFiCredentialCharUuid)
 					_wifiCredentialChar = characteristic;
-				else if (uuid == BLEPairingServiceHelper.WIFI_IP_ADDRESS_CHAR_UUID.ToUpper())
+				else if (characteristic.Uuid == BLEConstants.WiFiIpAddressCharUuid)
 					_wifiIpAddressChar = characteristic;
-				else if (uuid == BLEPairingServiceHelper.WIFI_CONNECT_OPTION_CHAR_UUID.ToUpper())
+				else if (characteristic.Uuid == BLEConstants.WiFiConnectOptionCharUuid)
 					_wifiConnectOptionChar = characteristic;
+				else if (characteristic.Uuid == BLEConstants.RemoteIdentifyCharUuid)
+					_identifyChar = characteristic;
 			}
 
 			// Subscribe to WiFi Scan Results indications
@@ -681,7 +683,7 @@ namespace ControlCenter.Helper.Pairing.BLE
 
 			// Store state and move to DeviceConnected (not NetworksReady until scan completes)
 			ConnectedDevice = bleDevice;
-			State = PairingState.DeviceConnected;
+			State = PairingState.Connected;
 			OnProgressChanged(PairingMessageKey.ProgressConnected);
 
 			App.TraceLine(System.Diagnostics.TraceLevel.Info, $"[BLE] Connected to {bleDevice.Name}");
@@ -708,7 +710,7 @@ namespace ControlCenter.Helper.Pairing.BLE
 			// Filter for MelviTix devices
 			var manufacturerFilter = new BluetoothLEManufacturerData
 			{
-				CompanyId = BLEManufacturerData.COMPANY_ID
+				CompanyId = BLEPairableDevice.ObvotoManufacturerId
 			};
 			_watcher.AdvertisementFilter.Advertisement.ManufacturerData.Add(manufacturerFilter);
 
@@ -812,7 +814,7 @@ namespace ControlCenter.Helper.Pairing.BLE
 		public override async Task<PairingResult> ScanNetworksAsync(
 			CancellationToken cancellationToken = default)
 		{
-			ValidateState(PairingState.DeviceConnected, "scan networks");
+			ValidateState(PairingState.Connected, "scan networks");
 
 			State = PairingState.ScanningNetworks;
 			OnProgressChanged(PairingMessageKey.ProgressScanningNetworks);
@@ -835,14 +837,14 @@ namespace ControlCenter.Helper.Pairing.BLE
 				_discoveryCts = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
 
 				// Wait for indications
-				var timeoutTask = Task.Delay(BLEPairingServiceHelper.ScanTimeoutMs, cancellationToken);
+				var timeoutTask = Task.Delay(BLEConstants.ScanTimeoutMs, cancellationToken);
 				var completedTask = await Task.WhenAny(_scanResultsTcs.Task, timeoutTask);
 
 				if (completedTask == timeoutTask)
 				{
 					App.TraceLine(System.Diagnostics.TraceLevel.Warning, "[BLE] Network scan timed out");
 					State = PairingState.Failed;
-					return PairingResult.Failed(PairingFailureReason.NetworkScanTimeout);
+					return PairingResult.Failed(PairingFailureReason.NetworkScanFailed);
 				}
 
 			cancellationToken.ThrowIfCancellationRequested();
@@ -855,11 +857,12 @@ namespace ControlCenter.Helper.Pairing.BLE
 
 			foreach (var network in networks)
 			{
-				App.TraceLine(System.Diagnostics.TraceLevel.Info, $"[BLE] Network: {network.SSID} ({network.BssidString}) - Ch:{network.Channel}, RSSI:{network.Rssi}dBm, Band:{network.Band}, Security:{network.SecurityType}");
+				App.TraceLine(System.Diagnostics.TraceLevel.Info, $"[BLE] Network: {network.SSID} ({network.MacAddress}) - Ch:{network.Channel}, RSSI:{network.RSSI}dBm, Band:{network.Band}, Security:{network.SecurityType}");
 			}
 
+			OnNetworksAvailable(networks);
 			State = PairingState.NetworksReady;
-			OnProgressChanged(PairingMessageKey.ProgressNetworksReady);
+			OnProgressChanged(PairingMessageKey.ProgressNetworksFound);
 
 			return PairingResult.Succeeded();
 		}
@@ -994,7 +997,7 @@ namespace ControlCenter.Helper.Pairing.BLE
 				bssidString,
 				channel,
 				rssi,
-				band == 0 ? WiFiBand.GHz2_4 : WiFiBand.GHz5,
+				band == 0 ? WiFiBand.Band2_4GHz : WiFiBand.Band5GHz,
 				securityType);
 		}
 
@@ -1896,30 +1899,30 @@ namespace ControlCenter.Helper.Pairing.BLE
 		/// <summary>
 		/// Maps BLE security type to standard WiFi security type.
 		/// </summary>
-		private static Helper.WiFiSecurityType MapBLESecurityType(BLEWiFiSecurityType bleSecurityType)
+		private static WiFiSecurityType MapBLESecurityType(BLEWiFiSecurityType bleSecurityType)
 		{
 			return bleSecurityType switch
 			{
-				BLEWiFiSecurityType.Open => Helper.WiFiSecurityType.None,
-				BLEWiFiSecurityType.Wep => Helper.WiFiSecurityType.WEP,
-				BLEWiFiSecurityType.WepShared => Helper.WiFiSecurityType.WEP,
-				BLEWiFiSecurityType.WpaAesPsk => Helper.WiFiSecurityType.WPA,
-				BLEWiFiSecurityType.Wpa3AesPsk => Helper.WiFiSecurityType.WPA3,
-				_ => Helper.WiFiSecurityType.WPA
+				BLEWiFiSecurityType.Open => WiFiSecurityType.None,
+				BLEWiFiSecurityType.WepPsk => WiFiSecurityType.WEP,
+				BLEWiFiSecurityType.WepShared => WiFiSecurityType.WEP,
+				BLEWiFiSecurityType.WpaAesPsk => WiFiSecurityType.WPA,
+				BLEWiFiSecurityType.Wpa3AesPsk => WiFiSecurityType.WPA3,
+				_ => WiFiSecurityType.WPA
 			};
 		}
 
 		/// <summary>
 		/// Maps standard WiFi security type to BLE security type.
 		/// </summary>
-		private static ushort MapToDeviceSecurityType(Helper.WiFiSecurityType securityType)
+		private static ushort MapToDeviceSecurityType(WiFiSecurityType securityType)
 		{
 			return securityType switch
 			{
-				Helper.WiFiSecurityType.None => 0x00,
-				Helper.WiFiSecurityType.WEP => 0x01,
-				Helper.WiFiSecurityType.WPA3 => 0x012C,
-				Helper.WiFiSecurityType.WPA => 0x00C8,
+				WiFiSecurityType.None => 0x00,
+				WiFiSecurityType.WEP => 0x01,
+				WiFiSecurityType.WPA3 => 0x012C,
+				WiFiSecurityType.WPA => 0x00C8,
 				// If the profile's authentication is unknown (for example when the
 				// network still needs to be saved), go with the general "try" option
 				// so the device determines the actual security itself.

@@ -2,6 +2,7 @@ using System;
 using ControlCenter.Configuration;
 using ControlCenter.Helper.Discovery;
 using ControlCenter.Helper.Utils;
+using ControlCenter.Models;
 
 namespace ControlCenter.Helper.Pairing.WiFi
 {
