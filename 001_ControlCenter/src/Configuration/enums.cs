@@ -32,3 +32,47 @@ namespace ControlCenter.Configuration
         KeyLightNeo = 0xa0
     }
 }
+
+namespace ControlCenter.Configuration
+{
+    /// <summary>
+    /// Where a change of an accessory's lights came from.
+    /// </summary>
+    public enum Origin
+    {
+        UI,
+        Device,
+        WebSocket,
+        ExternalController
+    }
+
+    public static class OriginExtensions
+    {
+        public static string ToAnalyticsString(this Origin origin) => origin switch
+        {
+            Origin.UI => "ui",
+            Origin.Device => "device",
+            Origin.WebSocket => "websocket",
+            Origin.ExternalController => "external_controller",
+            _ => origin.ToString().ToLowerInvariant(),
+        };
+    }
+
+    public enum FirmwareInstallBehavior
+    {
+        AskForConfirmation,
+        InstallAutomatically,
+        AskForFilePath
+    }
+
+    /// <summary>
+    /// The tabs of the accessory settings window, in their order.
+    /// </summary>
+    public enum DeviceSettingsTab
+    {
+        Settings,
+        Info,
+        Colors,
+        Scenes
+    }
+}

@@ -173,6 +173,111 @@ namespace ControlCenter.Models
 
 
     /// <summary>
+    /// The lights of an accessory, as read from and written to its lights endpoint. A light
+    /// strip's scene travels as one value with its scene elements.
+    /// </summary>
+    [DataContract]
+    public class WiFiAccessoryLightsValues
+    {
+        [DataMember(Name = "numberOfLights", EmitDefaultValue = false)]
+        public int NumberOfLights { get; set; }
+
+        [DataMember(Name = "lights", EmitDefaultValue = false)]
+        public WiFiAccessoryLightsValue[] Values { get; set; }
+    }
+
+    [DataContract]
+    public class WiFiAccessoryLightsValue
+    {
+        [DataMember(Name = "on", EmitDefaultValue = false)]
+        public int? On { get; set; }
+
+        [DataMember(Name = "brightness", EmitDefaultValue = false)]
+        public double? Brightness { get; set; }
+
+        /// <summary>
+        /// Colour temperature of white lights in kelvin.
+        /// </summary>
+        [DataMember(Name = "temperature", EmitDefaultValue = false)]
+        public int? Temperature { get; set; }
+
+        [DataMember(Name = "hue", EmitDefaultValue = false)]
+        public double? Hue { get; set; }
+
+        [DataMember(Name = "saturation", EmitDefaultValue = false)]
+        public double? Saturation { get; set; }
+
+        /// <summary>
+        /// The active scene's id and name.
+        /// </summary>
+        [DataMember(Name = "id", EmitDefaultValue = false)]
+        public string Id { get; set; }
+
+        [DataMember(Name = "name", EmitDefaultValue = false)]
+        public string Name { get; set; }
+
+        [DataMember(Name = "numberOfSceneElements", EmitDefaultValue = false)]
+        public int? NumberOfSceneElements { get; set; }
+
+        [DataMember(Name = "scene", EmitDefaultValue = false)]
+        public WiFiAccessoryLightsSceneElement[] SceneElements { get; set; }
+    }
+
+    [DataContract]
+    public class WiFiAccessoryLightsSceneElement
+    {
+        [DataMember(Name = "hue", EmitDefaultValue = false)]
+        public double? Hue { get; set; }
+
+        [DataMember(Name = "saturation", EmitDefaultValue = false)]
+        public double? Saturation { get; set; }
+
+        [DataMember(Name = "brightness", EmitDefaultValue = false)]
+        public double? Brightness { get; set; }
+
+        [DataMember(Name = "durationMs", EmitDefaultValue = false)]
+        public int? DurationMs { get; set; }
+
+        [DataMember(Name = "transitionMs", EmitDefaultValue = false)]
+        public int? TransitionMs { get; set; }
+    }
+
+    public enum WiFiAccessoryPowerSource
+    {
+        Battery,
+        PowerAdapter
+    }
+
+    [DataContract]
+    public class WiFiAccessoryBatteryInfo
+    {
+        /// <summary>
+        /// Charge in percent.
+        /// </summary>
+        [DataMember(Name = "level", EmitDefaultValue = false)]
+        public double? Level { get; set; }
+
+        [DataMember(Name = "powerSource", EmitDefaultValue = false)]
+        public WiFiAccessoryPowerSource? PowerSource { get; set; }
+
+        [DataMember(Name = "currentBatteryVoltage", EmitDefaultValue = false)]
+        public int CurrentBatteryVoltage_mV { get; set; }
+    }
+
+    /// <summary>
+    /// The brightness cap that the accessory's power source allows, in percent.
+    /// </summary>
+    public class OperationMode
+    {
+        public OperationMode(int brightnessPercentage)
+        {
+            BrightnessPercentage = brightnessPercentage;
+        }
+
+        public int BrightnessPercentage { get; }
+    }
+
+    /// <summary>
     /// Loads through XmlDocument first so the document can be parsed with its resolver turned off
     /// before deserializing.
     /// </summary>
