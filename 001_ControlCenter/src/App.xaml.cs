@@ -25,9 +25,19 @@ namespace ControlCenter
         public static SettingsContainer AppSettings { get; } = new SettingsContainer();
 
         /// <summary>
-        /// Writes one line to the log file.
+        /// Writes one line to the log file: the settings' LogFile once the settings are
+        /// initialised, Log's own file before.
         /// </summary>
-        public static void TraceLine(TraceLevel level, string message) => Log.Instance.TraceLine(level, message);
+        public static void TraceLine(TraceLevel level, string message)
+        {
+            string logFile = AppSettings.LogFile;
+            if (!string.IsNullOrEmpty(logFile) && Log.Instance.FilePath != logFile)
+            {
+                Log.Instance.FilePath = logFile;
+            }
+
+            Log.Instance.TraceLine(level, message);
+        }
 
         public static void TraceIn([CallerMemberName] string member = "") => TraceLine(TraceLevel.Verbose, "-> " + member);
 

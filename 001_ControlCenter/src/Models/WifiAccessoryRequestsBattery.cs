@@ -215,7 +215,7 @@ namespace ControlCenter.Models
                 }
 
                 // Rounds to the nearest 5 for the tooltip, e.g. 62 becomes 60 and 63 becomes 65.
-                int batteryLevelInPercent = (int)(Math.Round(((double)batteryInfo.Level) / 5) * 5);
+                int batteryLevelInPercent = (int)(Math.Round((batteryInfo.Level ?? 0) / 5) * 5);
                 // Called on every non-bypass update; any low-level check happens inside the
                 // notification manager.
                 NotificationManager.Instance.SendLowBatteryNotifcation(Parent);

@@ -299,7 +299,7 @@ namespace ControlCenter.Helper.Utils
             return Math.Min(255, Math.Max(0, value));
         }
 
-        public static WiFiAccessoryType AccessoryModelToType(string model)
+        public static WiFiAccessoryType AccessoryModelToType(this string model)
         {
             if (string.IsNullOrWhiteSpace(model))
             {
@@ -337,7 +337,7 @@ namespace ControlCenter.Helper.Utils
             return new Point(rect.Left + (rect.Width / 2), rect.Top + (rect.Height / 2));
         }
 
-        public static Point ComputeCartesianCoordinate(double angle, double radius)
+        public static Point ComputeCartesianCoordinate(this double angle, double radius)
         {
             // The constant is pi/180. Subtracting 90 puts angle 0 at the top in screen
             // coordinates, where y grows downward. Angle 0 with radius 10 gives (0, -10) and angle
@@ -407,7 +407,7 @@ namespace ControlCenter.Helper.Utils
             return $"{model} {CalculateSerialNumberHash(serialNumber)}";
         }
 
-        public static string? NormalizeKeyLightMk2Name(string? deviceName)
+        public static string? NormalizeKeyLightMk2Name(this string? deviceName)
         {
             if (string.IsNullOrEmpty(deviceName))
             {
@@ -424,7 +424,7 @@ namespace ControlCenter.Helper.Utils
             return deviceName;
         }
 
-        public static bool IsValidMacAddress(string? macAddress)
+        public static bool IsValidMacAddress(this string? macAddress)
         {
             if (string.IsNullOrWhiteSpace(macAddress))
             {
