@@ -2,7 +2,7 @@ using ControlCenter.Helper;
 using ControlCenter.Models;
 using ControlCenter.ViewModels;
 using ControlCenter.Views;
-using Nicenis.Windows;
+using ControlCenter.WPF.CustomControl;
 using Sentry;
 using System;
 using System.Linq;
@@ -131,16 +131,37 @@ namespace ControlCenter.Views
         }
 
         /// <summary>
-        /// The ListBox sits inside a Popup, which has its own root, so the nearest Window ancestor
-        /// found here is the popup's host window.
+        /// The ListBox sits inside a Popup, which has its own root: no Window is found above it. The
+        /// popup is open while the dropdown toggle is checked, so unchecking it closes the panel.
         /// </summary>
         private void ListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // Close the dropdown panel whenever the user has selected a new scene.
-            if (sender is ListBox sourceControl && sourceControl.VisualAncestors().FirstOrDefault(a => a is Window) is Window window)
+            SceneDropdownToggle.IsChecked = false;
+        }
+
+        /// <summary>
+        /// A double click on a scene edits its colour in a popover below the list: a colour
+        /// parameter as a whole, a colour list at its first entry. Closing the popover keeps the
+        /// edit, Escape discards it.
+        /// </summary>
+        private void OnSceneDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            var viewModel = (DeviceSettingsViewModel)DataContext;
+            var param = viewModel.HighlightedScene?.Parameters.FirstOrDefault(p => p is SceneColorParamModel || p is SceneColorListParamModel);
+            if (param == null)
             {
-                window.Close();
+                return;
             }
+
+            var popover = new SceneColorPopover { DeviceSettings = viewModel, InitialSceneParam = param };
+            if (param is SceneColorListParamModel colorList)
+            {
+                popover.InitialSceneColor = colorList.Colors.FirstOrDefault();
+            }
+            var popoverWindow = new PopoverWindow(this, popover, deviceScenesList);
+            popoverWindow.PopoverClosed += (_, keep) => viewModel.EndSceneEdit(keep);
+            popoverWindow.Show();
         }
 
         private void OnAiSceneGeneratorButtonClick(object sender, RoutedEventArgs e)

@@ -95,9 +95,9 @@ namespace ControlCenter.WPF.Behaviors
         }
 
         public static readonly DependencyProperty SelectedPosXProperty =
-            DependencyProperty.Register("SelectedPosX", typeof(double), typeof(ColorSelectionBehavior));
+            DependencyProperty.Register("SelectedPosX", typeof(double), typeof(RgbSelectionBehavior));
 
         public static readonly DependencyProperty SelectedPosYProperty =
-            DependencyProperty.Register("SelectedPosY", typeof(double), typeof(ColorSelectionBehavior));
+            DependencyProperty.Register("SelectedPosY", typeof(double), typeof(RgbSelectionBehavior));
     }
 }

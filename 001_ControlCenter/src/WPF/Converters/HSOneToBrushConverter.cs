@@ -36,9 +36,13 @@ namespace ControlCenter.WPF.Converters
             return brush;
         }
 
+        /// <summary>
+        /// A picked brush back to hue and saturation at full brightness; the binding's target keeps
+        /// its own brightness.
+        /// </summary>
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            throw new NotSupportedException();
+            return value is SolidColorBrush brush ? brush.ToFavoriteColor(FavoriteColor.MaximumBrightness) : Binding.DoNothing;
         }
     }
 }

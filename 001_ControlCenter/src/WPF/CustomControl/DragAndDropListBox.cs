@@ -45,6 +45,38 @@ namespace ControlCenter.WPF.CustomControl
             }
         }
 
+        private Point? _dragStart;
+
+        /// <summary>
+        /// The drag source for the drops below: a press on an item and a move beyond the system's
+        /// drag distance drag that item's data. Without a DropCommand nothing is dragged.
+        /// </summary>
+        protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnPreviewMouseLeftButtonDown(e);
+            _dragStart = e.GetPosition(this);
+        }
+
+        protected override void OnPreviewMouseMove(MouseEventArgs e)
+        {
+            base.OnPreviewMouseMove(e);
+            if (_dragStart is not Point start || e.LeftButton != MouseButtonState.Pressed || DropCommand == null)
+            {
+                return;
+            }
+            var offset = e.GetPosition(this) - start;
+            if (System.Math.Abs(offset.X) < SystemParameters.MinimumHorizontalDragDistance
+                && System.Math.Abs(offset.Y) < SystemParameters.MinimumVerticalDragDistance)
+            {
+                return;
+            }
+            _dragStart = null;
+            if (ContainerFromElement((DependencyObject)e.OriginalSource) is ListBoxItem item)
+            {
+                DragDrop.DoDragDrop(item, item.DataContext, DragDropEffects.Move);
+            }
+        }
+
         private void OnDrop(object sender, DragEventArgs e)
         {
             if (sender is ListBoxItem item)

@@ -11,6 +11,7 @@ using ControlCenter.ViewModels;
 using Obvoto.BaseClasses.Localization;
 using Obvoto.BaseClasses.WPF;
 using ControlCenter.Views;
+using ControlCenter.WPF.Behaviors;
 
 namespace ControlCenter.WPF.CustomControl
 {
@@ -198,6 +199,13 @@ namespace ControlCenter.WPF.CustomControl
             // The command is assigned after InitializeComponent. The ElementName binding in the
             // list picks it up when this property changes.
             RearrangeFavoriteColorsCommand = new RelayCommand<(int, int)>(OnRearrangeFavoriteColors);
+
+            // The white field shows the range that TemperatureSelectionBehavior picks from.
+            const double min = TemperatureSelectionBehavior.MinimumKelvin, max = TemperatureSelectionBehavior.MaximumKelvin;
+            for (var i = 0; i <= 8; i++)
+            {
+                TemperatureGradient.GradientStops.Add(new GradientStop(ControlCenterExtensions.ColorFromKelvin(min + i * (max - min) / 8), i / 8.0));
+            }
         }
 
         /// <summary>
