@@ -148,6 +148,7 @@ namespace Obvoto.BaseClasses.HttpServer
 						aClient.OnDisconnected += OnWebSocketDisconnected;
 						clients.TryAdd(client, aClient);
 						this.OnClientConnected?.Invoke(client);
+						aClient.Start();
 					}
 					else
 					{

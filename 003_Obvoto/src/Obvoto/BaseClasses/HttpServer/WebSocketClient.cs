@@ -1,0 +1,139 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using System.Threading.Tasks;
+using vtortola.WebSockets;
+
+namespace Obvoto.BaseClasses.HttpServer
+{
+	/// <summary>
+	/// One connected client of the WebSocketServer: reads its JSON-RPC requests and writes the
+	/// server's messages to it one after the other. The events name the client by its WebSocket.
+	/// </summary>
+	public class WebSocketClient
+	{
+		/// <summary>JSON-RPC 2.0 error codes for requests that cannot be handed on.</summary>
+		public const int ParseError = -32700;
+		public const int InvalidRequest = -32600;
+
+		private readonly WebSocket webSocket;
+		private readonly CancellationTokenSource cancellation = new CancellationTokenSource();
+		private readonly object sendLock = new object();
+		private Task sending = Task.CompletedTask;
+		private Task reading = Task.CompletedTask;
+
+		public event WebSocketServer.RequestDelegate OnRequestReceived;
+
+		public event WebSocketServer.ConnectionDelegate OnDisconnected;
+
+		public WebSocketClient(WebSocket webSocket)
+		{
+			this.webSocket = webSocket;
+		}
+
+		/// <summary>Starts reading requests; the handlers are attached before.</summary>
+		public void Start()
+		{
+			reading = Task.Run(ReadAsync);
+		}
+
+		/// <summary>Queues the text for sending; texts go out in the order they were queued.</summary>
+		public void Send(string text)
+		{
+			lock (sendLock)
+			{
+				sending = sending.ContinueWith(previous => WriteAsync(text), TaskScheduler.Default).Unwrap();
+			}
+		}
+
+		private async Task WriteAsync(string text)
+		{
+			try
+			{
+				if (webSocket.IsConnected)
+					await webSocket.WriteStringAsync(text, cancellation.Token).ConfigureAwait(false);
+			}
+			catch (Exception ex) when (!(ex is OutOfMemoryException))
+			{
+				ExceptionHandler.Instance.HandleWarning(ex, "Failed to send to WebSocket client", rethrow: false);
+			}
+		}
+
+		private async Task ReadAsync()
+		{
+			try
+			{
+				while (webSocket.IsConnected && !cancellation.IsCancellationRequested)
+				{
+					string json = await webSocket.ReadStringAsync(cancellation.Token).ConfigureAwait(false);
+					if (json == null)
+						break;
+					OnMessage(json);
+				}
+			}
+			catch (OperationCanceledException)
+			{
+			}
+			catch (Exception ex)
+			{
+				Log.Instance.TraceLine(TraceLevel.Info, "WebSocket client closed: " + ex.Message);
+			}
+			OnDisconnected?.Invoke(webSocket);
+		}
+
+		/// <summary>
+		/// Hands a valid request on; answers text that is no JSON, or no valid request, with a
+		/// JSON-RPC error.
+		/// </summary>
+		private void OnMessage(string json)
+		{
+			WebSocketRequest request;
+			try
+			{
+				request = Json.Deserialize(json, typeof(WebSocketRequest)) as WebSocketRequest;
+			}
+			catch (Exception ex) when (ex is Newtonsoft.Json.JsonException)
+			{
+				SendError(null, ParseError, "Parse error");
+				return;
+			}
+
+			if (request == null || !request.IsValid)
+			{
+				SendError(request?.ID, InvalidRequest, "Invalid Request");
+				return;
+			}
+
+			OnRequestReceived?.Invoke(webSocket, request, json);
+		}
+
+		private void SendError(object id, int code, string message)
+		{
+			var response = new WebSocketResponseError { ID = id };
+			response.Error.Code = code;
+			response.Error.Message = message;
+			Send(Json.Serialize(response));
+		}
+
+		/// <summary>Stops reading, lets the queued texts go out, then closes the connection.</summary>
+		public async Task DisposeAsync()
+		{
+			Task lastSend;
+			lock (sendLock)
+				lastSend = sending;
+			await lastSend.ConfigureAwait(false);
+			cancellation.Cancel();
+			try
+			{
+				if (webSocket.IsConnected)
+					await webSocket.CloseAsync().ConfigureAwait(false);
+				await reading.ConfigureAwait(false);
+			}
+			finally
+			{
+				webSocket.Dispose();
+				cancellation.Dispose();
+			}
+		}
+	}
+}
