@@ -35,7 +35,7 @@ public partial class PairingResultState : ObservableObject
         // below always has a name to format.
         deviceName = string.IsNullOrEmpty(deviceName) ? Globals.AddIpDeviceNameInUI : deviceName;
 
-        if (failureReason != PairingFailureReason.Success)
+        if (failureReason != PairingFailureReason.None)
         {
             this.UpdateForFailure(failureReason, deviceName, networkName);
         }
@@ -71,7 +71,7 @@ public partial class PairingResultState : ObservableObject
                                       or PairingFailureReason.WiFiConnectionTimeout) ||
                        (IsBluetoothCommunicationFailure(failureReason) &&
                         (SignalStrengthThreshold.Bluetooth.IsWeak(pairedDevice.SignalStrength) ||
-                         (pairedDevice is BLE.BLEPairableDevice device && device.IsUnreachable)));
+                         (pairedDevice is Helper.Pairing.BLE.BLEPairableDevice device && device.IsUnreachable)));
             // Unlike BLE, there is no unreachable flag here; only the signal threshold decides.
             case PairingTransportType.WiFi:
                 // Weak WiFi is a setup failure where the accessory's access point could not
@@ -154,7 +154,7 @@ public partial class PairingResultState : ObservableObject
     internal static (string primaryMessage, string hintMessage) BuildFailureMessageParts(PairingFailureReason failureReason, string deviceName, string? networkName)
     {
         // The generic messages are the fallback for any reason not listed in the switch, including
-        // Success if it is passed here directly.
+        // None if it is passed here directly.
         var (primaryMessage, hintMessage) = GetDefaultFailureMessage(deviceName, networkName);
 
         // Every listed case clears the hint, so the network hint from the default only survives

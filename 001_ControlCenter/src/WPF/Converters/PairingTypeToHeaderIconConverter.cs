@@ -14,7 +14,7 @@ namespace ControlCenter.WPF.Converters
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Returns null for anything else or for Unknown, so no header icon is shown.
-            if(value is not AccessoryPairingType pairingType || pairingType == AccessoryPairingType.Unknown)
+            if(value is not AccessoryPairingType pairingType || pairingType == AccessoryPairingType.None)
             {
                 return null;
             }

@@ -19,7 +19,6 @@ namespace ControlCenter.WPF.Converters
             // any other or new mode collapses it.
             switch (mode)
             {
-                case AddWiFiAccessoryWindowMode.NetworkSelection:
                 case AddWiFiAccessoryWindowMode.AddIP:
                 case AddWiFiAccessoryWindowMode.Credentials:
                     return Visibility.Visible;
