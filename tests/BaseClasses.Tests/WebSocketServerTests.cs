@@ -68,7 +68,7 @@ namespace BaseClasses.Tests
 		}
 
 		[Fact]
-		public async Task Request_GetsResponse_MalformedRequestsGetErrors()
+		public async Task Request_GetsResponse_TextThatIsNoRequestGetsParseError()
 		{
 			using (ClientWebSocket socket = await ConnectAsync("www.enigmalight.com"))
 			{
@@ -81,9 +81,8 @@ namespace BaseClasses.Tests
 				Assert.Equal(-32700, (int)parseError["error"]["code"]);
 				Assert.Equal(JTokenType.Null, parseError["id"].Type);
 
-				JObject invalid = await AskAsync(socket, "{\"jsonrpc\":\"1.0\",\"method\":\"getLights\",\"id\":\"a\"}");
-				Assert.Equal(-32600, (int)invalid["error"]["code"]);
-				Assert.Equal("a", (string)invalid["id"]);
+				JObject notAnObject = await AskAsync(socket, "[1,2]");
+				Assert.Equal(-32700, (int)notAnObject["error"]["code"]);
 			}
 		}
 

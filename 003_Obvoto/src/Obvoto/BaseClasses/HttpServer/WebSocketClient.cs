@@ -12,9 +12,8 @@ namespace Obvoto.BaseClasses.HttpServer
 	/// </summary>
 	public class WebSocketClient
 	{
-		/// <summary>JSON-RPC 2.0 error codes for requests that cannot be handed on.</summary>
+		/// <summary>JSON-RPC 2.0 error code for text that is no JSON request object.</summary>
 		public const int ParseError = -32700;
-		public const int InvalidRequest = -32600;
 
 		private readonly WebSocket webSocket;
 		private readonly CancellationTokenSource cancellation = new CancellationTokenSource();
@@ -82,25 +81,23 @@ namespace Obvoto.BaseClasses.HttpServer
 		}
 
 		/// <summary>
-		/// Hands a valid request on; answers text that is no JSON, or no valid request, with a
-		/// JSON-RPC error.
+		/// Hands each request object on, valid or not, for the program to answer; text that is no
+		/// JSON object is answered here with a JSON-RPC parse error.
 		/// </summary>
 		private void OnMessage(string json)
 		{
-			WebSocketRequest request;
+			WebSocketRequest request = null;
 			try
 			{
 				request = Json.Deserialize(json, typeof(WebSocketRequest)) as WebSocketRequest;
 			}
-			catch (Exception ex) when (ex is Newtonsoft.Json.JsonException)
+			catch (Newtonsoft.Json.JsonException)
 			{
-				SendError(null, ParseError, "Parse error");
-				return;
 			}
 
-			if (request == null || !request.IsValid)
+			if (request == null)
 			{
-				SendError(request?.ID, InvalidRequest, "Invalid Request");
+				SendError(null, ParseError, "Parse error");
 				return;
 			}
 
