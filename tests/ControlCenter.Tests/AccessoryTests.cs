@@ -1,0 +1,248 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using AccessoryStandIn;
+using ControlCenter.Configuration;
+using ControlCenter.Helper;
+using ControlCenter.Models;
+using Xunit;
+
+namespace ControlCenter.Tests
+{
+    /// <summary>
+    /// The accessory model against the accessory stand-in on 127.0.0.1: each test starts one
+    /// stand-in and adds it as the program does, by IP address and port.
+    /// </summary>
+    public class AccessoryTests : IDisposable
+    {
+        private AccessoryStandInServer _standIn;
+        private WiFiAccessoryModel _model;
+
+        public AccessoryTests()
+        {
+            StartProgramSettings();
+        }
+
+        /// <summary>
+        /// What the program's start does before accessories come: the WPF host's "pack" URI scheme
+        /// (the modules' icons), the settings (here in a temporary folder), a short polling interval.
+        /// </summary>
+        internal static void StartProgramSettings()
+        {
+            lock (typeof(App))
+            {
+                if (App.AppSettings.Settings != null)
+                {
+                    return;
+                }
+
+                if (!UriParser.IsKnownScheme("pack"))
+                {
+                    UriParser.Register(new GenericUriParser(GenericUriParserOptions.GenericAuthority), "pack", -1);
+                }
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "ControlCenter.Tests." + Process.GetCurrentProcess().Id));
+                Assert.True(App.AppSettings.Initialize());
+                App.AppSettings.Application_DevicePollingMs = 100;
+                App.AppSettings.Application_DisableWindowsNotifications = true;
+            }
+        }
+
+        private async Task<WiFiAccessoryModel> AddAccessoryAsync(string type, string uniqueId = null)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            _standIn = new AccessoryStandInServer(port, type);
+            _standIn.Start();
+            _model = new WiFiAccessoryModel(new DeviceInfo
+            {
+                UniqueID = uniqueId ?? Globals.AddIpPlaceholderDeviceID,
+                Name = Globals.AddIpPlaceholderDeviceName,
+                IpAddress = $"127.0.0.1:{port}",
+            }, false);
+            if (uniqueId != null)
+            {
+                Assert.True(await _model.InitializeAsync());
+            }
+            return _model;
+        }
+
+        private static async Task WaitForAsync(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+            {
+                await Task.Delay(50);
+            }
+            Assert.True(condition());
+        }
+
+        public void Dispose()
+        {
+            _model?.UninitializeAsync().Wait();
+            _standIn?.Dispose();
+        }
+
+        [Fact]
+        public async Task AccessoryAddedByIp_InitializesAndTakesItsOwnNameAndId()
+        {
+            var model = await AddAccessoryAsync("KeyLight");
+            WiFiAccessoryModel initialized = null;
+            model.AddIpDeviceInitialized += m => initialized = m;
+
+            Assert.True(await model.InitializeAsync());
+
+            Assert.Same(model, initialized);
+            Assert.True(model.IsInitialized);
+            Assert.Equal("Obvoto Key Light", model.Common.AccessoryInfo.ProductName);
+            Assert.Equal(WiFiAccessoryType.KeyLight, model.AccessoryType);
+            Assert.StartsWith("Obvoto Key Light ", model.DisplayName);
+            Assert.Equal(model.DeviceName + " (3C:6A:9D:10:20:30)", model.UniqueID);
+            Assert.True(model.HasLights && model.Lights.IsInitialized);
+            Assert.False(model.HasBattery);
+            Assert.True(model.HasWiFiSignalInfo);
+            Assert.Equal(new[] { "GET /obvoto/accessory-info", "GET /obvoto/lights", "GET /obvoto/lights/settings" }, _standIn.Requests.Distinct().Take(3));
+        }
+
+        [Fact]
+        public async Task Lights_SetValuesReachTheAccessory_AndItsOwnChangesArrive()
+        {
+            var lights = (await AddAccessoryAsync("KeyLight", "Desk Light (3C:6A:9D:10:20:30)")).Lights;
+            var light = _standIn.Lights["lights"][0];
+
+            Assert.True(await lights.SetIsOnAsync(true));
+            Assert.True(await lights.SetBrightnessAsync(70));
+            Assert.True(await lights.SetTemperatureAsync(9000));
+
+            Assert.Equal(1, (int)light["on"]);
+            Assert.Equal(70, (int)light["brightness"]);
+            // Above the range the temperature is sent as the maximum.
+            Assert.Equal(lights.TemperatureMax, (int)light["temperature"]);
+            Assert.True(lights.IsOn);
+            Assert.Equal(70, lights.Brightness);
+            Assert.Equal(lights.TemperatureMax, lights.Temperature);
+
+            bool changedOnDevice = false;
+            lights.DevicePropertyChanged += _ => changedOnDevice = true;
+            // A failed poll does not end the polling.
+            _standIn.FailNext("GET lights", 500);
+            light["brightness"] = 30;
+            await WaitForAsync(() => lights.Brightness == 30);
+            Assert.True(changedOnDevice);
+        }
+
+        [Fact]
+        public async Task FailedRequests_ReportFailure_AndChangeNothing()
+        {
+            var model = await AddAccessoryAsync("KeyLight", "Desk Light (3C:6A:9D:10:20:30)");
+
+            _standIn.FailNext("PUT lights", 503);
+            Assert.False(await model.Lights.SetBrightnessAsync(80));
+            Assert.Equal(50, model.Lights.Brightness);
+
+            _standIn.Dispose();
+            Assert.False(await model.Common.Identify());
+            Assert.False(await model.Lights.SetIsOnAsync(true));
+            Assert.False(model.Lights.IsOn);
+        }
+
+        [Fact]
+        public async Task Battery_IsReadAndFollowed_AndALowLevelNotifiesOncePerDischarge()
+        {
+            var model = await AddAccessoryAsync("KeyLightMini", "Mini (3C:6A:9D:10:20:30)");
+            var battery = model.Battery;
+
+            Assert.True(model.HasBattery && battery.IsInitialized);
+            Assert.Equal(80, battery.BatteryLevel);
+            Assert.False(battery.IsConnectedToPowerSupply);
+            _standIn.BatteryInfo["powerSource"] = 1;
+            await WaitForAsync(() => battery.IsConnectedToPowerSupply);
+
+            // A battery info without level counts as 0 (slip 24: it threw).
+            Assert.True(battery.UpdateBatteryInfo(new WiFiAccessoryBatteryInfo { PowerSource = WiFiAccessoryPowerSource.PowerAdapter }));
+            Assert.Equal(0, battery.BatteryLevel);
+
+            var notifications = NotificationManager.Instance;
+            battery.IsConnectedToPowerSupply = false;
+            battery.BatteryLevel = 10;
+            Assert.True(notifications.SendLowBatteryNotifcation(model));
+            Assert.False(notifications.SendLowBatteryNotifcation(model));
+            battery.IsConnectedToPowerSupply = true;
+            Assert.False(notifications.SendLowBatteryNotifcation(model));
+            battery.IsConnectedToPowerSupply = false;
+            Assert.True(notifications.SendLowBatteryNotifcation(model));
+        }
+
+        [Fact]
+        public async Task FirmwareUpload_SendsPrepareChunksAndExecuteInOrder_RetryingARefusedChunk()
+        {
+            var model = await AddAccessoryAsync("KeyLight", "Desk Light (3C:6A:9D:10:20:30)");
+            var image = new byte[128 + 10000];
+            new Random(1).NextBytes(image);
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, image);
+            bool? finished = null;
+            model.FirmwareUpdateFinished += (m, success) => finished = success;
+            _standIn.FailNext("PUT firmware-update/data", 408);
+
+            Assert.True(await model.Common.PutFirmwareUpdate(path));
+
+            Assert.Equal(new[]
+            {
+                "PUT /obvoto/firmware-update/prepare",
+                "PUT /obvoto/firmware-update/data?offset=0",
+                "PUT /obvoto/firmware-update/data?offset=0",
+                "PUT /obvoto/firmware-update/data?offset=4096",
+                "PUT /obvoto/firmware-update/data?offset=8192",
+                "POST /obvoto/firmware-update/execute",
+            }, _standIn.Requests.Where(r => r.Contains("firmware-update")));
+            Assert.Equal(image, _standIn.Firmware.ToArray());
+            Assert.True(_standIn.FirmwareExecuted);
+            Assert.True(finished);
+            Assert.True(model.FirmwareUpdateIsSuccessfullyFinished);
+            Assert.False(model.FirmwareUpdateActive);
+            Assert.Equal(100, model.FirmwareUpdateProgressPercent);
+
+            // Execute refused: the upload fails.
+            _standIn.FailNext("POST firmware-update/execute", 500);
+            Assert.False(await model.Common.PutFirmwareUpdate(path));
+            Assert.False(finished);
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void Settings_SaveAndLoadRoundTrip_AndAFailedSaveRestoresTheBackup()
+        {
+            var settings = App.AppSettings;
+            var accessory = new DeviceInfo { UniqueID = "Round Trip (3C:6A:9D:00:00:01)", Name = "Round Trip", UserDefinedName = "Desk", IpAddress = "127.0.0.1:9" };
+            lock (settings.Application_Accessories)
+            {
+                settings.Application_Accessories.Add(accessory);
+            }
+            string backup = Path.ChangeExtension(settings.SettingsFile, ".bak");
+
+            Assert.True(settings.SaveSettings());
+            Assert.False(File.Exists(backup));
+            var loaded = new SettingsContainer();
+            Assert.True(loaded.Initialize());
+            Assert.Equal("Desk", loaded.Application_Accessories.Single(d => d.UniqueID == accessory.UniqueID).UserDefinedName);
+
+            // A name that XML cannot hold makes the write fail: the file saved before comes back.
+            string saved = File.ReadAllText(settings.SettingsFile);
+            accessory.Name = "Round\u0001Trip";
+            Assert.False(settings.SaveSettings());
+            Assert.Equal(saved, File.ReadAllText(settings.SettingsFile));
+            Assert.False(File.Exists(backup));
+
+            lock (settings.Application_Accessories)
+            {
+                settings.Application_Accessories.Remove(accessory);
+            }
+        }
+    }
+}
