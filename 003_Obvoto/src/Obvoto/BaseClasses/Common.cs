@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 
 namespace Obvoto.BaseClasses
 {
@@ -29,6 +30,25 @@ namespace Obvoto.BaseClasses
 				ExceptionHandler.Instance.HandleWarning(ex, "Could not delete " + filePath);
 				return false;
 			}
+		}
+
+		/// <summary>The user agent of the program's web requests: "name/version (OS)".</summary>
+		public static string GetUserAgent()
+		{
+			AssemblyName program = (Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly()).GetName();
+			return $"{program.Name}/{program.Version} ({Environment.OSVersion.VersionString})";
+		}
+
+		/// <summary>Names of the query values that update downloads send, and their values for the OS bitness.</summary>
+		public static class Resources
+		{
+			public const string Query_Version = "osversion";
+			public const string Query_OSVersion = "os";
+			public const string Query_OSVersion2 = "process";
+			public const string Query_ProductVersion = "version";
+			public const string Query_Language = "language";
+			public const string Version_OS_32 = "32";
+			public const string Version_OS_6432 = "64";
 		}
 	}
 }

@@ -1,5 +1,4 @@
 using Obvoto.BaseClasses.AutoUpdate;
-using Obvoto.BaseClasses.Device;
 using Obvoto.BaseClasses.Signature;
 using Obvoto.BaseClasses.UI;
 using Obvoto.BaseClasses.WPF.Windows;
@@ -10,7 +9,6 @@ using System.Linq;
 using System.Text;
 using System.Runtime.InteropServices;
 using Obvoto.BaseClasses.Localization;
-using Obvoto.BaseClasses.Logger;
 using System.Net;
 using System.ComponentModel;
 using System.Windows.Interop;

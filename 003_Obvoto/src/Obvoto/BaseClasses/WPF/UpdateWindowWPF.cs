@@ -1,5 +1,4 @@
 using Obvoto.BaseClasses.AutoUpdate;
-using Obvoto.BaseClasses.Device;
 using Obvoto.BaseClasses.Signature;
 using Obvoto.BaseClasses.UI;
 using Obvoto.BaseClasses.WPF.Windows;

@@ -1,7 +1,4 @@
-using ControlCenter.Properties;
-using Microsoft.Win32;
-
-namespace ControlCenter.Helper
+namespace Obvoto.BaseClasses
 {
     /// <summary>
     /// Light or dark look applied to the window.
