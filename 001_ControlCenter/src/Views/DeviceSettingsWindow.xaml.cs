@@ -170,6 +170,8 @@ namespace ControlCenter.Views
             // scene.
             var aiSceneGenerator = new AiSceneGeneratorWindow(this, ((DeviceSettingsViewModel)DataContext).HighlightedScene);
             aiSceneGenerator.ShowDialog();
+            // A palette taken from the generator is saved and shown on the accessory.
+            ((DeviceSettingsViewModel)DataContext).EndSceneEdit(true);
         }
 
         private void OnCopyCommand(object sender, ExecutedRoutedEventArgs e)
