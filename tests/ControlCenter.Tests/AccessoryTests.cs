@@ -137,6 +137,40 @@ namespace ControlCenter.Tests
         }
 
         [Fact]
+        public async Task Polling_PausesWhileTheAccessoryIsHidden()
+        {
+            var model = await AddAccessoryAsync("KeyLight", "Desk Light (3C:6A:9D:10:20:30)");
+
+            model.IsHidden = true;
+            await Task.Delay(300);
+            int served = _standIn.Requests.Count;
+            await Task.Delay(500);
+            Assert.Equal(served, _standIn.Requests.Count);
+
+            model.IsHidden = false;
+            await WaitForAsync(() => _standIn.Requests.Count > served);
+        }
+
+        [Fact]
+        public async Task UserDefinedName_GoesToTheAccessoryOnlyFromTheUserAndFromFirmwareThatKeepsIt()
+        {
+            var model = await AddAccessoryAsync("KeyLight", "Desk Light (3C:6A:9D:10:20:30)");
+
+            model.SetUserDefinedName("From the accessory", true);
+            model.SetUserDefinedName("Desk", false);
+            await WaitForAsync(() => (string)_standIn.AccessoryInfo["displayName"] == "Desk");
+            Assert.Equal("Desk", model.DisplayName);
+
+            // Key Lights keep a name from firmware build 200 on.
+            _standIn.AccessoryInfo["firmwareBuildNumber"] = 199;
+            await WaitForAsync(() => model.Common.AccessoryInfo.FirmwareBuildNumber == 199);
+            model.SetUserDefinedName("Shelf", false);
+            await Task.Delay(200);
+            Assert.Equal("Shelf", model.DisplayName);
+            Assert.Equal(1, _standIn.Requests.Count(r => r == "PUT /obvoto/accessory-info"));
+        }
+
+        [Fact]
         public async Task FailedRequests_ReportFailure_AndChangeNothing()
         {
             var model = await AddAccessoryAsync("KeyLight", "Desk Light (3C:6A:9D:10:20:30)");
