@@ -12,7 +12,7 @@ using System.Windows;
 
 /// <summary>
 /// The add-accessory window: choose Bluetooth or Wi-Fi, pick a found accessory (and identify it),
-/// choose the network and password, connect, see the result.
+/// choose the network and password, connect, see the result; or add an accessory by its IP address.
 /// </summary>
 public partial class WiFiAccessoryConfigViewModel : ObservableObject, IDisposable
 {
@@ -62,12 +62,17 @@ public partial class WiFiAccessoryConfigViewModel : ObservableObject, IDisposabl
     private string _password = string.Empty;
 
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(IsConnectButtonEnabled))]
+    [NotifyCanExecuteChangedFor(nameof(ConnectCommand))]
+    private string _userSelectedIpAddress = string.Empty;
+
+    [ObservableProperty]
     private WiFiBandPreference _bandPreference = WiFiBandPreference.Auto;
 
     [ObservableProperty]
     private string _progressText = string.Empty;
 
-    private PairingUiState UiState => new PairingUiState(WindowMode, PairingType, SelectedPairableDevice, SelectedNetwork != null, null,
+    private PairingUiState UiState => new PairingUiState(WindowMode, PairingType, SelectedPairableDevice, SelectedNetwork != null, UserSelectedIpAddress,
         _deviceStore.Devices.Any(d => d.IsIdentifying));
 
     public bool IsConnectButtonEnabled => UiState.IsConnectButtonEnabled;
@@ -79,6 +84,12 @@ public partial class WiFiAccessoryConfigViewModel : ObservableObject, IDisposabl
     {
         await StopSessionAsync();
         PairingType = pairingType;
+        if (pairingType == AccessoryPairingType.AddIP)
+        {
+            WindowMode = AddWiFiAccessoryWindowMode.AddIP;
+            return;
+        }
+
         WindowMode = AddWiFiAccessoryWindowMode.Initial;
         DeviceList.OnPairingTypeChanged(pairingType);
 
@@ -96,6 +107,15 @@ public partial class WiFiAccessoryConfigViewModel : ObservableObject, IDisposabl
     [RelayCommand(CanExecute = nameof(IsConnectButtonEnabled))]
     private async Task ConnectAsync()
     {
+        if (WindowMode == AddWiFiAccessoryWindowMode.AddIP)
+        {
+            WindowMode = AddWiFiAccessoryWindowMode.Connecting;
+            var added = await _mainViewModel.AddDeviceByIpAsync(UserSelectedIpAddress);
+            Result.UpdateFromPairingResult(added != null ? PairingFailureReason.None : PairingFailureReason.Unknown, added?.DisplayName ?? string.Empty, string.Empty);
+            WindowMode = AddWiFiAccessoryWindowMode.Result;
+            return;
+        }
+
         var device = SelectedPairableDevice?.Device;
         if (_session == null || device == null)
         {
@@ -153,7 +173,15 @@ public partial class WiFiAccessoryConfigViewModel : ObservableObject, IDisposabl
     private async Task FinishAsync()
     {
         var device = SelectedPairableDevice?.Device;
-        if (Result.IsSuccess || _session == null || device == null)
+        if (Result.IsSuccess)
+        {
+            Close();
+        }
+        else if (PairingType == AccessoryPairingType.AddIP)
+        {
+            WindowMode = AddWiFiAccessoryWindowMode.AddIP;
+        }
+        else if (_session == null || device == null)
         {
             Close();
         }

@@ -192,6 +192,8 @@ namespace ControlCenter.Helper.Pairing.WiFi
             if (device is not WiFiPairableDevice wifiDevice)
                 return PairingResult.Failed(PairingFailureReason.DeviceNotFound);
 
+            // A connection still held is given up first, so each one is left exactly once.
+            await ReturnToHomeNetworkAsync();
             State = PairingState.Connecting;
             OnProgressChanged(PairingMessageKey.ProgressConnecting);
             _pairingInterface = _wlanClient.Interfaces.FirstOrDefault(i => i.InterfaceGuid == wifiDevice.WiFiInterfaceGuid) ?? _wlanClient.Interfaces.FirstOrDefault();
