@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using ControlCenter.ViewModels;
-using ControlCenterSettings.Resources;
 
 namespace ControlCenter.Models
 {

@@ -143,7 +143,7 @@ namespace ControlCenter.Models
             }
 
             bool hasChanged = false;
-            using (await _setterMutex.LockAsync())
+            using (await LockGuard.LockAsync(_setterMutex))
             {
                 LightStripSceneModel oldScene = ActiveScene;
 
@@ -215,7 +215,7 @@ namespace ControlCenter.Models
             }
 
             var hasChanged = false;
-            using (await _setterMutex.LockAsync())
+            using (await LockGuard.LockAsync(_setterMutex))
             {
                 IsCurrentlyChanging = true;
                 EnsureParameter(ref options, SceneOptions.ForColor);
@@ -270,7 +270,7 @@ namespace ControlCenter.Models
             {
                 // Update active scene with a new brightness value
                 RaiseChanging(options);
-                using (await _setterMutex.LockAsync())
+                using (await LockGuard.LockAsync(_setterMutex))
                 {
                     await SetSceneOnDeviceAsync(ActiveScene);
                 }
@@ -303,7 +303,7 @@ namespace ControlCenter.Models
                 EnsureParameter(ref options, SceneOptions.ForIsOn);
 
                 RaiseChanging(options);
-                using (await _setterMutex.LockAsync())
+                using (await LockGuard.LockAsync(_setterMutex))
                 {
                     await SetSceneOnDeviceAsync(ActiveScene);
                 }

@@ -1,4 +1,3 @@
-using ControlCenter.Views.ControlViews;
 using System;
 using System.Windows;
 
