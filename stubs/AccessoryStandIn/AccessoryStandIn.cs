@@ -2,7 +2,7 @@
 // read a "light" without the device: an HTTP server on 127.0.0.1 that answers every endpoint of
 // ControlCenter's Endpoints (accessory info, identify, lights, lights settings, battery, the
 // Bluetooth remote's pairing, firmware prepare/data/execute) from state kept in memory, and prints
-// each request it serves.
+// each request it serves. A light strip keeps the scenes it is sent and answers them.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -29,6 +29,12 @@ namespace AccessoryStandIn
                 ["EveLightStrip"] = ("Eve Light Strip", 54, new[] { "lights" }, 30),
             };
 
+        /// <summary>
+        /// The types that play scenes: their lights keep the scene values that they are sent.
+        /// </summary>
+        public static readonly HashSet<string> TypesWithScenes = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "LightStrip" };
+
+        private readonly bool _hasScenes;
         private readonly HttpListener _listener = new HttpListener();
         private readonly object _lock = new object();
         private readonly Action<string> _print;
@@ -78,6 +84,7 @@ namespace AccessoryStandIn
             }
 
             Port = port;
+            _hasScenes = TypesWithScenes.Contains(type);
             _print = print ?? (_ => { });
             AccessoryInfo = new JObject
             {
@@ -213,14 +220,50 @@ namespace AccessoryStandIn
         }
 
         /// <summary>
-        /// Takes the fields of the first light that are given.
+        /// Takes the fields of the first light that are given. A type with scenes keeps a scene
+        /// (lights with "scene" elements: one light for a colour scene, one for each LED for a pro
+        /// scene) as it is sent, on top of the strip's on/brightness; a colour ends the scene, and
+        /// on/brightness alone reach every light of it.
         /// </summary>
         private void PutLights(byte[] body)
         {
             var put = JObject.Parse(Encoding.UTF8.GetString(body));
-            if (put["lights"] is JArray lights && lights.Count > 0 && lights[0] is JObject light)
+            if (!(put["lights"] is JArray lights && lights.Count > 0 && lights[0] is JObject light))
             {
-                ((JObject)Lights["lights"][0]).Merge(light);
+                return;
+            }
+
+            var current = (JObject)Lights["lights"][0];
+            if (!_hasScenes)
+            {
+                current.Merge(light);
+                return;
+            }
+
+            if (lights.OfType<JObject>().Any(l => l["scene"] != null))
+            {
+                Lights["numberOfLights"] = put["numberOfLights"] ?? lights.Count;
+                Lights["lights"] = new JArray(lights.OfType<JObject>().Select(l =>
+                {
+                    var sceneLight = new JObject { ["on"] = current["on"], ["brightness"] = current["brightness"] };
+                    sceneLight.Merge(l);
+                    return sceneLight;
+                }));
+                return;
+            }
+
+            if (light["hue"] != null || light["saturation"] != null || light["temperature"] != null)
+            {
+                foreach (var name in new[] { "id", "name", "numberOfSceneElements", "scene" })
+                {
+                    current.Remove(name);
+                }
+                Lights["numberOfLights"] = 1;
+                Lights["lights"] = new JArray(current);
+            }
+            foreach (var stored in Lights["lights"].OfType<JObject>())
+            {
+                stored.Merge(light);
             }
         }
 

@@ -85,7 +85,7 @@ namespace ControlCenter.Models
             var hue = from.Hue + hueDistance * fraction;
             return new FavoriteColor
             {
-                Hue = (int)Math.Round((hue + 360) % 360),
+                Hue = (int)Math.Round(hue + 360) % 360,
                 Saturation = (int)Math.Round(from.Saturation + (to.Saturation - from.Saturation) * fraction),
                 Brightness = (int)Math.Round(from.Brightness + (to.Brightness - from.Brightness) * fraction),
             };

@@ -62,6 +62,30 @@ namespace ControlCenter.Models
         public bool HasNonProScenes => Parent.IsSupported<HasNonProScenesAttribute>();
         public bool HasScenes => HasProScenes || HasNonProScenes;
 
+        private readonly object sceneManagerLock = new object();
+        private SceneManager sceneManager;
+
+        /// <summary>
+        /// The scenes and favourite colours of an accessory with scenes or colours (null for
+        /// others): made and read from the settings and scene files on first use.
+        /// </summary>
+        public SceneManager SceneManager
+        {
+            get
+            {
+                lock (sceneManagerLock)
+                {
+                    if (sceneManager == null && (HasScenes || HasColors))
+                    {
+                        var manager = new SceneManager(this);
+                        manager.Initialize();
+                        sceneManager = manager;
+                    }
+                    return sceneManager;
+                }
+            }
+        }
+
         #endregion
 
         #region events
