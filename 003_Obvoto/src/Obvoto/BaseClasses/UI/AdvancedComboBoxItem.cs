@@ -1,5 +1,3 @@
-using iTunes = iTunesLib;
-
 namespace Obvoto.BaseClasses.UI {
     /// <summary>
     /// List entry for AdvancedComboBox. Text, data and icon are fixed at construction, and only

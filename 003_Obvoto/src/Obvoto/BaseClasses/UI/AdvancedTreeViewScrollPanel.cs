@@ -8,7 +8,7 @@ namespace Obvoto.BaseClasses.UI
 	/// Panel that exposes itself to the scroll bar through IScrollPanel; the bar scrolls by moving
 	/// it through Location and reads its Size.
 	/// </summary>
-	public class AdvancedTreeViewScrollPanel : AdvancedPanel, IScrollPanel
+	public class AdvancedTreeViewScrollPanel : AdvancedFlowLayoutPanel, IScrollPanel
 	{
         /// <summary>
         /// Fixed to false and the setter ignores input, so contents are never wrapped.

@@ -795,8 +795,10 @@ namespace Obvoto.BaseClasses.UI {
             SetStyle(ControlStyles.AllPaintingInWmPaint, true);
             SetStyle(ControlStyles.UserPaint, true);
 
-            BackColor = Color.Transparent;
+            // The list style comes first: a combo box with an edit field (Mono's default style)
+            // refuses a transparent back colour.
             base.DropDownStyle = ComboBoxStyle.DropDownList;
+            BackColor = Color.Transparent;
             Margin = new Padding(0);
 
             ManualTextRendering = true;

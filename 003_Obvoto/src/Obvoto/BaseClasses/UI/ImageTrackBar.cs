@@ -325,7 +325,7 @@ namespace Obvoto.BaseClasses.UI
       {
         if (value == minimum) return; // nothing to do
 
-        if (minimum > maximum) return;
+        if (value > maximum) return;
 
         minimum = value;
         // The value is reassigned through the property so that it is clamped and ValueChanged
@@ -349,7 +349,7 @@ namespace Obvoto.BaseClasses.UI
       {
         if (value == maximum) return; // nothing to do
 
-        if (maximum < minimum) return;
+        if (value < minimum) return;
 
         maximum = value;
         // The value is reassigned through the property so that it is clamped and ValueChanged

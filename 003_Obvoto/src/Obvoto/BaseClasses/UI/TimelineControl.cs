@@ -700,6 +700,19 @@ namespace Obvoto.BaseClasses.UI
       this.SeekingEnd(this, new EventArgs());
     }
 
+    // The bar covers the middle of the control, so its mouse events are handled as this
+    // control's, at the same point in this control's coordinates.
+    private void TimelineBar_MouseDown(object sender, MouseEventArgs e) => this.TimelineControl_MouseDown(this, this.BarToControl(e));
+
+    private void TimelineBar_MouseMove(object sender, MouseEventArgs e) => this.TimelineControl_MouseMove(this, this.BarToControl(e));
+
+    private void TimelineBar_MouseUp(object sender, MouseEventArgs e) => this.TimelineControl_MouseUp(this, this.BarToControl(e));
+
+    private MouseEventArgs BarToControl(MouseEventArgs e)
+    {
+      return new MouseEventArgs(e.Button, e.Clicks, e.X + this.trackBarVolume.Left, e.Y + this.trackBarVolume.Top, e.Delta);
+    }
+
     /// <summary>
     /// Lays out vertically from top to bottom: playhead image, bar, then trim images, with the
     /// whole stack centred in the control's height. Only one trim image height is counted, because
