@@ -56,6 +56,7 @@ namespace ControlsExample
 			CircularImageTrackBar knob = new CircularImageTrackBar
 			{
 				ImageBackgroundActive = Knob(80, Grey), ImageKnobActive = Dial(80), Minimum = 0, Maximum = 100, Value = 70,
+				StartDegrees = 225, EndDegrees = 315, KnobOffset = 135,
 				ShowCenterDisplay = true, Size = new Size(80, 80)
 			};
 			knob.ValueChanged += (s, e) => Show("CircularImageTrackBar value " + knob.Value);
@@ -65,9 +66,11 @@ namespace ControlsExample
 			{
 				ImageTrackLow = Piece(6, 14, Grey, true), ImageTrackMiddle = Piece(6, 14, Grey), ImageTrackHigh = Piece(6, 14, Grey, true),
 				ImageIndicatorLow = Piece(6, 14, Color.SeaGreen, true), ImageIndicatorMiddle = Piece(6, 14, Color.SeaGreen), ImageIndicatorHigh = Piece(6, 14, Color.SeaGreen, true),
-				ImagePeak = Piece(200, 14, Color.OrangeRed), Maximum = 100, Value = 80, Size = new Size(200, 14)
+				ImagePeak = Piece(200, 14, Color.OrangeRed), PeakSize = 3, Maximum = 100, Size = new Size(200, 14)
 			};
-			progressBar.Value = 65;
+			// A level that swings like a sound meter, so that the peak mark holds and fades.
+			Timer level = new Timer { Interval = 100, Enabled = true };
+			level.Tick += (s, e) => progressBar.Value = (int)(50 + 45 * Math.Sin(Environment.TickCount / 700.0) * Math.Abs(Math.Sin(Environment.TickCount / 260.0)));
 			Place("ImageProgressBar", progressBar, 0);
 
 			ImageComboBox imageCombo = new ImageComboBox

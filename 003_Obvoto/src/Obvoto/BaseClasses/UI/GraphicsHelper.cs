@@ -106,11 +106,10 @@ namespace Obvoto.BaseClasses.UI
 			}
 			Bitmap bitmap = new Bitmap(Math.Max(1, width), Math.Max(1, height), PixelFormat.Format32bppArgb);
 			using (Graphics g = Graphics.FromImage(bitmap))
-			using (ImageAttributes attributes = CreateAttributes(1f))
 			{
 				g.InterpolationMode = InterpolationMode.HighQualityBicubic;
 				g.PixelOffsetMode = PixelOffsetMode.HighQuality;
-				g.DrawImage(image, new Rectangle(0, 0, bitmap.Width, bitmap.Height), 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, attributes);
+				g.DrawImage(image, new Rectangle(0, 0, bitmap.Width, bitmap.Height));
 			}
 			return bitmap;
 		}
@@ -166,26 +165,26 @@ namespace Obvoto.BaseClasses.UI
 				: new Rectangle(0, sourceStart, across, sourceLength);
 			int width = horizontal ? destinationLength : across;
 			int height = horizontal ? across : destinationLength;
-			Point[] corners;
 			if (!flipped)
-				corners = new[] { new Point(x, y), new Point(x + width, y), new Point(x, y + height) };
-			else if (horizontal)
+			{
+				g.DrawImage(image, new Rectangle(x, y, width, height), source.X, source.Y, source.Width, source.Height, GraphicsUnit.Pixel, attributes);
+				return;
+			}
+			Point[] corners;
+			if (horizontal)
 				corners = new[] { new Point(x + width, y), new Point(x, y), new Point(x + width, y + height) };
 			else
 				corners = new[] { new Point(x, y + height), new Point(x + width, y + height), new Point(x, y) };
 			g.DrawImage(image, corners, source, GraphicsUnit.Pixel, attributes);
 		}
 
+		/// <summary>The attributes that draw with the opacity, or null for an opaque drawing.</summary>
 		private static ImageAttributes CreateAttributes(float alpha)
 		{
+			if (alpha >= 1f)
+				return null;
 			ImageAttributes attributes = new ImageAttributes();
-			// Without this a stretched strip blends its edge pixels with transparent black.
-			attributes.SetWrapMode(WrapMode.TileFlipXY);
-			if (alpha < 1f)
-			{
-				ColorMatrix matrix = new ColorMatrix { Matrix33 = alpha };
-				attributes.SetColorMatrix(matrix);
-			}
+			attributes.SetColorMatrix(new ColorMatrix { Matrix33 = alpha });
 			return attributes;
 		}
 	}
