@@ -8,6 +8,8 @@ using System.Threading.Tasks;
 using AccessoryStandIn;
 using ControlCenter.Configuration;
 using ControlCenter.Helper;
+using ControlCenter.Helper.Communication;
+using ControlCenter.Helper.Discovery;
 using ControlCenter.Models;
 using Xunit;
 
@@ -149,6 +151,28 @@ namespace ControlCenter.Tests
 
             model.IsHidden = false;
             await WaitForAsync(() => _standIn.Requests.Count > served);
+        }
+
+        [Fact]
+        public async Task Polling_FollowsTheFrequencyAtOnce()
+        {
+            var config = new CommunicationConfig();
+            using (var polling = new PollingNotificationManager(config, "test"))
+            {
+                int polls = 0;
+                polling.Register(() => { polls++; return Task.CompletedTask; });
+                await WaitForAsync(() => polls >= 2);
+
+                // In the background the interval is fifteen times the full one (100 ms here).
+                config.Frequency = Frequency.Background;
+                await Task.Delay(200);
+                int backgroundPolls = polls;
+                await Task.Delay(600);
+                Assert.Equal(backgroundPolls, polls);
+
+                config.Frequency = Frequency.Full;
+                await WaitForAsync(() => polls > backgroundPolls);
+            }
         }
 
         [Fact]

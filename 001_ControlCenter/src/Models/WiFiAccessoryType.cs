@@ -55,6 +55,14 @@ namespace ControlCenter.Models
         [HasBrightness, HasTemperature, Has5GHzWiFi]
         [BleProductId(200)]
         [HasDisplayNameSaveSupport]
-        KeyLightAir = 200
+        KeyLightAir = 200,
+        /// <summary>
+        /// Obvoto Key Light Neo, connected over USB; its code is its USB product id.
+        /// </summary>
+        [ModelName("Obvoto Key Light Neo", 1)]
+        [Analytics("KLN", "Key Light Neo")]
+        [HasBrightness, HasTemperature]
+        [UsbProductId((ushort)UsbAccessoryType.KeyLightNeo)]
+        KeyLightNeo = (int)UsbAccessoryType.KeyLightNeo
     }
 }
