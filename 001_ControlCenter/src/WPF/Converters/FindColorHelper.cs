@@ -69,7 +69,7 @@ namespace ControlCenter.WPF.Converters
                             var color = sourceColor.Colors.FirstOrDefault();
                             if (color is { })
                             {
-				                ResultColor = new SolidColorBrush(ControlCenterExtensions.ColorFromHSV(color.Hue, color.Saturation));
+				                ResultColor = new SolidColorBrush(ControlCenterExtensions.ColorFromHSV(color.Hue, color.Saturation, 1));
 				            }
                         }
                     }
@@ -83,7 +83,7 @@ namespace ControlCenter.WPF.Converters
                         {
 			                // A favourite colour in values[4] takes precedence over the brush in
 			                // values[3].
-			                ResultColor = new SolidColorBrush(ControlCenterExtensions.ColorFromHSV(favoriteColor.Hue, favoriteColor.Saturation));
+			                ResultColor = new SolidColorBrush(ControlCenterExtensions.ColorFromHSV(favoriteColor.Hue, favoriteColor.Saturation, 1));
                             break;
                         }
                     }
