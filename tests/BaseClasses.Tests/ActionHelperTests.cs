@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+using Xunit;
+using ActionHelper = global::BaseClasses.ActionHelper;
+
+namespace BaseClasses.Tests
+{
+	public class ActionHelperTests
+	{
+		/// <summary>Calls ExecuteAsync every 50 ms for 900 ms with a 250 ms delay; counts runs during and after.</summary>
+		private static (int during, int after) CallRepeatedly(bool enableIntermediateSteps)
+		{
+			int runs = 0;
+			Action action = () => Interlocked.Increment(ref runs);
+			var watch = Stopwatch.StartNew();
+			while (watch.ElapsedMilliseconds < 900)
+			{
+				ActionHelper.ExecuteAsync(action, TimeSpan.FromMilliseconds(250), enableIntermediateSteps);
+				Thread.Sleep(50);
+			}
+			int during = Volatile.Read(ref runs);
+			Thread.Sleep(1000);
+			return (during, Volatile.Read(ref runs) - during);
+		}
+
+		[Fact]
+		public void ExecuteAsync_DebounceRunsOnceAfterTheLastCall_ThrottleRunsWhileCalled()
+		{
+			var debounce = CallRepeatedly(false);
+			Assert.Equal(0, debounce.during);
+			Assert.Equal(1, debounce.after);
+
+			var throttle = CallRepeatedly(true);
+			Assert.True(throttle.during >= 2, "throttled runs while called: " + throttle.during);
+			Assert.True(throttle.after <= 1);
+		}
+
+		[Fact]
+		public void ExecuteAsync_RunsAfterTheDelay()
+		{
+			var done = new ManualResetEventSlim();
+			var watch = Stopwatch.StartNew();
+			long ranAt = 0;
+			ActionHelper.ExecuteAsync(() => { ranAt = watch.ElapsedMilliseconds; done.Set(); }, TimeSpan.FromMilliseconds(300));
+			Assert.True(done.Wait(5000));
+			Assert.True(ranAt >= 280, "ran after " + ranAt + " ms");
+		}
+
+		[Fact]
+		public void ExecuteAsyncWithParameter_KeepsTheLastOrEachDistinctParameter()
+		{
+			var latest = new List<int>();
+			var latestDone = new ManualResetEventSlim();
+			Action<int> keepLatest = value => { lock (latest) latest.Add(value); latestDone.Set(); };
+			foreach (int value in new[] { 1, 2, 3 })
+				ActionHelper.ExecuteAsync(keepLatest, value, TimeSpan.FromMilliseconds(200));
+			Assert.True(latestDone.Wait(5000));
+			Thread.Sleep(300);
+			Assert.Equal(new[] { 3 }, latest.ToArray());
+
+			var each = new List<string>();
+			var eachDone = new CountdownEvent(2);
+			Action<string> keepEach = value => { lock (each) each.Add(value); eachDone.Signal(); };
+			foreach (string value in new[] { "a1", "b1", "a2" })
+				ActionHelper.ExecuteAsync(keepEach, value, TimeSpan.FromMilliseconds(200), comparer: new FirstLetterComparer());
+			Assert.True(eachDone.Wait(5000));
+			// "a2" replaces "a1" in its place
+			Assert.Equal(new[] { "a2", "b1" }, each.ToArray());
+		}
+
+		private class FirstLetterComparer : IEqualityComparer<string>
+		{
+			public bool Equals(string x, string y) => x[0] == y[0];
+
+			public int GetHashCode(string value) => value[0];
+		}
+	}
+}
