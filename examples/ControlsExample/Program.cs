@@ -99,7 +99,8 @@ namespace ControlsExample
 			TimelineControl timeline = new TimelineControl
 			{
 				ImageSliderLeft = Piece(4, 17, Grey, true), ImageSliderMiddle = Piece(4, 17, Grey), ImageSliderRight = Piece(4, 17, Grey, true),
-				ImageSliderTrim = Piece(4, 17, Color.Silver), ImageMarkerCurrentPosition = Triangle(12, Blue, true),
+				ImageSliderTrim = Piece(4, 17, Color.Silver), ImageSliderTrimSelected = Piece(4, 17, Color.LightSteelBlue),
+				ImageMarkerCurrentPosition = Triangle(12, Blue, true), ImageMarkerTrimBeforeSelected = Triangle(10, Blue, false), ImageMarkerTrimAfterSelected = Triangle(10, Blue, false),
 				ImageMarkerTrimBefore = Triangle(10, Color.DimGray, false), ImageMarkerTrimAfter = Triangle(10, Color.DimGray, false),
 				Size = new Size(260, 60), MaxPosition = 100
 			};
@@ -165,24 +166,28 @@ namespace ControlsExample
 			Controls.Add(status);
 		}
 
-		/// <summary>A window on a larger panel, moved by one horizontal and one vertical scroll bar.</summary>
+		/// <summary>Two windows on larger panels: one moved by a vertical, one by a horizontal scroll bar.</summary>
 		private Control ScrolledArea()
 		{
-			Panel window = new Panel { Size = new Size(300, 90), BorderStyle = BorderStyle.FixedSingle };
-			AdvancedTreeViewScrollPanel content = new AdvancedTreeViewScrollPanel { Location = Point.Empty, Size = new Size(600, 240), BackColor = Color.White };
-			for (int row = 0; row < 8; row++)
-				content.Controls.Add(new Label { Text = "Scrolled content row " + (row + 1) + new string(' ', 20) + "(wide)", AutoSize = true, Margin = new Padding(4, 6, 4, 6) });
-			window.Controls.Add(content);
+			Panel area = new Panel { Size = new Size(300, 90) };
 			AdvancedVScrollBar vertical = new AdvancedVScrollBar { ScrollSize = 10, AutoHide = false };
+			area.Controls.Add(ScrollWindow(vertical, new Point(0, 0), new Size(140, 240), FlowDirection.TopDown));
 			AdvancedHScrollBar horizontal = new AdvancedHScrollBar { ScrollSize = 10, AutoHide = false };
-			Skin(vertical, 12, 12);
-			Skin(horizontal, 12, 12);
-			vertical.ScrollPanel = content;
-			horizontal.ScrollPanel = content;
-			window.Controls.Add(vertical);
-			window.Controls.Add(horizontal);
-			vertical.BringToFront();
-			horizontal.BringToFront();
+			area.Controls.Add(ScrollWindow(horizontal, new Point(150, 0), new Size(420, 80), FlowDirection.LeftToRight));
+			return area;
+		}
+
+		private static Panel ScrollWindow(AdvancedScrollBar bar, Point location, Size contentSize, FlowDirection direction)
+		{
+			Panel window = new Panel { Location = location, Size = new Size(150, 90), BorderStyle = BorderStyle.FixedSingle };
+			AdvancedTreeViewScrollPanel content = new AdvancedTreeViewScrollPanel { Size = contentSize, BackColor = Color.White, FlowDirection = direction };
+			for (int item = 1; item <= 8; item++)
+				content.Controls.Add(new Label { Text = "Item " + item, AutoSize = true, Margin = new Padding(6) });
+			window.Controls.Add(content);
+			Skin(bar, 12, 12);
+			bar.ScrollPanel = content;
+			window.Controls.Add(bar);
+			bar.BringToFront();
 			return window;
 		}
 

@@ -41,6 +41,26 @@ namespace BaseClasses.Tests
 		}
 
 		[Fact]
+		public void ImageTrackBar_Vertical_FillsDownToTheKnob_AndDrawsTheChannelBelowIt()
+		{
+			ControlsUi.Run(() =>
+			{
+				ImageTrackBar bar = new ImageTrackBar
+				{
+					Orientation = Orientation.Vertical, Size = new Size(20, 120),
+					ImageActiveLeftOrTop = ControlsUi.Solid(6, 4, Color.Gray), ImageActiveMiddle = ControlsUi.Solid(6, 4, Color.Gray), ImageActiveRightOrBottom = ControlsUi.Solid(6, 4, Color.Gray),
+					ImageFilledLeftOrTop = ControlsUi.Solid(6, 4, Color.Blue), ImageFilledMiddle = ControlsUi.Solid(6, 4, Color.Blue), ImageFilledRightOrBottom = ControlsUi.Solid(6, 4, Color.Blue),
+					ImageKnob = ControlsUi.Solid(16, 16, Color.Red), Value = 50, ProgressMaximum = 100, ProgressValue = 50
+				};
+				Bitmap shown = ControlsUi.Render(bar);
+				// The knob (16 high) travels from 8 to 112; at 50 it is centred at 60.
+				Assert.Equal(Color.Blue.ToArgb(), shown.GetPixel(10, 30).ToArgb());
+				Assert.Equal(Color.Red.ToArgb(), shown.GetPixel(10, 60).ToArgb());
+				Assert.Equal(Color.Gray.ToArgb(), shown.GetPixel(10, 90).ToArgb());
+			});
+		}
+
+		[Fact]
 		public void ImageProgressBar_PeakMarksTheHighestValue_UntilItFadesOut()
 		{
 			ControlsUi.Run(() =>

@@ -992,13 +992,13 @@ namespace Obvoto.BaseClasses.UI
               // left picture
               if (imageActiveLeftOrTop != null)
               {
-                int diff = (imageActiveLeftOrTop.Height - (y - imageKnob.Height / 2));
+                int diff = (imageActiveLeftOrTop.Height - (x - imageKnob.Height / 2));
 
                 if (diff > 0)
                 {
                   diff = Math.Min(diff, imageActiveLeftOrTop.Height);
 
-                  y = GraphicsHelper.DrawImageVertical(e.Graphics, imageActiveLeftOrTop, y, x, diff, imageActiveLeftOrTop.Height - diff);
+                  x = GraphicsHelper.DrawImageVertical(e.Graphics, imageActiveLeftOrTop, y, x, diff, imageActiveLeftOrTop.Height - diff);
 
                   left1 -= diff;
                 }
@@ -1007,13 +1007,13 @@ namespace Obvoto.BaseClasses.UI
               // middle picture
               if (imageActiveMiddle != null)
               {
-                int diff = ((activeWidth - (y - imageKnob.Height / 2)) + ((imageActiveLeftOrTop != null) ? imageActiveLeftOrTop.Height : 0));
+                int diff = ((activeWidth - (x - imageKnob.Height / 2)) + ((imageActiveLeftOrTop != null) ? imageActiveLeftOrTop.Height : 0));
 
                 if (diff > 0)
                 {
                   diff = Math.Min(diff, activeWidth);
 
-                  y = GraphicsHelper.DrawImageVertical(e.Graphics, imageActiveMiddle, y, x, diff, 0, true);
+                  x = GraphicsHelper.DrawImageVertical(e.Graphics, imageActiveMiddle, y, x, diff, 0, true);
 
                   left1 -= diff;
                 }
@@ -1022,14 +1022,14 @@ namespace Obvoto.BaseClasses.UI
               // right picture
               if (imageActiveRightOrBottom != null)
               {
-                int diff = (imageActiveRightOrBottom.Height + (activeWidth - (y - imageKnob.Height / 2))
+                int diff = (imageActiveRightOrBottom.Height + (activeWidth - (x - imageKnob.Height / 2))
                             + ((imageActiveLeftOrTop != null) ? imageActiveLeftOrTop.Height : 0));
 
                 if (diff > 0)
                 {
                   diff = Math.Min(diff, imageActiveRightOrBottom.Height);
 
-                  y = GraphicsHelper.DrawImageVertical(e.Graphics, imageActiveRightOrBottom, y, x, diff, imageActiveRightOrBottom.Height - diff);
+                  x = GraphicsHelper.DrawImageVertical(e.Graphics, imageActiveRightOrBottom, y, x, diff, imageActiveRightOrBottom.Height - diff);
 
                   left1 -= diff;
                 }
@@ -1054,7 +1054,7 @@ namespace Obvoto.BaseClasses.UI
 
                 int diffLocal = Math.Min(left1, left.Height);
 
-                y = GraphicsHelper.DrawImageVertical(e.Graphics, left, y, x, diffLocal, 0);
+                x = GraphicsHelper.DrawImageVertical(e.Graphics, left, y, x, diffLocal, 0);
 
                 left1 -= diffLocal;
               }
@@ -1064,7 +1064,7 @@ namespace Obvoto.BaseClasses.UI
               {
                 int diffLocal = Math.Min(left1, activeWidth);
 
-                y = GraphicsHelper.DrawImageVertical(e.Graphics, imageFilledMiddle, y, x, diffLocal, 0, true);
+                x = GraphicsHelper.DrawImageVertical(e.Graphics, imageFilledMiddle, y, x, diffLocal, 0, true);
 
                 left1 -= diffLocal;
               }
@@ -1074,7 +1074,7 @@ namespace Obvoto.BaseClasses.UI
               {
                 int diffLocal = Math.Min(left1, imageFilledRightOrBottom.Height);
 
-                y = GraphicsHelper.DrawImageVertical(e.Graphics, imageFilledRightOrBottom, y, x, diffLocal, 0);
+                x = GraphicsHelper.DrawImageVertical(e.Graphics, imageFilledRightOrBottom, y, x, diffLocal, 0);
 
                 left1 -= diffLocal;
               }
