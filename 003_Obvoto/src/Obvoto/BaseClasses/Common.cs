@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 
@@ -29,6 +30,20 @@ namespace Obvoto.BaseClasses
 			{
 				ExceptionHandler.Instance.HandleWarning(ex, "Could not delete " + filePath);
 				return false;
+			}
+		}
+
+		/// <summary>Writes the exception to the Windows Application event log and to the log file.</summary>
+		public static void WriteExceptionToEventLog(Exception exception)
+		{
+			Log.Instance.TraceLine(TraceLevel.Error, exception.ToString());
+			try
+			{
+				EventLog.WriteEntry("Application", exception.ToString(), EventLogEntryType.Error);
+			}
+			catch (Exception ex)
+			{
+				Log.Instance.TraceLine(TraceLevel.Warning, "Could not write to the event log: " + ex.Message);
 			}
 		}
 

@@ -1,4 +1,3 @@
-using HockeyApp;
 using Microsoft.Win32;
 using System;
 

@@ -3,7 +3,6 @@ using Obvoto.BaseClasses.Upload;
 using System.IO;
 using System.Diagnostics;
 
-using HockeyApp;
 
 namespace Obvoto.BaseClasses.Shell {
 	public class ShellManager : UploadManager {

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Obvoto.BaseClasses.Signature;
-using Obvoto.BaseClasses.Logging;
-using Obvoto.BaseClasses.Settings;
 using Obvoto.BaseClasses.Localization;
-using Obvoto.BaseClasses.ObvotoProtocol;
 using System.Threading;
 
 namespace Obvoto.BaseClasses.Upload

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Obvoto.BaseClasses.Signature;
-using Obvoto.BaseClasses.Logging;
 
 
 namespace Obvoto.BaseClasses.Upload
