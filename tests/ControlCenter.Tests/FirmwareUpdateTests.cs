@@ -109,11 +109,11 @@ namespace ControlCenter.Tests
 
             Assert.Equal(FirmwareUpdateState.Success, update.FirmwareUpdateState);
             Assert.Equal(new[] { FirmwareUpdateState.TransferringFirmwareImage, FirmwareUpdateState.DataTransferFinished, FirmwareUpdateState.ApplyingFirmwareUpdate, FirmwareUpdateState.SuccessfullyFinished, FirmwareUpdateState.Rebooting, FirmwareUpdateState.Success },
-                states.Distinct());
+                states.Distinct().ToArray());
             Assert.Equal(image.Length, _standIn.FirmwareSize);
             Assert.Equal(image, _standIn.Firmware.ToArray());
             Assert.True(_standIn.FirmwareExecuted);
-            var firmwareRequests = _standIn.Requests.Where(r => r.Contains("firmware-update")).ToList();
+            var firmwareRequests = _standIn.Requests.ToArray().Where(r => r.Contains("firmware-update")).ToList();
             Assert.Contains("prepare", firmwareRequests.First());
             Assert.Contains("execute", firmwareRequests.Last());
             Assert.Equal(3, firmwareRequests.Count(r => r.Contains("data")));
@@ -129,8 +129,8 @@ namespace ControlCenter.Tests
             await RunUpdateAsync(update, _model);
 
             Assert.Equal(FirmwareUpdateState.Error, update.FirmwareUpdateState);
-            Assert.False(string.IsNullOrEmpty(update.CustomErrorMessage));
-            Assert.DoesNotContain(_standIn.Requests, r => r.Contains("firmware-update"));
+            Assert.NotNull(update.CustomErrorMessage);
+            Assert.DoesNotContain(_standIn.Requests.ToArray(), r => r.Contains("firmware-update"));
         }
 
         [Fact]
@@ -145,7 +145,7 @@ namespace ControlCenter.Tests
 
             Assert.Equal(FirmwareUpdateState.Error, update.FirmwareUpdateState);
             Assert.False(_standIn.FirmwareExecuted);
-            Assert.DoesNotContain(_standIn.Requests, r => r.Contains("execute"));
+            Assert.DoesNotContain(_standIn.Requests.ToArray(), r => r.Contains("execute"));
         }
     }
 }

@@ -1087,9 +1087,11 @@ namespace Obvoto.BaseClasses.FirmwareUpdate.ViewModels {
             Task.Run(() => ExecuteFirmwareUpdate());
 
             // Also stops waiting when the derived code reports PreparingDoneWithError or
-            // UpdatingDoneWithError before it ever enters Updating. Otherwise the loop would spin
+            // UpdatingDoneWithError before it ever enters Updating, or ends the update before
+            // Updating is seen. Otherwise the loop would spin
             // forever, since only cancellation could end it.
             while (FirmwareUpdateState.Updating != FirmwareUpdateState
+                && FirmwareUpdateState.UpdatingDoneWithSuccess != FirmwareUpdateState
                 && FirmwareUpdateState.PreparingDoneWithError != FirmwareUpdateState
                 && FirmwareUpdateState.UpdatingDoneWithError != FirmwareUpdateState
                 && !ct.IsCancellationRequested) {
