@@ -7,21 +7,31 @@ using ActionHelper = global::BaseClasses.ActionHelper;
 
 namespace BaseClasses.Tests
 {
+	/// <summary>Timer tests run alone, so that busy pool threads of other tests do not delay the timers.</summary>
+	[CollectionDefinition("Timing", DisableParallelization = true)]
+	public class TimingCollection
+	{
+	}
+
+	[Collection("Timing")]
 	public class ActionHelperTests
 	{
-		/// <summary>Calls ExecuteAsync every 50 ms for 900 ms with a 250 ms delay; counts runs during and after.</summary>
+		/// <summary>Calls ExecuteAsync every 50 ms for 1.2 s with a 300 ms delay; counts runs during and after.</summary>
 		private static (int during, int after) CallRepeatedly(bool enableIntermediateSteps)
 		{
 			int runs = 0;
-			Action action = () => Interlocked.Increment(ref runs);
+			var ran = new SemaphoreSlim(0);
+			Action action = () => { Interlocked.Increment(ref runs); ran.Release(); };
 			var watch = Stopwatch.StartNew();
-			while (watch.ElapsedMilliseconds < 900)
+			while (watch.ElapsedMilliseconds < 1200)
 			{
-				ActionHelper.ExecuteAsync(action, TimeSpan.FromMilliseconds(250), enableIntermediateSteps);
+				ActionHelper.ExecuteAsync(action, TimeSpan.FromMilliseconds(300), enableIntermediateSteps);
 				Thread.Sleep(50);
 			}
 			int during = Volatile.Read(ref runs);
-			Thread.Sleep(1000);
+			while (ran.Wait(1500))
+			{
+			}
 			return (during, Volatile.Read(ref runs) - during);
 		}
 
