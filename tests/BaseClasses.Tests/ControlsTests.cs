@@ -76,20 +76,17 @@ namespace BaseClasses.Tests
 				bar.Value = 30;
 				bar.Value = 120; // out of range: dropped
 				Assert.Equal(30, bar.Value);
-				ControlsUi.Pump(120);
 
+				// The peak shows once the fade timer has run, and goes when it has faded out.
+				Assert.True(ControlsUi.PumpUntil(() => IsPeak(ControlsUi.Render(bar).GetPixel(79, 5))));
 				Bitmap shown = ControlsUi.Render(bar);
 				Assert.Equal(Color.Lime.ToArgb(), shown.GetPixel(15, 5).ToArgb());
 				Assert.Equal(Color.Gray.ToArgb(), shown.GetPixel(50, 5).ToArgb());
-				Assert.True(IsPeak(shown.GetPixel(79, 5)));
-
-				ControlsUi.Pump(700);
-				Assert.Equal(Color.Gray.ToArgb(), ControlsUi.Render(bar).GetPixel(79, 5).ToArgb());
+				Assert.True(ControlsUi.PumpUntil(() => ControlsUi.Render(bar).GetPixel(79, 5).ToArgb() == Color.Gray.ToArgb()));
 
 				// After the fade-out a lower value is a new peak.
 				bar.Value = 40;
-				ControlsUi.Pump(120);
-				Assert.True(IsPeak(ControlsUi.Render(bar).GetPixel(39, 5)));
+				Assert.True(ControlsUi.PumpUntil(() => IsPeak(ControlsUi.Render(bar).GetPixel(39, 5))));
 			});
 		}
 
@@ -319,13 +316,13 @@ namespace BaseClasses.Tests
 				Form form = ControlsUi.Show(window);
 				form.Controls.Add(elsewhere);
 				elsewhere.Focus();
-				ControlsUi.Pump(100);
+				Assert.True(ControlsUi.PumpUntil(() => elsewhere.Focused));
 
 				bar.Send(WM_KEYDOWN, (int)Keys.End);
 				Assert.Equal(0, content.Top); // not focused: the key is not the bar's
 
 				bar.Focus();
-				ControlsUi.Pump(100);
+				Assert.True(ControlsUi.PumpUntil(() => bar.Focused));
 				bar.Send(WM_KEYDOWN, (int)Keys.End);
 				Assert.Equal(-300, content.Top);
 				bar.Send(WM_KEYDOWN, (int)Keys.Down);

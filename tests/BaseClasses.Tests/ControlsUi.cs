@@ -45,6 +45,19 @@ namespace BaseClasses.Tests
 			while (DateTime.Now < end);
 		}
 
+		/// <summary>Handles messages until the condition holds; false when it still fails after the time.</summary>
+		public static bool PumpUntil(Func<bool> condition, int milliseconds = 5000)
+		{
+			DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+			while (!condition())
+			{
+				if (DateTime.Now > end)
+					return false;
+				Pump(20);
+			}
+			return true;
+		}
+
 		/// <summary>A shown form holding the control at (10, 10) of its client area.</summary>
 		public static Form Show(Control control, int width = 420, int height = 240)
 		{
