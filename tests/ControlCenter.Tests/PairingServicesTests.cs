@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using ControlCenter.Helper.Discovery;
 using ControlCenter.Helper.Pairing;
 using ControlCenter.Helper.Pairing.BLE;
 using ControlCenter.Helper.Pairing.WiFi;
@@ -44,6 +45,23 @@ namespace ControlCenter.Tests
             Assert.Equal(0, found);
             Assert.Empty(service.DiscoveredDevices);
             Assert.Equal(PairingState.Idle, service.State);
+            Assert.False(WiFiPairingService.IsWiFiPairingInProgress);
+        }
+
+        [Fact]
+        public async Task WiFiPrepare_AccessPointOutOfRange_FailsAndReturnsHome()
+        {
+            using var service = new WiFiPairingService();
+            var device = new WiFiPairableDevice(new WiFiNetwork { SSID = "Key Light Setup", Name = "Key Light", Rssi = -50 });
+            PairingFailureReason? reported = null;
+            service.ErrorOccurred += (s, e) => reported = e.Reason;
+
+            var result = await service.PrepareForPairingAsync(device);
+
+            Assert.Equal(PairingFailureReason.ConnectionFailed, result.FailureReason);
+            Assert.Equal(PairingFailureReason.ConnectionFailed, reported);
+            Assert.Equal(PairingState.Failed, service.State);
+            Assert.Null(service.ConnectedDevice);
             Assert.False(WiFiPairingService.IsWiFiPairingInProgress);
         }
 
