@@ -8,8 +8,8 @@ namespace ControlCenter.Tests
 {
     /// <summary>
     /// What the start does before the main view model runs, for tests: the settings (in a folder of
-    /// the test run, not the user's) and the string tables. The temporary folder of the run also
-    /// holds the named pipe, so that parallel runs on one machine do not share it.
+    /// the test run, see AccessoryTests) and the string tables. The pipe of the pipe control lives in
+    /// a temporary folder of the run, so that parallel runs on one machine do not share it.
     /// </summary>
     internal static class AppTestSetup
     {
@@ -18,6 +18,7 @@ namespace ControlCenter.Tests
 
         public static void InitializeApp()
         {
+            AccessoryTests.StartProgramSettings();
             lock (InitLock)
             {
                 if (initialized)
@@ -25,17 +26,9 @@ namespace ControlCenter.Tests
                     return;
                 }
 
-                // WPF registers the "pack" scheme of the models' icon URIs when it loads.
-                if (!UriParser.IsKnownScheme("pack"))
-                {
-                    UriParser.Register(new GenericUriParser(GenericUriParserOptions.GenericAuthority), "pack", -1);
-                }
-
                 var folder = Path.Combine(Path.GetTempPath(), "ControlCenter.Tests." + Guid.NewGuid().ToString("N"));
                 Directory.CreateDirectory(folder);
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
                 Environment.SetEnvironmentVariable("TMPDIR", folder);
-                App.AppSettings.Initialize();
                 App.AddStringTables();
                 initialized = true;
             }
