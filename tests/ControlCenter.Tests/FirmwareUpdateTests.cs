@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using AccessoryStandIn;
@@ -26,7 +24,7 @@ namespace ControlCenter.Tests
 
         public FirmwareUpdateTests()
         {
-            AccessoryTests.StartProgramSettings();
+            AppTestSetup.InitializeApp();
         }
 
         public void Dispose()
@@ -37,11 +35,7 @@ namespace ControlCenter.Tests
 
         internal static async Task<(AccessoryStandInServer, WiFiAccessoryModel)> StartAccessoryAsync(string type, Action<AccessoryStandInServer> prepare = null)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
+            int port = AppTestSetup.FreePort();
             var standIn = new AccessoryStandInServer(port, type);
             prepare?.Invoke(standIn);
             standIn.Start();
@@ -73,8 +67,8 @@ namespace ControlCenter.Tests
         }
 
         /// <summary>
-        /// Starts the update as the dialog does (Init) and follows its states to the end. The
-        /// accessory "comes back" when the cycle waits for its reboot.
+        /// Starts the update as the dialog does (Init) and follows its states to the end. When the
+        /// cycle waits for the accessory's reboot, the accessory restarts: it is read anew.
         /// </summary>
         private static async Task<List<FirmwareUpdateState>> RunUpdateAsync(FirmwareUpdateViewModel_CC update, WiFiAccessoryModel model)
         {
@@ -86,7 +80,11 @@ namespace ControlCenter.Tests
                     lock (states) states.Add(update.FirmwareUpdateState);
                     if (update.FirmwareUpdateState == FirmwareUpdateState.Rebooting)
                     {
-                        update.SignalDeviceAdded(model);
+                        Task.Run(async () =>
+                        {
+                            await model.UninitializeAsync();
+                            await model.InitializeAsync();
+                        });
                     }
                 }
             };
@@ -104,7 +102,13 @@ namespace ControlCenter.Tests
             (_standIn, _model) = await StartAccessoryAsync("KeyLight");
             var image = WriteFirmwareImage("KeyLight.bin", 10000);
 
-            var update = new FirmwareUpdateViewModel_CC(_model, FirmwareInstallBehavior.InstallAutomatically);
+            // As the settings window starts it: the command opens the dialog with the update's view model.
+            var settings = new DeviceSettingsViewModel(null, _model, false, DeviceSettingsTab.Info) { IsUIInitialized = true };
+            var opened = false;
+            settings.OpenFirmwareUpdateWindow += () => opened = true;
+            settings.FirmwareUpdateCommand.Execute(FirmwareInstallBehavior.InstallAutomatically);
+            Assert.True(opened);
+            var update = settings.FirmwareUpdateViewModel;
             var states = await RunUpdateAsync(update, _model);
 
             Assert.Equal(FirmwareUpdateState.Success, update.FirmwareUpdateState);
@@ -129,7 +133,7 @@ namespace ControlCenter.Tests
             await RunUpdateAsync(update, _model);
 
             Assert.Equal(FirmwareUpdateState.Error, update.FirmwareUpdateState);
-            Assert.NotNull(update.CustomErrorMessage);
+            Assert.Contains("20%", update.CustomErrorMessage);
             Assert.DoesNotContain(_standIn.Requests.ToArray(), r => r.Contains("firmware-update"));
         }
 

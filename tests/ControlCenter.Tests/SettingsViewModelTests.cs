@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using AccessoryStandIn;
+using ControlCenter.Configuration;
+using ControlCenter.Models;
+using ControlCenter.ViewModels;
+using Xunit;
+
+namespace ControlCenter.Tests
+{
+    /// <summary>
+    /// The settings window's view model on an accessory of the accessory stand-in: what its
+    /// controls show and what a change sends.
+    /// </summary>
+    public class SettingsViewModelTests : IDisposable
+    {
+        private AccessoryStandInServer _standIn;
+        private WiFiAccessoryModel _model;
+
+        public SettingsViewModelTests()
+        {
+            AppTestSetup.InitializeApp();
+        }
+
+        public void Dispose()
+        {
+            _model?.UninitializeAsync().Wait();
+            _standIn?.Dispose();
+        }
+
+        /// <summary>
+        /// The view model as the settings window makes it and shows it.
+        /// </summary>
+        private async Task<DeviceSettingsViewModel> OpenSettingsAsync(string type)
+        {
+            (_standIn, _model) = await FirmwareUpdateTests.StartAccessoryAsync(type);
+            return new DeviceSettingsViewModel(null, _model, false, DeviceSettingsTab.Settings) { IsUIInitialized = true };
+        }
+
+        [Fact]
+        public async Task PowerOnBehaviourAndItsValuesReachTheAccessory()
+        {
+            var viewModel = await OpenSettingsAsync("KeyLight");
+            Assert.Equal(DeviceSettingsPowerOnBehavior.LastSetting, viewModel.SelectedPowerOnBehavior.PowerOnBehavior);
+            Assert.Equal(4000, viewModel.PowerOnTemperature);
+
+            viewModel.SelectedPowerOnBehavior = viewModel.PowerOnBehaviors.Single(p => p.PowerOnBehavior == DeviceSettingsPowerOnBehavior.Defaults);
+            Assert.True(await viewModel.SettingsUpdate);
+            // Beyond the light's range (2900 K to 7000 K) the temperature is sent as its end.
+            viewModel.PowerOnTemperature = 9000;
+            Assert.True(await viewModel.SettingsUpdate);
+            viewModel.PowerOnBrightness = 55.4;
+            Assert.True(await viewModel.SettingsUpdate);
+
+            Assert.Equal(2, (int)_standIn.LightsSettings["powerOnBehavior"]);
+            Assert.Equal(7000, (int)_standIn.LightsSettings["powerOnTemperature"]);
+            Assert.Equal(55.0, (double)_standIn.LightsSettings["powerOnBrightness"]);
+            Assert.Equal(DeviceSettingsPowerOnBehavior.Defaults, viewModel.SelectedPowerOnBehavior.PowerOnBehavior);
+            Assert.Equal(7000, viewModel.PowerOnTemperature);
+        }
+
+        [Fact]
+        public async Task BatterySettingsChangeOnlyTheirOwnPart()
+        {
+            var viewModel = await OpenSettingsAsync("KeyLightMini");
+
+            viewModel.IsEnergySavingEnabled = true;
+            Assert.True(await viewModel.SettingsUpdate);
+            viewModel.EnergySavingBrightness = 30;
+            Assert.True(await viewModel.SettingsUpdate);
+            viewModel.IsStudioModeEnabled = true;
+            Assert.True(await viewModel.SettingsUpdate);
+
+            var battery = _standIn.LightsSettings["battery"];
+            Assert.True((bool)battery["bypass"]);
+            Assert.True((bool)battery["energySaving"]["enable"]);
+            Assert.Equal(15.0, (double)battery["energySaving"]["minimumBatteryLevel"]);
+            Assert.Equal(30.0, (double)battery["energySaving"]["adjustBrightness"]["brightness"]);
+            Assert.True(viewModel.IsEnergySavingEnabled);
+            Assert.True(viewModel.IsStudioModeEnabled);
+        }
+
+        [Fact]
+        public async Task RejectedChangeShowsTheAccessorysValueAgain()
+        {
+            var viewModel = await OpenSettingsAsync("KeyLight");
+            var changed = new List<string>();
+            viewModel.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+            _standIn.FailNext("PUT lights/settings", 500);
+
+            viewModel.PowerOnTemperature = 5000;
+
+            Assert.False(await viewModel.SettingsUpdate);
+            Assert.Equal(4000, viewModel.PowerOnTemperature);
+            Assert.Contains(nameof(viewModel.PowerOnTemperature), changed);
+        }
+    }
+}
