@@ -42,14 +42,25 @@ namespace ControlCenter.Tests
                     return;
                 }
 
-                if (!UriParser.IsKnownScheme("pack"))
-                {
-                    UriParser.Register(new GenericUriParser(GenericUriParserOptions.GenericAuthority), "pack", -1);
-                }
+                RegisterPackScheme();
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "ControlCenter.Tests." + Process.GetCurrentProcess().Id));
                 Assert.True(App.AppSettings.Initialize());
                 App.AppSettings.Application_DevicePollingMs = 100;
                 App.AppSettings.Application_DisableWindowsNotifications = true;
+            }
+        }
+
+        /// <summary>
+        /// The "pack" URI scheme that WPF registers; once for all test classes, which run in parallel.
+        /// </summary>
+        internal static void RegisterPackScheme()
+        {
+            lock (typeof(UriParser))
+            {
+                if (!UriParser.IsKnownScheme("pack"))
+                {
+                    UriParser.Register(new GenericUriParser(GenericUriParserOptions.GenericAuthority), "pack", -1);
+                }
             }
         }
 

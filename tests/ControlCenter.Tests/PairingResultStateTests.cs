@@ -12,8 +12,7 @@ namespace ControlCenter.Tests
         static PairingResultStateTests()
         {
             // WPF registers the pack: scheme of the result icons; Mono has no WPF.
-            if (!System.UriParser.IsKnownScheme("pack"))
-                System.UriParser.Register(new System.GenericUriParser(System.GenericUriParserOptions.GenericAuthority), "pack", -1);
+            AccessoryTests.RegisterPackScheme();
 
             var strings = new LocalizationManager(false);
             strings.AddLanguage("English", ControlCenter.Localization.Strings_English.ResourceManager);
