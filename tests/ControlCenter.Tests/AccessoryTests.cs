@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using AccessoryStandIn;
 using ControlCenter.Configuration;
@@ -66,11 +64,7 @@ namespace ControlCenter.Tests
 
         private async Task<WiFiAccessoryModel> AddAccessoryAsync(string type, string uniqueId = null)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
+            int port = AppTestSetup.FreePort();
             _standIn = new AccessoryStandInServer(port, type);
             _standIn.Start();
             _model = new WiFiAccessoryModel(new DeviceInfo
