@@ -144,11 +144,12 @@ namespace ControlCenter.ViewModels
             int updateTimeoutSecs = 60;
 
             // Starts the upload. The model's flags below are the only feedback this class reads.
-            _model.Common.PutFirmwareUpdate(firmwareUpdateFilePath);
+            var upload = _model.Common.PutFirmwareUpdate(firmwareUpdateFilePath);
 
-            // Waits, with no timeout, until the model marks the update active, so the initializing
-            // check below does not see a stale false.
-            while (!_model.FirmwareUpdateActive)
+            // Waits until the model marks the update active, so the initializing check below does
+            // not see a stale false, or until the upload has already ended (an early failure can
+            // end it before this loop first looks).
+            while (!_model.FirmwareUpdateActive && !upload.IsCompleted)
             {
                 System.Threading.Thread.Sleep(10);
             }
