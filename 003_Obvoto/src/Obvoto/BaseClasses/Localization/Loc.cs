@@ -114,4 +114,11 @@ namespace Obvoto.BaseClasses.Localization
 			}
 		}
 	}
+
+	/// <summary>Formats of localized texts.</summary>
+	public static class LocConstants
+	{
+		/// <summary>Short date and time of the current culture.</summary>
+		public const string FORMAT_DATETIME_SHORT = "g";
+	}
 }

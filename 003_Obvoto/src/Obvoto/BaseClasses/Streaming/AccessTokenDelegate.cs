@@ -1,4 +1,4 @@
-using Common;
+using static Obvoto.BaseClasses.Common;
 
 namespace Obvoto.BaseClasses.Streaming
 {

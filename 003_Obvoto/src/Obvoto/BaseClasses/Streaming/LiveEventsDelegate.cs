@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Common;
+using static Obvoto.BaseClasses.Common;
 
 namespace Obvoto.BaseClasses.Streaming
 {

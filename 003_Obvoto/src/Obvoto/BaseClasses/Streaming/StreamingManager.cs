@@ -1,4 +1,4 @@
-using Obvoto.BaseClasses.Common;
+using static Obvoto.BaseClasses.Common;
 using Obvoto.BaseClasses.Localization;
 using Newtonsoft.Json;
 using System;

@@ -1,4 +1,3 @@
-using Obvoto.BaseClasses.Obs;
 using System;
 
 namespace Obvoto.BaseClasses.Streaming

@@ -1,4 +1,3 @@
-using Obvoto.Data;
 
 namespace Obvoto.BaseClasses.Streaming
 {

@@ -1,4 +1,3 @@
-using Obvoto.Data;
 using System.Xml.Serialization;
 
 namespace Obvoto.BaseClasses.Streaming

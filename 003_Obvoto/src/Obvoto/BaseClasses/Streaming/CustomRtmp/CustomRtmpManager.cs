@@ -1,5 +1,3 @@
-using Obvoto.BaseClasses.Streaming.Twitch;
-using Obvoto.BaseClasses.Streaming.Youtube;
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -7,7 +5,6 @@ using System.Net;
 using System.Windows.Forms;
 using Obvoto.BaseClasses.Streaming.Facebook;
 
-using Common = Obvoto.BaseClasses.Streaming.Youtube.Common;
 
 namespace Obvoto.BaseClasses.Streaming.CustomRtmp
 {
