@@ -46,6 +46,7 @@ namespace ControlCenter
 
             sentry = InitializeSentry();
             TraceLine(TraceLevel.Info, "Start " + Assembly.GetExecutingAssembly().GetName().Version);
+            Analytics.Instance.StartSession();
 
             MainViewModel = new MainViewModel(/* TODO(app): new DeviceDiscoveryService() once it is in the build */);
             MainViewModel.CloseRequested += () => Dispatcher.BeginInvoke(new Action(Shutdown));
@@ -72,6 +73,7 @@ namespace ControlCenter
             {
                 SystemEvents.PowerModeChanged -= OnPowerModeChanged;
                 MainViewModel.StopAsync().Wait(TimeSpan.FromSeconds(5));
+                Analytics.Instance.EndSessionAsync().Wait(TimeSpan.FromSeconds(5));
                 AppSettings.Release();
             }
             sentry?.Dispose();
@@ -83,6 +85,12 @@ namespace ControlCenter
         /// switches to the language of the settings. English is the fallback of every key.
         /// </summary>
         public static void AddStringTables()
+        {
+            Loc.AddLocalizationManager(CreateStringTables());
+            Loc.SetLanguage(AppSettings.Application_Language);
+        }
+
+        public static LocalizationManager CreateStringTables()
         {
             var manager = new LocalizationManager(false);
             manager.AddLanguage("English", Strings_English.ResourceManager);
@@ -100,8 +108,7 @@ namespace ControlCenter
             manager.AddLanguage("Russian", Strings_Russian.ResourceManager);
             manager.AddLanguage("Spanish", Strings_Spanish.ResourceManager);
             manager.SetFallbackLanguage("English");
-            Loc.AddLocalizationManager(manager);
-            Loc.SetLanguage(AppSettings.Application_Language);
+            return manager;
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using Obvoto.BaseClasses.Localization;
 using Xunit;
 
 namespace ControlCenter.Tests
@@ -8,21 +7,14 @@ namespace ControlCenter.Tests
         [Fact]
         public void TablesGiveTheLanguageAndFallBackToEnglish()
         {
-            AppTestSetup.InitializeApp();
-            var language = Loc.GetLanguage();
-            try
-            {
-                Loc.SetLanguage("Portuguese (Brazil)");
-                Assert.Equal("Voltar", Loc.GetString("AddWifiAccessoryWindow_Back"));
+            var tables = App.CreateStringTables();
 
-                // The German table holds no texts yet.
-                Loc.SetLanguage("German");
-                Assert.Equal("Back", Loc.GetString("AddWifiAccessoryWindow_Back"));
-            }
-            finally
-            {
-                Loc.SetLanguage(language);
-            }
+            tables.SetLanguage("Portuguese (Brazil)");
+            Assert.Equal("Voltar", tables.GetString("AddWifiAccessoryWindow_Back"));
+
+            // The German table holds no texts yet.
+            tables.SetLanguage("German");
+            Assert.Equal("Back", tables.GetString("AddWifiAccessoryWindow_Back"));
         }
     }
 }

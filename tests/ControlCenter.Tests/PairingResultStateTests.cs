@@ -11,13 +11,8 @@ namespace ControlCenter.Tests
     {
         static PairingResultStateTests()
         {
-            // WPF registers the pack: scheme of the result icons; Mono has no WPF.
-            if (!System.UriParser.IsKnownScheme("pack"))
-                System.UriParser.Register(new System.GenericUriParser(System.GenericUriParserOptions.GenericAuthority), "pack", -1);
-
-            var strings = new LocalizationManager(false);
-            strings.AddLanguage("English", ControlCenter.Localization.Strings_English.ResourceManager);
-            Loc.AddLocalizationManager(strings);
+            // The pack: scheme of the result icons and the program's string tables, as the start gives them.
+            AppTestSetup.InitializeApp();
         }
 
         private static WiFiPairableDevice AccessPoint(int rssi) =>

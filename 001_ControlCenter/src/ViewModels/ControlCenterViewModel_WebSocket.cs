@@ -217,6 +217,28 @@ namespace ControlCenter.ViewModels
                     result.Lights.Saturation = (int)Math.Round(lights.Saturation);
                 }
 
+                var sceneManager = lights.SceneManager;
+                if (sceneManager != null)
+                {
+                    result.Lights.SceneId = sceneManager.ActiveScene?.Id;
+                    result.FavoriteColors = sceneManager.FavoriteColors.Select(c => new WebSocketResponse_GetDeviceConfiguration._Result._FavoriteColor
+                    {
+                        Hue = c.Hue,
+                        Saturation = c.Saturation,
+                        Brightness = c.Brightness,
+                    }).ToArray();
+                    result.FavoriteScenes = sceneManager.FavoriteScenes?.Cast<LightStripSceneModel>().Select(scene => new WebSocketResponse_GetDeviceConfiguration._Result._FavoriteScene
+                    {
+                        Id = scene.Id,
+                        Name = scene.Name,
+                        SceneElements = scene.Colors.Select(c => new WebSocketResponse_GetDeviceConfiguration._Result._FavoriteScene._SceneElement
+                        {
+                            Hue = c.Hue,
+                            Saturation = c.Saturation,
+                            Brightness = c.Brightness,
+                        }).ToArray(),
+                    }).ToArray();
+                }
             }
             return result;
         }
@@ -244,6 +266,15 @@ namespace ControlCenter.ViewModels
             if (lights.Hue.HasValue || lights.Saturation.HasValue)
                 await SetHueSaturationAsync(device, lights.Hue ?? device.Lights.Hue, lights.Saturation ?? device.Lights.Saturation, linked);
 
+            var sceneManager = device.Lights.SceneManager;
+            if (lights.SceneId != null && sceneManager != null)
+            {
+                var scene = sceneManager.WithCollectionLock(m => m.Scenes.FirstOrDefault(s => s.Id == lights.SceneId));
+                if (scene != null)
+                {
+                    await sceneManager.SetActiveSceneAsync(scene, true, SceneOptions.FromWebSocket | SceneOptions.ForScene | (linked == true ? SceneOptions.IsLinked : linked == false ? SceneOptions.IsNotLinked : SceneOptions.None));
+                }
+            }
         }
 
         private void NotifyDeviceAddedOrRemoved(WiFiAccessoryModel device)

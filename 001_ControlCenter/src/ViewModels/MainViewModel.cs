@@ -243,6 +243,12 @@ namespace ControlCenter.ViewModels
             if (device.HasLights)
             {
                 device.Lights.DevicePropertyChanged += OnDeviceLightsChanged;
+                var sceneManager = device.Lights.SceneManager;
+                if (sceneManager != null)
+                {
+                    sceneManager.Changing += (s, e) => NotifyDeviceConfigurationIsChanging(device, e.NewScene?.Id);
+                    sceneManager.Changed += (s, e) => NotifyDeviceConfigurationChanged(device);
+                }
             }
             OnConnectedDevicesChanged();
             NotifyDeviceAddedOrRemoved(device);
@@ -338,11 +344,13 @@ namespace ControlCenter.ViewModels
 
         public async Task<bool> SetIsOnAsync(WiFiAccessoryModel device, bool isOn, Origin origin, bool? linked = null)
         {
+            Analytics.Instance.SendEvent_IsOnChanged(device, isOn, origin);
             return await ChangeAsync(device, linked, l => true, l => l.SetIsOnAsync(isOn));
         }
 
         public async Task<bool> SetBrightnessAsync(WiFiAccessoryModel device, int brightness, Origin origin, bool? linked = null)
         {
+            Analytics.Instance.SendEvent_BrightnessChanged(device, brightness, origin);
             return await ChangeAsync(device, linked, l => l.HasBrightness, l => l.SetBrightnessAsync(brightness));
         }
 
@@ -351,6 +359,7 @@ namespace ControlCenter.ViewModels
         /// </summary>
         public async Task<bool> SetTemperatureAsync(WiFiAccessoryModel device, int temperature, Origin origin, bool? linked = null)
         {
+            Analytics.Instance.SendEvent_TemperatureChanged(device, temperature, origin);
             return await ChangeAsync(device, linked, l => l.HasTemperature, l => l.SetTemperatureAsync(temperature));
         }
 

@@ -50,6 +50,7 @@ namespace ControlCenter.Views
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            Analytics.Instance.SendEvent_ScreenView(Analytics.Screen.MainWindow);
         }
 
         private void OnClosing(object sender, System.ComponentModel.CancelEventArgs e)

@@ -29,6 +29,7 @@ namespace ControlCenter.Views
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             viewModel.IsUIInitialized = true;
+            Analytics.Instance.SendEvent_ScreenView(Analytics.Screen.Preferences);
         }
     }
 
