@@ -11,8 +11,12 @@ namespace ControlCenter.Tests
     {
         static PairingResultStateTests()
         {
-            // The pack: scheme of the result icons and the program's string tables, as the start gives them.
-            AppTestSetup.InitializeApp();
+            // WPF registers the pack: scheme of the result icons; Mono has no WPF.
+            AccessoryTests.RegisterPackScheme();
+
+            var strings = new LocalizationManager(false);
+            strings.AddLanguage("English", ControlCenter.Localization.Strings_English.ResourceManager);
+            Loc.AddLocalizationManager(strings);
         }
 
         private static WiFiPairableDevice AccessPoint(int rssi) =>
