@@ -9,15 +9,9 @@ namespace ControlCenter.Tests
 {
     public class PairingResultStateTests
     {
-        static PairingResultStateTests()
+        public PairingResultStateTests()
         {
-            // WPF registers the pack: scheme of the result icons; Mono has no WPF.
-            if (!System.UriParser.IsKnownScheme("pack"))
-                System.UriParser.Register(new System.GenericUriParser(System.GenericUriParserOptions.GenericAuthority), "pack", -1);
-
-            var strings = new LocalizationManager(false);
-            strings.AddLanguage("English", ControlCenter.Localization.Strings_English.ResourceManager);
-            Loc.AddLocalizationManager(strings);
+            AppTestSetup.InitializeApp();
         }
 
         private static WiFiPairableDevice AccessPoint(int rssi) =>

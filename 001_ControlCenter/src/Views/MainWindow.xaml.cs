@@ -120,7 +120,7 @@ namespace ControlCenter.Views
 
         private void OnAddAccessoryClick(object sender, RoutedEventArgs e)
         {
-            // TODO(app): AddWiFiAccessoryWindow once in the build
+            new AddWiFiAccessoryWindow(viewModel) { Owner = this }.ShowDialog();
         }
     }
 }
