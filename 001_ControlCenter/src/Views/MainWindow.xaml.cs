@@ -50,6 +50,7 @@ namespace ControlCenter.Views
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
+            Analytics.Instance.SendEvent_ScreenView(Analytics.Screen.MainWindow);
         }
 
         private void OnClosing(object sender, System.ComponentModel.CancelEventArgs e)
@@ -120,7 +121,7 @@ namespace ControlCenter.Views
 
         private void OnAddAccessoryClick(object sender, RoutedEventArgs e)
         {
-            // TODO(app): AddWiFiAccessoryWindow once in the build
+            new AddWiFiAccessoryWindow(viewModel) { Owner = this }.ShowDialog();
         }
     }
 }
