@@ -12,7 +12,8 @@ using System.Windows;
 
 /// <summary>
 /// The add-accessory window: choose Bluetooth or Wi-Fi, pick a found accessory (and identify it),
-/// choose the network and password, connect, see the result; or add an accessory by its IP address.
+/// choose the network and password, connect, see the result; or add an accessory by its IP address,
+/// or show a hidden one again.
 /// </summary>
 public partial class WiFiAccessoryConfigViewModel : ObservableObject, IDisposable
 {
@@ -24,7 +25,14 @@ public partial class WiFiAccessoryConfigViewModel : ObservableObject, IDisposabl
     public WiFiAccessoryConfigViewModel(MainViewModel mainViewModel)
     {
         _mainViewModel = mainViewModel;
-        DeviceList = new DeviceListViewModel(_deviceStore, null);
+        DeviceList = new DeviceListViewModel(_deviceStore, () => RevealHiddenDeviceCommand.NotifyCanExecuteChanged());
+        lock (mainViewModel.ConnectedDevices)
+        {
+            foreach (var device in mainViewModel.ConnectedDevices.Where(d => d.IsHidden))
+            {
+                DeviceList.HiddenDevices.Add(device);
+            }
+        }
     }
 
     /// <summary>
@@ -193,6 +201,22 @@ public partial class WiFiAccessoryConfigViewModel : ObservableObject, IDisposabl
         {
             await SelectPairingTypeAsync(PairingType);
         }
+    }
+
+    private bool CanRevealHiddenDevice() => DeviceList.IsSelectedHiddenItemExisting;
+
+    /// <summary>
+    /// Shows a hidden accessory in the main window again.
+    /// </summary>
+    [RelayCommand(CanExecute = nameof(CanRevealHiddenDevice))]
+    private void RevealHiddenDevice()
+    {
+        var device = DeviceList.SelectedHiddenDevice;
+        device.IsHidden = false;
+        App.AppSettings.SaveSettings();
+        DeviceList.HiddenDevices.Remove(device);
+        Result.UpdateFromPairingResult(PairingFailureReason.None, device.DisplayName, string.Empty, true, device.DisplayName);
+        WindowMode = AddWiFiAccessoryWindowMode.Result;
     }
 
     [RelayCommand]
