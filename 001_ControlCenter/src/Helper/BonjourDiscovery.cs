@@ -1,4 +1,5 @@
 using ControlCenter.Configuration;
+using ControlCenter.Helper.Discovery;
 using ControlCenter.Helper.Utils;
 using ControlCenter.Models;
 using System;
@@ -10,22 +11,33 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Windows.Devices.Enumeration;
 
 namespace ControlCenter.Helper
 {
-    public class BonjourDiscovery
+    /// <summary>
+    /// The DNS-SD source of found accessories: a Windows device watcher finds the services, and a
+    /// ping tells whether each found or saved accessory answers.
+    /// </summary>
+    public class BonjourDiscovery : IDeviceDiscoveryService
     {
         #region Variables
 
-        public event BonjourDiscoveryUpdateDelegate DeviceListUpdated;
+        public event EventHandler<DeviceInfo> DeviceAdded;
+        public event EventHandler<DeviceInfo> DeviceRemoved;
 
-        private BonjourDiscoveryConfiguration configuration;
+        /// <summary>
+        /// In the background the rounds of discovery and ping run less often.
+        /// </summary>
+        public Frequency Frequency { get; set; }
+
+        private DeviceDiscoveryConfiguration configuration;
         private Thread discoveryBackgroundThread;
         private ManualResetEvent discoveryBackgroundThreadStopEvent;
         private Thread pingBackgroundThread;
         private List<Ping> pingDiscovery = new List<Ping>();
-        private List<WiFiAccessoryModel> discoveredDevicesWiFi = new List<WiFiAccessoryModel>();
+        private List<DeviceInfo> discoveredDevicesWiFi = new List<DeviceInfo>();
         private List<DeviceInfo> discoveredDevices = new List<DeviceInfo>();
         private static Guid guidPlugAndPlaySpeedLightInterface = new Guid("E82A51E7-4F2D-43E6-BDBE-4E1305E5DCA2");
         private Windows.Devices.Enumeration.DeviceWatcher windowsDeviceEnumerationWatcher;
@@ -47,12 +59,16 @@ namespace ControlCenter.Helper
             Stop();
         }
 
+        public Task<bool> StartAsync(DeviceDiscoveryConfiguration configuration) => Task.FromResult(Start(configuration));
+
+        public Task StopAsync() => Task.Run(Stop);
+
         /// <summary>
         /// Start the discovery process with a given configuration
         /// </summary>
         /// <param name="configuration">The configuration to use</param>
         /// <returns>true on success; false otherwise</returns>
-        public bool Start(BonjourDiscoveryConfiguration configuration)
+        public bool Start(DeviceDiscoveryConfiguration configuration)
         {
             if (configuration == null)
                 return false;
@@ -167,7 +183,7 @@ namespace ControlCenter.Helper
                 StartDeviceDiscovery(configuration.Types);
 
                 // Wait until the enumeration is completed or the interval elapsed
-                discoveryBackgroundThreadStopEvent.WaitOne((int)configuration.Interval.TotalMilliseconds);
+                discoveryBackgroundThreadStopEvent.WaitOne((int)(Frequency == Frequency.Background ? configuration.BackgroundModeInterval : configuration.Interval).TotalMilliseconds);
 
                 // Stop the device discovery
                 StopDeviceDiscovery();
@@ -185,7 +201,7 @@ namespace ControlCenter.Helper
                     {
                         // The loop iterates a copy so that Remove inside it does not invalidate
                         // the enumerator.
-                        foreach (WiFiAccessoryModel device in discoveredDevicesWiFi.ToList())
+                        foreach (DeviceInfo device in discoveredDevicesWiFi.ToList())
                         {
                             TimeSpan removeSpan = DateTime.Now - device.LastSeen;
 
@@ -195,10 +211,10 @@ namespace ControlCenter.Helper
                                 discoveredDevicesWiFi.Remove(device);
 
                                 if (configuration.EnableLogging)
-                                    App.TraceLine(System.Diagnostics.TraceLevel.Info, "[Discovery] Device '" + device.DisplayName + "' removed (" + removeSpan.TotalSeconds + "s)");
+                                    App.TraceLine(System.Diagnostics.TraceLevel.Info, "[Discovery] Device '" + device.Name + "' removed (" + removeSpan.TotalSeconds + "s)");
 
                                 // Send notify event
-                                DeviceListUpdated?.Invoke(this, discoveredDevicesWiFi.ToList());
+                                DeviceRemoved?.Invoke(this, device);
                             }
                         }
                     }
@@ -239,7 +255,7 @@ namespace ControlCenter.Helper
                                 DeviceInfo device = e.UserState as DeviceInfo;
                                 // The ping result is matched to a listed model by UniqueID, using
                                 // the DeviceInfo passed as UserState.
-                                WiFiAccessoryModel wifiDevice = discoveredDevicesWiFi.FirstOrDefault(d => d.UniqueID == device.UniqueID);
+                                DeviceInfo wifiDevice = discoveredDevicesWiFi.FirstOrDefault(d => d.UniqueID == device.UniqueID);
 
                                 // Ping failed
                                 if (!e.Cancelled && (e.Error != null || (e.Reply != null && e.Reply.Status != IPStatus.Success)))
@@ -252,7 +268,7 @@ namespace ControlCenter.Helper
 
                                         // Debug log
                                         if (configuration.EnableLogging)
-                                            App.TraceLine(System.Diagnostics.TraceLevel.Info, string.Format("[Discovery] {0} Ping timeout {1} of {2}", wifiDevice.DisplayName, device.PingTimeoutCounter, configuration.PingMaxTimeouts));
+                                            App.TraceLine(System.Diagnostics.TraceLevel.Info, string.Format("[Discovery] {0} Ping timeout {1} of {2}", wifiDevice.Name, device.PingTimeoutCounter, configuration.PingMaxTimeouts));
 
                                         // Removal needs consecutive failures, because any
                                         // successful reply resets the counter to 0. With
@@ -312,7 +328,7 @@ namespace ControlCenter.Helper
                 }
 
                 // Wait for next ping intervall
-                Thread.Sleep(configuration.PingInterval);
+                Thread.Sleep(Frequency == Frequency.Background ? configuration.BackgroundModePingInterval : configuration.PingInterval);
             }
         }
 
@@ -320,7 +336,7 @@ namespace ControlCenter.Helper
         /// This overload removes the given instance and notifies listeners even if Remove found
         /// nothing.
         /// </summary>
-        private void RemoveDevice(WiFiAccessoryModel wifiAccessory)
+        private void RemoveDevice(DeviceInfo wifiAccessory)
         {
             // Lock
             lock (discoveredDevicesWiFi)
@@ -328,30 +344,24 @@ namespace ControlCenter.Helper
                 // Remove device
                 bool deviceRemoved = discoveredDevicesWiFi.Remove(wifiAccessory);
                 if (configuration.EnableLogging)
-                    App.TraceLine(System.Diagnostics.TraceLevel.Info, "[Discovery] Device '" + wifiAccessory.DisplayName + "' removed (not seen)");
+                    App.TraceLine(System.Diagnostics.TraceLevel.Info, "[Discovery] Device '" + wifiAccessory.Name + "' removed (not seen)");
 
                 // Send notify event
-                DeviceListUpdated?.Invoke(this, discoveredDevicesWiFi.ToList());
+                DeviceRemoved?.Invoke(this, wifiAccessory);
             }
         }
 
-        /// <summary>
-        /// Event handlers are detached before removal so that a removed model no longer calls back
-        /// into discovery.
-        /// </summary>
+
         private void RemoveDevice(string uniqueID)
         {
             // Lock
             lock (discoveredDevicesWiFi)
             {
                 // Remove device
-                foreach (WiFiAccessoryModel device in discoveredDevicesWiFi.ToList())
+                foreach (DeviceInfo device in discoveredDevicesWiFi.ToList())
                 {
                     if (device.UniqueID == uniqueID)
                     {
-                        device.FirmwareUpdateFinished -= DeviceFirmwareUpdateFinished;
-                        device.AddIpDeviceInitialized -= DeviceAddIpInitialized;
-
                         RemoveDevice(device);
                         // Only the first model with a matching UniqueID is removed.
                         break;
@@ -502,21 +512,6 @@ namespace ControlCenter.Helper
             }
         }
 
-        private void DeviceAddIpInitialized(WiFiAccessoryModel wiFiAccessory)
-        {
-            // Remove the IP placeholder device
-            RemoveDevice(Globals.AddIpPlaceholderDeviceID);
-        }
-
-        private void DeviceFirmwareUpdateFinished(WiFiAccessoryModel wiFiAccessory, bool successfull)
-        {
-            if (successfull)
-            {
-                // Remove the updated device
-                RemoveDevice(wiFiAccessory.UniqueID);
-            }
-        }
-
         private void StartDeviceDiscovery(List<string> types)
         {
             // Stop the previous discovery first
@@ -615,16 +610,7 @@ namespace ControlCenter.Helper
                 if (deviceInfo.Manufacturer != "Obvoto" && deviceInfo.Manufacturer != "Corsair")
                     return false;
 
-                else if (deviceInfo.DeviceType != (int)AccessoryType.LightStrip 
-                    && deviceInfo.DeviceType != (int)AccessoryType.LightLinkStrip 
-                    && deviceInfo.DeviceType != (int)AccessoryType.Lighstrip
-                    && deviceInfo.DeviceType != (int)AccessoryType.PsuStrip
-                    && deviceInfo.DeviceType != (int)AccessoryType.KeyLight
-                    && deviceInfo.DeviceType != (int)AccessoryType.AvatarLid
-                    && deviceInfo.DeviceType != (int)AccessoryType.AvatarBase
-                    && deviceInfo.DeviceType != (int)AccessoryType.AvatarPebble
-                    && deviceInfo.DeviceType != (int)AccessoryType.AvatarMouth
-                    )
+                else if (!deviceInfo.HasValidDeviceType())
                     return false;
             }
             else if (string.IsNullOrEmpty(deviceInfo.Model))
@@ -666,21 +652,17 @@ namespace ControlCenter.Helper
             if (!IsDeviceSupported(deviceInfo))
                 return false;
 
-            // The new model is created before taking the lock. Duplicates are detected with Equals
-            // against the models already listed.
-            WiFiAccessoryModel discoveredDevice = new WiFiAccessoryModel(deviceInfo, true);
-            discoveredDevice.FirmwareUpdateFinished += DeviceFirmwareUpdateFinished;
-            discoveredDevice.AddIpDeviceInitialized += DeviceAddIpInitialized;
+            DeviceInfo discoveredDevice = deviceInfo;
 
             // Lock
             lock (discoveredDevicesWiFi)
             {
                 // Find matching device
-                WiFiAccessoryModel knownDevice = discoveredDevicesWiFi.Find((WiFiAccessoryModel d) => {
-                    return d.Equals(discoveredDevice);
+                DeviceInfo knownDevice = discoveredDevicesWiFi.Find((DeviceInfo d) => {
+                    return d.UniqueID == discoveredDevice.UniqueID;
                 });
 
-                string displayName = !string.IsNullOrEmpty(discoveredDevice.DisplayName) ? discoveredDevice.DisplayName : discoveredDevice.DeviceName;
+                string displayName = !string.IsNullOrEmpty(discoveredDevice.UserDefinedName) ? discoveredDevice.UserDefinedName : discoveredDevice.Name;
 
                 // Device already known?
                 if (knownDevice != null)
@@ -693,14 +675,15 @@ namespace ControlCenter.Helper
                     return true;
                 }
 
+                discoveredDevice.LastSeen = DateTime.Now;
                 discoveredDevicesWiFi.Add(discoveredDevice);
 
                 if (configuration.EnableLogging)
                     App.TraceLine(System.Diagnostics.TraceLevel.Info, "[Discovery] Device '" + displayName + "' found (new device)");
-
-                // Send notify event
-                DeviceListUpdated?.Invoke(this, discoveredDevicesWiFi.ToList());
             }
+
+            // Send notify event
+            DeviceAdded?.Invoke(this, discoveredDevice);
 
             return true;
         }

@@ -10,7 +10,7 @@ namespace ControlCenter.Models
 {
     /// <summary>
     /// Persisted device record. Properties without XmlIgnore are written by XmlSerializer, while
-    /// IsAvailable and PingTimeoutCounter are runtime state only.
+    /// IsAvailable, PingTimeoutCounter and LastSeen are runtime state only.
     /// </summary>
     public class DeviceInfo
     {
@@ -19,6 +19,7 @@ namespace ControlCenter.Models
         public string UniqueID { get; set; }
         public bool IsHidden { get; set; }
         public string HostName { get; set; }
+        public string DNSSuffix { get; set; }
         public string IpAddress { get; set; }
         public string DevicePath { get; set; }
         public string ServiceType { get; set; }
@@ -107,6 +108,9 @@ namespace ControlCenter.Models
 
         [XmlIgnore]
         public int PingTimeoutCounter { get; set; }
+
+        [XmlIgnore]
+        public DateTime LastSeen { get; set; }
     }
 
     public static class DeviceInfoExtensions
