@@ -13,8 +13,14 @@ namespace Windows.Devices.Enumeration
 
     public sealed class DeviceInformation
     {
-        private DeviceInformation()
+        /// <summary>
+        /// Windows makes the record of what it found; here whoever has a record (a test) makes it.
+        /// </summary>
+        public DeviceInformation(string id, string name, IReadOnlyDictionary<string, object> properties)
         {
+            Id = id;
+            Name = name;
+            Properties = properties;
         }
 
         public string Id { get; private set; }

@@ -1054,10 +1054,13 @@ namespace Obvoto.BaseClasses.FirmwareUpdate.ViewModels {
             Task.Run(() => PrepareFirmwareUpdate());
 
             // Waits for the derived PrepareFirmwareUpdate, running on its own task, to move the
-            // state to Preparing. Nothing bounds this wait except cancellation, and the timeout
-            // only starts once Preparing is seen, so the time spent before the state changes never
-            // counts against TimeOutPrepare.
-            while (FirmwareUpdateState.Preparing != FirmwareUpdateState && !ct.IsCancellationRequested) {
+            // state to Preparing, or to report its end without entering Preparing. Nothing bounds
+            // this wait except cancellation, and the timeout only starts once Preparing is seen,
+            // so the time spent before the state changes never counts against TimeOutPrepare.
+            while (FirmwareUpdateState.Preparing != FirmwareUpdateState
+                && FirmwareUpdateState.PreparingDoneWithSuccess != FirmwareUpdateState
+                && FirmwareUpdateState.PreparingDoneWithError != FirmwareUpdateState
+                && !ct.IsCancellationRequested) {
                 Thread.Sleep(10);
             }
             var end = DateTime.Now.Add(timeout);
@@ -1084,9 +1087,11 @@ namespace Obvoto.BaseClasses.FirmwareUpdate.ViewModels {
             Task.Run(() => ExecuteFirmwareUpdate());
 
             // Also stops waiting when the derived code reports PreparingDoneWithError or
-            // UpdatingDoneWithError before it ever enters Updating. Otherwise the loop would spin
+            // UpdatingDoneWithError before it ever enters Updating, or ends the update before
+            // Updating is seen. Otherwise the loop would spin
             // forever, since only cancellation could end it.
             while (FirmwareUpdateState.Updating != FirmwareUpdateState
+                && FirmwareUpdateState.UpdatingDoneWithSuccess != FirmwareUpdateState
                 && FirmwareUpdateState.PreparingDoneWithError != FirmwareUpdateState
                 && FirmwareUpdateState.UpdatingDoneWithError != FirmwareUpdateState
                 && !ct.IsCancellationRequested) {
