@@ -47,7 +47,7 @@ namespace ControlCenter
             sentry = InitializeSentry();
             TraceLine(TraceLevel.Info, "Start " + Assembly.GetExecutingAssembly().GetName().Version);
 
-            MainViewModel = new MainViewModel(/* TODO(app): new DeviceDiscoveryService() once it is in the build */);
+            MainViewModel = new MainViewModel(new DeviceDiscoveryService());
             MainViewModel.CloseRequested += () => Dispatcher.BeginInvoke(new Action(Shutdown));
             MainWindow = new MainWindow(MainViewModel);
             MainWindow.Show();

@@ -307,6 +307,9 @@ namespace ControlCenter.Helper
                         try
                         {
                             string ipAddress = deviceInfo.IpAddress;
+                            // An address added by hand may carry ":port"; the ping goes to the host.
+                            if (!IPAddress.TryParse(ipAddress, out _) && ipAddress.LastIndexOf(':') > 0)
+                                ipAddress = ipAddress.Substring(0, ipAddress.LastIndexOf(':'));
                             // The DeviceInfo passed as user state is what the completion handler
                             // reads back as e.UserState.
                             ping.SendAsync(ipAddress, (int)configuration.PingTimeout.TotalMilliseconds, deviceInfo);

@@ -146,6 +146,11 @@ namespace ControlCenter.Models
             CommunicationClient ??= CreateCommunicationClient();
 
             bool isInitialized = await Common.InitializeAsync();
+            if ((CommunicationClient as CommunicationClient)?.Client is Helper.Communication.Usb.UsbClient usbClient)
+            {
+                // Firmware that pushes its changes over USB needs no polling.
+                usbClient.HasHidNotifications = IsSupported<HasUsbHidNotificationsAttribute>();
+            }
             if (isInitialized && HasLights)
             {
                 isInitialized = await Lights.InitializeAsync();
@@ -198,6 +203,19 @@ namespace ControlCenter.Models
             {
                 var baseUri = new Uri("http://" + CommunicationInfo.IpAddress + "/");
                 return new CommunicationClient(new Helper.Communication.Http.HttpClient(baseUri, Helper.Communication.CommunicationConfig.Instance.Value));
+            }
+
+            if (CommunicationInfo.CommunicationType == CommunicationType.USB)
+            {
+                try
+                {
+                    return new CommunicationClient(new Helper.Communication.Usb.UsbClient(DeviceInfo.DevicePath, Helper.Communication.CommunicationConfig.Instance.Value));
+                }
+                catch (Exception e)
+                {
+                    App.TraceLine(TraceLevel.Warning, $"{DisplayName}: cannot open {DeviceInfo.DevicePath}: {e.Message}");
+                    return null;
+                }
             }
 
             App.TraceLine(TraceLevel.Warning, $"{DisplayName}: no transport for {CommunicationInfo.CommunicationType}");
