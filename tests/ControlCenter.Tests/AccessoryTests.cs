@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using AccessoryStandIn;
 using ControlCenter.Configuration;
@@ -42,10 +40,7 @@ namespace ControlCenter.Tests
                     return;
                 }
 
-                if (!UriParser.IsKnownScheme("pack"))
-                {
-                    UriParser.Register(new GenericUriParser(GenericUriParserOptions.GenericAuthority), "pack", -1);
-                }
+                RegisterPackScheme();
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "ControlCenter.Tests." + Process.GetCurrentProcess().Id));
                 Assert.True(App.AppSettings.Initialize());
                 App.AppSettings.Application_DevicePollingMs = 100;
@@ -53,13 +48,23 @@ namespace ControlCenter.Tests
             }
         }
 
+        /// <summary>
+        /// The "pack" URI scheme that WPF registers; once for all test classes, which run in parallel.
+        /// </summary>
+        internal static void RegisterPackScheme()
+        {
+            lock (typeof(UriParser))
+            {
+                if (!UriParser.IsKnownScheme("pack"))
+                {
+                    UriParser.Register(new GenericUriParser(GenericUriParserOptions.GenericAuthority), "pack", -1);
+                }
+            }
+        }
+
         private async Task<WiFiAccessoryModel> AddAccessoryAsync(string type, string uniqueId = null)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
+            int port = AppTestSetup.FreePort();
             _standIn = new AccessoryStandInServer(port, type);
             _standIn.Start();
             _model = new WiFiAccessoryModel(new DeviceInfo
