@@ -1,47 +1,58 @@
-// Stand-in for Windows.Devices.Enumeration (WinRT device enumeration of Windows): this machine
-// has no device that Windows would enumerate, so no id leads to a device and a watcher, once
-// started, finds nothing and completes its enumeration.
-using System;
+// Stand-in for Windows.Devices.Enumeration (WinRT), the device enumeration service of Windows: a
+// plain replacement with only the members ControlCenter calls. This machine has no such service, so
+// a watcher starts and stops but never enumerates a device, and no device is found by its id.
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Windows.Foundation;
 
 namespace Windows.Devices.Enumeration
 {
-    public enum DeviceInformationKind { Unknown, DeviceInterface, DeviceContainer, Device, DeviceInterfaceClass, AssociationEndpoint, AssociationEndpointContainer, AssociationEndpointService, DevicePanel }
+    public enum DeviceInformationKind { Unknown, DeviceInterface, DeviceContainer, Device, DeviceInterfaceClass, AssociationEndpoint, AssociationEndpointContainer, AssociationEndpointService }
 
     public enum DeviceWatcherStatus { Created, Started, EnumerationCompleted, Stopping, Stopped, Aborted }
 
     public sealed class DeviceInformation
     {
-        private DeviceInformation() { }
+        /// <summary>
+        /// Windows makes the record of what it found; here whoever has a record (a test) makes it.
+        /// </summary>
+        public DeviceInformation(string id, string name, IReadOnlyDictionary<string, object> properties)
+        {
+            Id = id;
+            Name = name;
+            Properties = properties;
+        }
 
         public string Id { get; private set; }
+
         public string Name { get; private set; }
-        public IReadOnlyDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
+
+        public IReadOnlyDictionary<string, object> Properties { get; private set; }
 
         public static DeviceWatcher CreateWatcher(string aqsFilter) => new DeviceWatcher();
 
         public static DeviceWatcher CreateWatcher(string aqsFilter, IEnumerable<string> additionalProperties, DeviceInformationKind kind) => new DeviceWatcher();
 
+        /// <summary>No device is known here, so the lookup yields null.</summary>
         public static Task<DeviceInformation> CreateFromIdAsync(string deviceId) => Task.FromResult<DeviceInformation>(null);
-
-        public static Task<DeviceInformation> CreateFromIdAsync(string deviceId, IEnumerable<string> additionalProperties) => Task.FromResult<DeviceInformation>(null);
     }
 
     public sealed class DeviceInformationUpdate
     {
-        private DeviceInformationUpdate() { }
+        private DeviceInformationUpdate()
+        {
+        }
 
         public string Id { get; private set; }
-        public IReadOnlyDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
     }
 
     public sealed class DeviceWatcher
     {
-        internal DeviceWatcher() { }
+        internal DeviceWatcher()
+        {
+        }
 
-        public DeviceWatcherStatus Status { get; private set; }
+        public DeviceWatcherStatus Status { get; private set; } = DeviceWatcherStatus.Created;
 
         public event TypedEventHandler<DeviceWatcher, DeviceInformation> Added;
         public event TypedEventHandler<DeviceWatcher, DeviceInformationUpdate> Updated;
@@ -51,8 +62,7 @@ namespace Windows.Devices.Enumeration
 
         public void Start()
         {
-            Status = DeviceWatcherStatus.EnumerationCompleted;
-            EnumerationCompleted?.Invoke(this, null);
+            Status = DeviceWatcherStatus.Started;
         }
 
         public void Stop()
