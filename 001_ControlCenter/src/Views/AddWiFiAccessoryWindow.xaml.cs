@@ -1,3 +1,4 @@
+using ControlCenter.Helper;
 using System.Windows;
 using System.Windows.Controls;
 using ControlCenter.ViewModels;
@@ -19,6 +20,7 @@ namespace ControlCenter.Views
             _viewModel.OnCloseWindow += Close;
             DataContext = _viewModel;
             Loc.LocalizeWindow(this);
+            Loaded += (sender, e) => Analytics.Instance.SendEvent_ScreenView(Analytics.Screen.AddAccessory);
             Closed += (sender, e) => _viewModel.Dispose();
         }
 
