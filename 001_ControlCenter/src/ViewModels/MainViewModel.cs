@@ -84,6 +84,11 @@ namespace ControlCenter.ViewModels
         public event SoftwareUpdateDelegate OnCheckForUpdates;
 
         /// <summary>
+        /// An accessory asks for its settings window (its settings button, a firmware notice).
+        /// </summary>
+        public event Action<WiFiAccessoryModel, WiFiAccessoryOpenSettingsEventArgs> OpenSettingsRequested;
+
+        /// <summary>
         /// Raised when the accessory list changed (added, removed, hidden or revealed).
         /// </summary>
         public event Action ConnectedDevicesChanged;
@@ -240,6 +245,7 @@ namespace ControlCenter.ViewModels
 
             App.TraceLine(TraceLevel.Info, "Accessory '" + device.DisplayName + "' added");
             device.PropertyChanged += OnDevicePropertyChanged;
+            device.OpenSettings += OnDeviceOpenSettings;
             if (device.HasLights)
             {
                 device.Lights.DevicePropertyChanged += OnDeviceLightsChanged;
@@ -265,6 +271,7 @@ namespace ControlCenter.ViewModels
             }
 
             device.PropertyChanged -= OnDevicePropertyChanged;
+            device.OpenSettings -= OnDeviceOpenSettings;
             if (device.HasLights)
             {
                 device.Lights.DevicePropertyChanged -= OnDeviceLightsChanged;
@@ -282,6 +289,8 @@ namespace ControlCenter.ViewModels
                 OnConnectedDevicesChanged();
             }
         }
+
+        private void OnDeviceOpenSettings(WiFiAccessoryModel device, WiFiAccessoryOpenSettingsEventArgs args) => OpenSettingsRequested?.Invoke(device, args);
 
         private void OnConnectedDevicesChanged()
         {

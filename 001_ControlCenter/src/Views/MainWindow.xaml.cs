@@ -34,6 +34,8 @@ namespace ControlCenter.Views
                 Activate();
             }));
 
+            viewModel.OpenSettingsRequested += (device, args) => Dispatcher.BeginInvoke(new Action(() => OpenDeviceSettings(device, args)));
+
             Loc.LocalizeWindow(this);
             buttonAddAccessory.ToolTip = Loc.GetString("MainWindow_buttonAddAccessory_Tooltip");
             buttonGlobalOnOff.ToolTip = Loc.GetString("MainWindow_buttonGlobalOnOff_Tooltip");
@@ -108,10 +110,12 @@ namespace ControlCenter.Views
         private void OnSettingsClick(object sender, RoutedEventArgs e)
         {
             var device = DeviceOf(sender);
-            if (device != null)
-            {
-                // TODO(app): DeviceSettingsWindow once in the build
-            }
+            device?.RequestOpenSettings(new WiFiAccessoryOpenSettingsEventArgs { StartTab = DeviceSettingsTab.Settings });
+        }
+
+        private void OpenDeviceSettings(WiFiAccessoryModel device, WiFiAccessoryOpenSettingsEventArgs args)
+        {
+            // TODO(app): new DeviceSettingsWindow(viewModel, device, args) { Owner = this }.Show(); once it is in the build
         }
 
         private void OnPreferencesClick(object sender, RoutedEventArgs e)
