@@ -9,14 +9,9 @@ namespace ControlCenter.Tests
 {
     public class PairingResultStateTests
     {
-        static PairingResultStateTests()
+        public PairingResultStateTests()
         {
-            // WPF registers the pack: scheme of the result icons; Mono has no WPF.
-            AccessoryTests.RegisterPackScheme();
-
-            var strings = new LocalizationManager(false);
-            strings.AddLanguage("English", ControlCenter.Localization.Strings_English.ResourceManager);
-            Loc.AddLocalizationManager(strings);
+            AppTestSetup.InitializeApp();
         }
 
         private static WiFiPairableDevice AccessPoint(int rssi) =>
