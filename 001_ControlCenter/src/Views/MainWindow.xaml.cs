@@ -115,7 +115,7 @@ namespace ControlCenter.Views
 
         private void OpenDeviceSettings(WiFiAccessoryModel device, WiFiAccessoryOpenSettingsEventArgs args)
         {
-            // TODO(app): new DeviceSettingsWindow(viewModel, device, args) { Owner = this }.Show(); once it is in the build
+            new DeviceSettingsWindow(viewModel, device, args) { Owner = this }.Show();
         }
 
         private void OnPreferencesClick(object sender, RoutedEventArgs e)
