@@ -107,6 +107,25 @@ namespace ControlCenter.ViewModels
         }
 
         /// <summary>
+        /// The accessory's colour as a colour parameter, for the colour popover of the colours tab.
+        /// </summary>
+        public SceneColorParamModel CreateColorEdit()
+        {
+            return new SceneColorParamModel(new SceneParameter { Type = SceneParameterType.Color }, new ColorParamValue { Value = SelectedColor ?? FavoriteColor.Default() });
+        }
+
+        /// <summary>
+        /// The colour popover closed: a kept colour is shown on the accessory.
+        /// </summary>
+        public void EndColorEdit(SceneColorParamModel edit, bool keep)
+        {
+            if (keep && IsUIInitialized)
+            {
+                SceneManager?.SetActiveColorOnDeviceThrottled(edit.Color, ColorFromUi);
+            }
+        }
+
+        /// <summary>
         /// Parameter (dragged index, target index), as DragAndDropListBox gives it.
         /// </summary>
         public ICommand RearrangeFavoriteColorsCommand { get; private set; }

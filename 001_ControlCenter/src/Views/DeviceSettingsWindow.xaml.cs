@@ -164,6 +164,20 @@ namespace ControlCenter.Views
             popoverWindow.Show();
         }
 
+        /// <summary>
+        /// A double click on the favourite colours edits the accessory's colour in a popover, with
+        /// the favourites to add to, pick from, reorder and delete.
+        /// </summary>
+        private void OnFavoriteColorsDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            var viewModel = (DeviceSettingsViewModel)DataContext;
+            var edit = viewModel.CreateColorEdit();
+            var popover = new SceneColorPopover { DeviceSettings = viewModel, InitialSceneParam = edit };
+            var popoverWindow = new PopoverWindow(this, popover, FavoriteColorsList);
+            popoverWindow.PopoverClosed += (_, keep) => viewModel.EndColorEdit(edit, keep);
+            popoverWindow.Show();
+        }
+
         private void OnAiSceneGeneratorButtonClick(object sender, RoutedEventArgs e)
         {
             // Opens as a modal dialog with this window as owner, for the currently highlighted
