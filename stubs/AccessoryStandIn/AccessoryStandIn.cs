@@ -45,9 +45,15 @@ namespace AccessoryStandIn
         public JObject BatteryInfo { get; }
 
         /// <summary>
-        /// Every request served, as "METHOD /path?query", in order.
+        /// Every request served, as "METHOD /path?query", in order: a copy, since the server thread
+        /// goes on adding while a test reads it.
         /// </summary>
-        public List<string> Requests { get; } = new List<string>();
+        public List<string> Requests
+        {
+            get { lock (_lock) return new List<string>(_requests); }
+        }
+
+        private readonly List<string> _requests = new List<string>();
 
         /// <summary>
         /// The firmware image received; FirmwareSize is the size announced by prepare.
@@ -173,7 +179,7 @@ namespace AccessoryStandIn
 
             lock (_lock)
             {
-                Requests.Add(request.HttpMethod + " " + request.Url.PathAndQuery);
+                _requests.Add(request.HttpMethod + " " + request.Url.PathAndQuery);
                 string method = request.HttpMethod;
                 string route = path.StartsWith("/obvoto/") ? path.Substring("/obvoto/".Length) : null;
                 if (_failures.TryGetValue(method + " " + route, out var failures) && failures.Count > 0)

@@ -4,6 +4,10 @@ using System.Net;
 using System.Net.Sockets;
 using AccessoryStandIn;
 
+// The test classes share the process-wide App.AppSettings (its accessory list, which discovery
+// follows and the tests change, and its file), Loc and the "pack" scheme: they run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ControlCenter.Tests
 {
     /// <summary>
