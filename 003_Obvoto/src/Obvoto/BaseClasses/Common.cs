@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Specialized;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Threading.Tasks;
 using System.Reflection;
 
 namespace Obvoto.BaseClasses
@@ -45,6 +48,50 @@ namespace Obvoto.BaseClasses
 			{
 				Log.Instance.TraceLine(TraceLevel.Warning, "Could not write to the event log: " + ex.Message);
 			}
+		}
+
+		/// <summary>The body of the response as text; "" when it cannot be read.</summary>
+		public static string ReadResponse(HttpWebResponse response)
+		{
+			try
+			{
+				using (var reader = new StreamReader(response.GetResponseStream()))
+					return reader.ReadToEnd();
+			}
+			catch (Exception ex) when (ex is IOException || ex is WebException || ex is ObjectDisposedException)
+			{
+				return "";
+			}
+		}
+
+		/// <summary>
+		/// Requests the address in the background and reports the HTTP status it answers with;
+		/// 0 when it does not answer within the timeout or cannot be asked.
+		/// </summary>
+		public static void ConnectionAvailableAsync(string url, int timeoutMs, HttpStatusDelegate callback, NameValueCollection headers = null)
+		{
+			Task.Run(() =>
+			{
+				HttpStatusCode status = 0;
+				try
+				{
+					var request = (HttpWebRequest)WebRequest.Create(url);
+					request.Timeout = timeoutMs;
+					if (headers != null)
+						request.Headers.Add(headers);
+					using (var response = (HttpWebResponse)request.GetResponse())
+						status = response.StatusCode;
+				}
+				catch (WebException ex) when (ex.Response is HttpWebResponse response)
+				{
+					status = response.StatusCode;
+				}
+				catch (Exception ex) when (ex is WebException || ex is NotSupportedException || ex is InvalidCastException || ex is UriFormatException)
+				{
+					Log.Instance.TraceLine(TraceLevel.Warning, "{0} is not available: {1}", url, ex.Message);
+				}
+				callback?.Invoke(status);
+			});
 		}
 
 		/// <summary>The user agent of the program's web requests: "name/version (OS)".</summary>

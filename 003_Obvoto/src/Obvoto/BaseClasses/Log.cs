@@ -47,6 +47,18 @@ namespace Obvoto.BaseClasses
 			}
 		}
 
+		/// <summary>Marks the start of the trace of a worker thread.</summary>
+		public void TraceInit()
+		{
+			TraceLine(TraceLevel.Verbose, "thread {0} starts", Thread.CurrentThread.ManagedThreadId);
+		}
+
+		/// <summary>Marks the end of the trace of a worker thread.</summary>
+		public void TraceTerminate()
+		{
+			TraceLine(TraceLevel.Verbose, "thread {0} ends", Thread.CurrentThread.ManagedThreadId);
+		}
+
 		/// <summary>Marks the entry into the calling method.</summary>
 		public void TraceIn([CallerMemberName] string method = null)
 		{

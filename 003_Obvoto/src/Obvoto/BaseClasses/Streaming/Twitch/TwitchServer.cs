@@ -6,7 +6,6 @@ using System.Threading;
 using Obvoto.BaseClasses;
 using Obvoto.BaseClasses.UI;
 using Obvoto.BaseClasses.Localization;
-using Obvoto.BaseClasses.Streaming.Base;
 using System.Linq;
 using System.Xml.Linq;
 

@@ -324,7 +324,7 @@ namespace Obvoto.BaseClasses.Streaming.Ustream
                 }
 
                 // Check, whether RTMP server is available or not
-                new Obvoto.BaseClasses.Streaming.Common().ConnectionAvailableAsync(ustreamChannelJson.ChannelUrl, HttpTimeoutMsec, delegate(System.Net.HttpStatusCode statusAvailable)
+                Common.ConnectionAvailableAsync(ustreamChannelJson.ChannelUrl, HttpTimeoutMsec, delegate(System.Net.HttpStatusCode statusAvailable)
                 {
                     if (HttpStatusCode.OK != statusAvailable)
                     {
