@@ -20,6 +20,7 @@ namespace ControlCenter.Tests
     public sealed class WebSocketApiFixture : IAsyncLifetime
     {
         public AccessoryStandInServer Accessory { get; private set; }
+        public AccessoryStandInServer SecondAccessory { get; private set; }
         public MainViewModel ViewModel { get; private set; }
         public WiFiAccessoryModel Device { get; private set; }
         public int Port { get; private set; }
@@ -30,6 +31,8 @@ namespace ControlCenter.Tests
             Accessory = AppTestSetup.StartAccessory();
             ViewModel = new MainViewModel();
             Device = await ViewModel.AddDeviceByIpAsync("127.0.0.1:" + Accessory.Port);
+            SecondAccessory = AppTestSetup.StartAccessory();
+            Assert.NotNull(await ViewModel.AddDeviceByIpAsync("127.0.0.1:" + SecondAccessory.Port));
             Port = AppTestSetup.FreePort();
             Assert.True(await ViewModel.StartWebSocketServerAsync(Port, false));
         }
@@ -38,6 +41,7 @@ namespace ControlCenter.Tests
         {
             await ViewModel.StopAsync();
             Accessory.Dispose();
+            SecondAccessory.Dispose();
         }
     }
 
@@ -135,6 +139,20 @@ namespace ControlCenter.Tests
             var read = await CallAsync("{\"jsonrpc\":\"2.0\",\"method\":\"getDeviceConfiguration\",\"params\":{\"deviceID\":\"" + fixture.Device.UniqueID + "\"},\"id\":6}");
             Assert.False((bool)read["result"]["lights"]["on"]);
             Assert.Equal(40, (int)read["result"]["lights"]["brightness"]);
+        }
+
+        [Fact]
+        public async Task LinkedSetGoesToEveryAccessory()
+        {
+            var request = "{\"jsonrpc\":\"2.0\",\"method\":\"setDeviceConfiguration\",\"params\":{\"deviceID\":\"" + fixture.Device.UniqueID + "\",\"isAccessoryLinkEnabled\":LINKED,\"lights\":{\"brightness\":BRIGHTNESS}},\"id\":9}";
+
+            await CallAsync(request.Replace("LINKED", "false").Replace("BRIGHTNESS", "20"));
+            Assert.Equal(20, (int)fixture.Accessory.Lights["lights"][0]["brightness"]);
+            Assert.NotEqual(20, (int)fixture.SecondAccessory.Lights["lights"][0]["brightness"]);
+
+            await CallAsync(request.Replace("LINKED", "true").Replace("BRIGHTNESS", "70"));
+            Assert.Equal(70, (int)fixture.Accessory.Lights["lights"][0]["brightness"]);
+            Assert.Equal(70, (int)fixture.SecondAccessory.Lights["lights"][0]["brightness"]);
         }
 
         [Fact]

@@ -21,7 +21,13 @@ namespace ControlCenter.Views
             DataContext = viewModel;
             viewModel.OnCloseWindow += Close;
             viewModel.OnCheckForUpdates += mainViewModel.CheckForUpdates;
-            Closed += (s, e) => viewModel.OnCheckForUpdates -= mainViewModel.CheckForUpdates;
+            Action onDevicesChanged = () => Dispatcher.BeginInvoke(new Action(viewModel.NotifyConnectedDeviceListChange));
+            mainViewModel.ConnectedDevicesChanged += onDevicesChanged;
+            Closed += (s, e) =>
+            {
+                viewModel.OnCheckForUpdates -= mainViewModel.CheckForUpdates;
+                mainViewModel.ConnectedDevicesChanged -= onDevicesChanged;
+            };
             Loc.LocalizeWindow(this);
             Title = Loc.GetString("PreferencesWindow");
         }
