@@ -219,6 +219,19 @@ public partial class WiFiAccessoryConfigViewModel : ObservableObject, IDisposabl
         WindowMode = AddWiFiAccessoryWindowMode.Result;
     }
 
+    /// <summary>
+    /// Opens the Bluetooth or Wi-Fi page of the Windows settings, where an adapter is switched on.
+    /// </summary>
+    [RelayCommand]
+    private void OpenSystemSettings(string settingsUri)
+    {
+        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(settingsUri) { UseShellExecute = true });
+    }
+
+    public string OpenBluetoothSettingsText => Obvoto.BaseClasses.Localization.Loc.GetString("AddWifiAccessoryWindow_OpenBluetoothSettings");
+
+    public string OpenWiFiSettingsText => Obvoto.BaseClasses.Localization.Loc.GetString("AddWifiAccessoryWindow_OpenWiFiSettings");
+
     [RelayCommand]
     private void Close()
     {
