@@ -83,6 +83,12 @@ namespace BaseClasses.Tests
 
 				JObject notAnObject = await AskAsync(socket, "[1,2]");
 				Assert.Equal(-32700, (int)notAnObject["error"]["code"]);
+
+				// a client that closes is let go
+				var disconnected = new TaskCompletionSource<object>();
+				server.OnClientDisconnected += client => disconnected.TrySetResult(client);
+				await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, "", timeout.Token);
+				Assert.Same(disconnected.Task, await Task.WhenAny(disconnected.Task, Task.Delay(5000)));
 			}
 		}
 

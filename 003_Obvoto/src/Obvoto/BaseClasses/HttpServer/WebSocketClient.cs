@@ -112,13 +112,13 @@ namespace Obvoto.BaseClasses.HttpServer
 			Send(Json.Serialize(response));
 		}
 
-		/// <summary>Stops reading, lets the queued texts go out, then closes the connection.</summary>
+		/// <summary>Lets the queued texts go out (for a second at most), stops reading, then closes the connection.</summary>
 		public async Task DisposeAsync()
 		{
 			Task lastSend;
 			lock (sendLock)
 				lastSend = sending;
-			await lastSend.ConfigureAwait(false);
+			await Task.WhenAny(lastSend, Task.Delay(TimeSpan.FromSeconds(1))).ConfigureAwait(false);
 			cancellation.Cancel();
 			try
 			{
