@@ -90,7 +90,7 @@ namespace AccessoryStandIn
             {
                 ["productName"] = t.ProductName,
                 ["hardwareBoardType"] = t.BoardType,
-                ["macAddress"] = "3C:6A:9D:10:20:30",
+                ["macAddress"] = "02:00:00:10:20:30",
                 ["firmwareBuildNumber"] = 230,
                 ["firmwareVersion"] = "1.1.0",
                 ["serialNumber"] = "SI" + port,

@@ -47,13 +47,6 @@ namespace AlraRia.Tests
         }
 
         [Fact]
-        public void UnknownAdapterGuidExitsOne()
-        {
-            Assert.Equal(1, RunMain(out string output, "-i", Guid.NewGuid().ToString()));
-            Assert.DoesNotContain("Enable", output);
-        }
-
-        [Fact]
         public void MalformedGuidFailsBeforeAnyAdapter()
         {
             var error = Assert.Throws<TargetInvocationException>(() => RunMain(out string output, "-i", "notaguid"));

@@ -109,7 +109,7 @@ namespace ControlCenter.Tests
             Assert.Equal("Obvoto Key Light", model.Common.AccessoryInfo.ProductName);
             Assert.Equal(WiFiAccessoryType.KeyLight, model.AccessoryType);
             Assert.StartsWith("Obvoto Key Light ", model.DisplayName);
-            Assert.Equal(model.DeviceName + " (3C:6A:9D:10:20:30)", model.UniqueID);
+            Assert.Equal(model.DeviceName + " (02:00:00:10:20:30)", model.UniqueID);
             Assert.True(model.HasLights && model.Lights.IsInitialized);
             Assert.False(model.HasBattery);
             Assert.True(model.HasWiFiSignalInfo);
@@ -119,7 +119,7 @@ namespace ControlCenter.Tests
         [Fact]
         public async Task Lights_SetValuesReachTheAccessory_AndItsOwnChangesArrive()
         {
-            var lights = (await AddAccessoryAsync("KeyLight", "Desk Light (3C:6A:9D:10:20:30)")).Lights;
+            var lights = (await AddAccessoryAsync("KeyLight", "Desk Light (02:00:00:10:20:30)")).Lights;
             var light = _standIn.Lights["lights"][0];
 
             Assert.True(await lights.SetIsOnAsync(true));
@@ -146,7 +146,7 @@ namespace ControlCenter.Tests
         [Fact]
         public async Task Polling_PausesWhileTheAccessoryIsHidden()
         {
-            var model = await AddAccessoryAsync("KeyLight", "Desk Light (3C:6A:9D:10:20:30)");
+            var model = await AddAccessoryAsync("KeyLight", "Desk Light (02:00:00:10:20:30)");
 
             model.IsHidden = true;
             await Task.Delay(300);
@@ -183,7 +183,7 @@ namespace ControlCenter.Tests
         [Fact]
         public async Task UserDefinedName_GoesToTheAccessoryOnlyFromTheUserAndFromFirmwareThatKeepsIt()
         {
-            var model = await AddAccessoryAsync("KeyLight", "Desk Light (3C:6A:9D:10:20:30)");
+            var model = await AddAccessoryAsync("KeyLight", "Desk Light (02:00:00:10:20:30)");
 
             model.SetUserDefinedName("From the accessory", true);
             model.SetUserDefinedName("Desk", false);
@@ -202,7 +202,7 @@ namespace ControlCenter.Tests
         [Fact]
         public async Task FailedRequests_ReportFailure_AndChangeNothing()
         {
-            var model = await AddAccessoryAsync("KeyLight", "Desk Light (3C:6A:9D:10:20:30)");
+            var model = await AddAccessoryAsync("KeyLight", "Desk Light (02:00:00:10:20:30)");
 
             _standIn.FailNext("PUT lights", 503);
             Assert.False(await model.Lights.SetBrightnessAsync(80));
@@ -217,7 +217,7 @@ namespace ControlCenter.Tests
         [Fact]
         public async Task Battery_IsReadAndFollowed_AndALowLevelNotifiesOncePerDischarge()
         {
-            var model = await AddAccessoryAsync("KeyLightMini", "Mini (3C:6A:9D:10:20:30)");
+            var model = await AddAccessoryAsync("KeyLightMini", "Mini (02:00:00:10:20:30)");
             var battery = model.Battery;
 
             Assert.True(model.HasBattery && battery.IsInitialized);
@@ -244,7 +244,7 @@ namespace ControlCenter.Tests
         [Fact]
         public async Task FirmwareUpload_SendsPrepareChunksAndExecuteInOrder_RetryingARefusedChunk()
         {
-            var model = await AddAccessoryAsync("KeyLight", "Desk Light (3C:6A:9D:10:20:30)");
+            var model = await AddAccessoryAsync("KeyLight", "Desk Light (02:00:00:10:20:30)");
             var image = new byte[128 + 10000];
             new Random(1).NextBytes(image);
             string path = Path.GetTempFileName();
@@ -282,7 +282,7 @@ namespace ControlCenter.Tests
         public void Settings_SaveAndLoadRoundTrip_AndAFailedSaveRestoresTheBackup()
         {
             var settings = App.AppSettings;
-            var accessory = new DeviceInfo { UniqueID = "Round Trip (3C:6A:9D:00:00:01)", Name = "Round Trip", UserDefinedName = "Desk", IpAddress = "127.0.0.1:9" };
+            var accessory = new DeviceInfo { UniqueID = "Round Trip (02:00:00:00:00:01)", Name = "Round Trip", UserDefinedName = "Desk", IpAddress = "127.0.0.1:9" };
             lock (settings.Application_Accessories)
             {
                 settings.Application_Accessories.Add(accessory);

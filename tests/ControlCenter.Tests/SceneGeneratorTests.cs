@@ -101,7 +101,7 @@ namespace ControlCenter.Tests
             listener.Stop();
             _standIn = new AccessoryStandInServer(port, "LightStrip");
             _standIn.Start();
-            _model = new WiFiAccessoryModel(new DeviceInfo { UniqueID = "Strip A (3C:6A:9D:10:20:30)", Name = "Strip A", IpAddress = $"127.0.0.1:{port}" }, false);
+            _model = new WiFiAccessoryModel(new DeviceInfo { UniqueID = "Strip A (02:00:00:10:20:30)", Name = "Strip A", IpAddress = $"127.0.0.1:{port}" }, false);
             Assert.True(await _model.InitializeAsync());
             var lights = _model.Lights;
             Assert.True(lights.HasProScenes);
