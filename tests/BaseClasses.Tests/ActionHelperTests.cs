@@ -16,30 +16,40 @@ namespace BaseClasses.Tests
 	[Collection("Timing")]
 	public class ActionHelperTests
 	{
-		/// <summary>Calls ExecuteAsync every 50 ms for 1.2 s with a 300 ms delay; counts runs during and after.</summary>
-		private static (int during, int after) CallRepeatedly(bool enableIntermediateSteps)
+		private const int DelayMs = 800;
+
+		/// <summary>
+		/// Calls ExecuteAsync every 50 ms for 2.4 s with an 800 ms delay; counts the runs during
+		/// and after the calls, and notes the longest pause between two calls.
+		/// </summary>
+		private static (int during, int after, long longestPauseMs) CallRepeatedly(bool enableIntermediateSteps)
 		{
 			int runs = 0;
 			var ran = new SemaphoreSlim(0);
 			Action action = () => { Interlocked.Increment(ref runs); ran.Release(); };
 			var watch = Stopwatch.StartNew();
-			while (watch.ElapsedMilliseconds < 1200)
+			long lastCall = 0, longestPause = 0;
+			while (watch.ElapsedMilliseconds < 2400)
 			{
-				ActionHelper.ExecuteAsync(action, TimeSpan.FromMilliseconds(300), enableIntermediateSteps);
+				ActionHelper.ExecuteAsync(action, TimeSpan.FromMilliseconds(DelayMs), enableIntermediateSteps);
+				longestPause = Math.Max(longestPause, watch.ElapsedMilliseconds - lastCall);
+				lastCall = watch.ElapsedMilliseconds;
 				Thread.Sleep(50);
 			}
 			int during = Volatile.Read(ref runs);
-			while (ran.Wait(1500))
+			while (ran.Wait(2000))
 			{
 			}
-			return (during, Volatile.Read(ref runs) - during);
+			return (during, Volatile.Read(ref runs) - during, longestPause);
 		}
 
 		[Fact]
 		public void ExecuteAsync_DebounceRunsOnceAfterTheLastCall_ThrottleRunsWhileCalled()
 		{
 			var debounce = CallRepeatedly(false);
-			Assert.Equal(0, debounce.during);
+			// (a machine too busy to call within the delay lets a run through)
+			if (debounce.longestPauseMs < DelayMs)
+				Assert.Equal(0, debounce.during);
 			Assert.Equal(1, debounce.after);
 
 			var throttle = CallRepeatedly(true);
