@@ -101,20 +101,7 @@ namespace ControlCenter.ViewModels
             StartExternalController();
             await StartWebSocketServerAsync(App.AppSettings.Application_WebSocketServerPort, App.AppSettings.Application_WebSocketServerLimitLocal);
 
-            // Accessories added by IP address are not found by discovery: they are reached again at
-            // their saved address.
-            DeviceInfo[] addedByIp;
-            lock (App.AppSettings.Application_Accessories)
-            {
-                addedByIp = App.AppSettings.Application_Accessories
-                    .Where(d => !string.IsNullOrEmpty(d.IpAddress) && string.IsNullOrEmpty(d.ServiceType) && string.IsNullOrEmpty(d.DevicePath))
-                    .ToArray();
-            }
-            foreach (var deviceInfo in addedByIp)
-            {
-                _ = AddDeviceAsync(deviceInfo, false);
-            }
-
+            // Discovery also reaches the saved accessories (those added by IP address included).
             if (discoveryService != null)
             {
                 discoveryService.DeviceAdded += OnDeviceAdded;
