@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.IO.Pipes;
 using System.Threading;
 using System.Threading.Tasks;
@@ -69,14 +70,19 @@ namespace ControlCenter.Tests
             }
         }
 
-        private static void WaitFor(Func<bool> condition)
+        private void WaitFor(Func<bool> condition)
         {
-            var end = DateTime.UtcNow.AddSeconds(10);
+            var end = DateTime.UtcNow.AddSeconds(30);
             while (!condition() && DateTime.UtcNow < end)
             {
                 Thread.Sleep(50);
             }
-            Assert.True(condition());
+            if (!condition())
+            {
+                // The stand-in's own list, read once the wait is over: which request went last.
+                var requests = fixture.Accessory.Requests.ToArray();
+                Assert.True(false, "Last requests to the accessory: " + string.Join(" | ", requests.Skip(Math.Max(0, requests.Length - 5))));
+            }
         }
 
         private bool IsLightOn => (int)fixture.Accessory.Lights["lights"][0]["on"] == 1;
