@@ -89,4 +89,35 @@ namespace BaseClasses.Tests
 			Assert.Equal("The firmware update of Light failed. Please try again.", viewModel.StringText);
 		}
 	}
+
+	public class FirmwareFileTests
+	{
+		[Fact]
+		public void GetFirmwareVersionFromFile_ReadsTheHeader_RejectsOtherFiles()
+		{
+			var header = new List<byte> { 0xCE, 0x00, 0x01, 0x00 };
+			var name = new byte[41];
+			System.Text.Encoding.ASCII.GetBytes("Main Firmware").CopyTo(name, 0);
+			header.AddRange(name);
+			header.Add(0);
+			header.AddRange(new byte[] { 1, 0, 2, 0, 3, 0, 0x04, 0x01 });
+			string file = Path.GetTempFileName();
+			try
+			{
+				File.WriteAllBytes(file, header.ToArray());
+				Assert.True(Firmware.GetFirmwareVersionFromFile(file, out string version, out int build, true));
+				Assert.Equal("1.2.3", version);
+				Assert.Equal(260, build);
+
+				header[0] = 0xCF;
+				File.WriteAllBytes(file, header.ToArray());
+				Assert.False(Firmware.GetFirmwareVersionFromFile(file, out version, out build, true));
+				Assert.False(Firmware.GetFirmwareVersionFromFile(file + ".missing", out version, out build, true));
+			}
+			finally
+			{
+				File.Delete(file);
+			}
+		}
+	}
 }
