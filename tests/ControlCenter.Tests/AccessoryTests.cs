@@ -82,11 +82,33 @@ namespace ControlCenter.Tests
 
         private static async Task WaitForAsync(Func<bool> condition)
         {
-            for (int i = 0; i < 100 && !condition(); i++)
+            var end = DateTime.UtcNow.AddSeconds(20);
+            while (!condition() && DateTime.UtcNow < end)
             {
                 await Task.Delay(50);
             }
             Assert.True(condition());
+        }
+
+        /// <summary>
+        /// Waits until the count has stayed the same for 300 ms (at most 20 s) and returns it: on a
+        /// busy machine a request sent before polling paused can be served some time later.
+        /// </summary>
+        private static async Task<int> WaitUntilStillAsync(Func<int> count)
+        {
+            var end = DateTime.UtcNow.AddSeconds(20);
+            int last = count();
+            var still = Stopwatch.StartNew();
+            while (still.ElapsedMilliseconds < 300 && DateTime.UtcNow < end)
+            {
+                await Task.Delay(50);
+                if (count() != last)
+                {
+                    last = count();
+                    still.Restart();
+                }
+            }
+            return last;
         }
 
         public void Dispose()
@@ -149,8 +171,7 @@ namespace ControlCenter.Tests
             var model = await AddAccessoryAsync("KeyLight", "Desk Light (02:00:00:10:20:30)");
 
             model.IsHidden = true;
-            await Task.Delay(300);
-            int served = _standIn.Requests.Count;
+            int served = await WaitUntilStillAsync(() => _standIn.Requests.Count);
             await Task.Delay(500);
             Assert.Equal(served, _standIn.Requests.Count);
 
@@ -170,8 +191,7 @@ namespace ControlCenter.Tests
 
                 // In the background the interval is fifteen times the full one (100 ms here).
                 config.Frequency = Frequency.Background;
-                await Task.Delay(200);
-                int backgroundPolls = polls;
+                int backgroundPolls = await WaitUntilStillAsync(() => polls);
                 await Task.Delay(600);
                 Assert.Equal(backgroundPolls, polls);
 

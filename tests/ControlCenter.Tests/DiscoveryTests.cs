@@ -48,7 +48,8 @@ namespace ControlCenter.Tests
 
         private static async Task<DeviceInfo> WaitForAsync(ConcurrentQueue<DeviceInfo> found, string uniqueId)
         {
-            for (int i = 0; i < 100; i++)
+            var end = DateTime.UtcNow.AddSeconds(20);
+            while (DateTime.UtcNow < end)
             {
                 var device = found.FirstOrDefault(d => d.UniqueID == uniqueId);
                 if (device != null)
