@@ -50,6 +50,8 @@ namespace ControlCenter
 
             MainViewModel = new MainViewModel(new DeviceDiscoveryService());
             MainViewModel.CloseRequested += () => Dispatcher.BeginInvoke(new Action(Shutdown));
+            MainViewModel.OnCheckForUpdates += (includeBeta, manualUpdate, showUpToDateMessage, showUpdateDialog, mandatoryAndBetaOnly) =>
+                Dispatcher.Invoke(() => MainViewModel.RunUpdateCheck(includeBeta, manualUpdate, showUpToDateMessage, showUpdateDialog, mandatoryAndBetaOnly));
             MainWindow = new MainWindow(MainViewModel);
             MainWindow.Show();
             _ = MainViewModel.StartAsync();

@@ -57,6 +57,12 @@ namespace ControlCenter.Configuration
         /// </summary>
         public const string BonjourDiscoveryTypeObvoto = "_elg._tcp";
 
+        /// <summary>
+        /// The update manifest that 003's AutoUpdate reads (its XML root "Update"). The host is a
+        /// placeholder: the repository holds none.
+        /// </summary>
+        public static string UpdateManifestUrl = "https://updates.vendor.example/controlcenter/update.xml";
+
         public static class HelpLink
         {
             public const string BaseUrl = "https://help.vendor.example/";

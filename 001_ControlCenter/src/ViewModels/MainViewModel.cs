@@ -2,6 +2,7 @@ using ControlCenter.Configuration;
 using ControlCenter.Helper;
 using ControlCenter.Helper.Discovery;
 using ControlCenter.Models;
+using Obvoto.BaseClasses.AutoUpdate;
 using Obvoto.BaseClasses.WPF;
 using System;
 using System.Collections.ObjectModel;
@@ -390,6 +391,23 @@ namespace ControlCenter.ViewModels
 
             var dueTime = checkNow ? TimeSpan.Zero : TimeSpan.FromMinutes(1);
             updateCheckTimer = new Timer(_ => OnCheckForUpdates?.Invoke(includeBeta, false, false, true, false), null, dueTime, UpdateCheckInterval);
+        }
+
+        /// <summary>
+        /// The update check through 003's AutoUpdate and the manifest at Globals.UpdateManifestUrl:
+        /// AutoUpdate shows its own windows (a newer version, the installer download, "up to
+        /// date"); the version the user skips is kept in the settings. It has no check without
+        /// its window, so showUpdateDialog changes nothing. The start calls it on the UI thread.
+        /// </summary>
+        public void RunUpdateCheck(bool includeBeta, bool manualUpdate, bool showUpToDateMessage, bool showUpdateDialog, bool mandatoryAndBetaOnly)
+        {
+            var skipVersion = App.AppSettings.AutoUpdate_LastSkippedUpdate ?? "";
+            var error = false;
+            // True when the user started the installer or a mandatory update is pending.
+            IsNewSoftwareUpdateAvailable = new AutoUpdate(App.AppSettings.Application_Language).CheckForUpdates(
+                Globals.UpdateManifestUrl, "", "Obvoto Control Center", null, typeof(MainViewModel).Assembly.GetName().Version.ToString(),
+                ref skipVersion, mandatoryAndBetaOnly, includeBeta, manualUpdate, showUpToDateMessage, false, ref error);
+            App.AppSettings.AutoUpdate_LastSkippedUpdate = skipVersion;
         }
 
         #endregion
