@@ -74,8 +74,9 @@ namespace ControlCenter
             if (MainViewModel != null)
             {
                 SystemEvents.PowerModeChanged -= OnPowerModeChanged;
-                MainViewModel.StopAsync().Wait(TimeSpan.FromSeconds(5));
-                Analytics.Instance.EndSessionAsync().Wait(TimeSpan.FromSeconds(5));
+                // Off the UI thread: their awaits would wait for the blocked dispatcher.
+                System.Threading.Tasks.Task.Run(() => MainViewModel.StopAsync()).Wait(TimeSpan.FromSeconds(5));
+                System.Threading.Tasks.Task.Run(() => Analytics.Instance.EndSessionAsync()).Wait(TimeSpan.FromSeconds(5));
                 AppSettings.Release();
             }
             sentry?.Dispose();

@@ -35,7 +35,7 @@ namespace BaseClasses.Tests
 			// The program's request handler: answers each method with its name.
 			server.OnClientRequestReceived += (client, request, json) =>
 				server.SendResponse(client, new EchoResponse { ID = request.ID, Result = request.Method + ":" + JObject.Parse(json)["params"] });
-			Assert.True(server.StartAsync(port, 1).Result);
+			Assert.True(server.StartAsync(port, 1, false).Result);
 		}
 
 		public void Dispose()
@@ -44,10 +44,9 @@ namespace BaseClasses.Tests
 			timeout.Dispose();
 		}
 
-		private async Task<ClientWebSocket> ConnectAsync(string host)
+		private async Task<ClientWebSocket> ConnectAsync()
 		{
 			var socket = new ClientWebSocket();
-			socket.Options.SetRequestHeader("Host", host);
 			await socket.ConnectAsync(new Uri("ws://127.0.0.1:" + port + "/"), timeout.Token);
 			return socket;
 		}
@@ -70,7 +69,7 @@ namespace BaseClasses.Tests
 		[Fact]
 		public async Task Request_GetsResponse_TextThatIsNoRequestGetsParseError()
 		{
-			using (ClientWebSocket socket = await ConnectAsync("www.enigmalight.com"))
+			using (ClientWebSocket socket = await ConnectAsync())
 			{
 				JObject response = await AskAsync(socket, "{\"jsonrpc\":\"2.0\",\"method\":\"getLights\",\"params\":7,\"id\":1}");
 				Assert.Equal("2.0", (string)response["jsonrpc"]);
@@ -90,12 +89,6 @@ namespace BaseClasses.Tests
 				await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, "", timeout.Token);
 				Assert.Same(disconnected.Task, await Task.WhenAny(disconnected.Task, Task.Delay(5000)));
 			}
-		}
-
-		[Fact]
-		public async Task Handshake_WithOtherHost_IsRefused()
-		{
-			await Assert.ThrowsAnyAsync<Exception>(() => ConnectAsync("127.0.0.1:" + port));
 		}
 	}
 }

@@ -68,8 +68,15 @@ namespace ControlCenter.ViewModels
 
         private void OnWebSocketRequestReceived(object client, WebSocketRequest request, string json)
         {
-            _ = DispatchWebSocketRequestAsync(client, request, json);
+            // One after the other, in the order they came in: a set after a set must not overtake it.
+            lock (webSocketRequestLock)
+            {
+                webSocketRequests = webSocketRequests.ContinueWith(_ => DispatchWebSocketRequestAsync(client, request, json)).Unwrap();
+            }
         }
+
+        private readonly object webSocketRequestLock = new object();
+        private Task webSocketRequests = Task.CompletedTask;
 
         private async Task DispatchWebSocketRequestAsync(object client, WebSocketRequest request, string json)
         {

@@ -235,7 +235,7 @@ public partial class WiFiAccessoryConfigViewModel : ObservableObject, IDisposabl
     [RelayCommand]
     private void Close()
     {
-        Dispose();
+        // The window's Closed handler disposes the view model.
         OnCloseWindow?.Invoke();
     }
 

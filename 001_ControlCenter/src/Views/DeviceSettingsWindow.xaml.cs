@@ -78,7 +78,8 @@ namespace ControlCenter.Views
 
         private void ViewModel_OnCloseWindow()
         {
-            Close();
+            // Raised from the discovery threads when the accessory goes away.
+            Dispatcher.BeginInvoke(new Action(Close));
         }
 
         /// <summary>

@@ -18,6 +18,8 @@ namespace ControlCenter.Views
         public PreferencesWindow(MainViewModel mainViewModel)
         {
             InitializeComponent();
+            // InitUI loads the settings into the fields without notifications, so before binding.
+            viewModel.IsUIInitialized = true;
             DataContext = viewModel;
             viewModel.OnCloseWindow += Close;
             viewModel.OnCheckForUpdates += mainViewModel.CheckForUpdates;
@@ -34,7 +36,6 @@ namespace ControlCenter.Views
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            viewModel.IsUIInitialized = true;
             Analytics.Instance.SendEvent_ScreenView(Analytics.Screen.Preferences);
         }
     }
