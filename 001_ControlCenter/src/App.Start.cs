@@ -50,6 +50,8 @@ namespace ControlCenter
 
             MainViewModel = new MainViewModel(new DeviceDiscoveryService());
             MainViewModel.CloseRequested += () => Dispatcher.BeginInvoke(new Action(Shutdown));
+            MainViewModel.OnCheckForUpdates += (includeBeta, manualUpdate, showUpToDateMessage, showUpdateDialog, mandatoryAndBetaOnly) =>
+                Dispatcher.Invoke(() => MainViewModel.RunUpdateCheck(includeBeta, manualUpdate, showUpToDateMessage, showUpdateDialog, mandatoryAndBetaOnly));
             MainWindow = new MainWindow(MainViewModel);
             MainWindow.Show();
             _ = MainViewModel.StartAsync();
@@ -72,8 +74,9 @@ namespace ControlCenter
             if (MainViewModel != null)
             {
                 SystemEvents.PowerModeChanged -= OnPowerModeChanged;
-                MainViewModel.StopAsync().Wait(TimeSpan.FromSeconds(5));
-                Analytics.Instance.EndSessionAsync().Wait(TimeSpan.FromSeconds(5));
+                // Off the UI thread: their awaits would wait for the blocked dispatcher.
+                System.Threading.Tasks.Task.Run(() => MainViewModel.StopAsync()).Wait(TimeSpan.FromSeconds(5));
+                System.Threading.Tasks.Task.Run(() => Analytics.Instance.EndSessionAsync()).Wait(TimeSpan.FromSeconds(5));
                 AppSettings.Release();
             }
             sentry?.Dispose();
