@@ -1,16 +1,26 @@
 // Stand-in for an accessory (a network light), so that ControlCenter and its tests can switch and
-// read a "light" without the device: an HTTP server on 127.0.0.1 that answers every endpoint of
+// read a "light" without the device: a server on 127.0.0.1 that answers every endpoint of
 // ControlCenter's Endpoints (accessory info, identify, lights, lights settings, battery, the
 // Bluetooth remote's pairing, firmware prepare/data/execute) from state kept in memory, and prints
 // each request it serves. A light strip keeps the scenes it is sent and answers them.
+// One port serves both transports: plain HTTP, and at /obvoto/ws the WebSocket connection, whose
+// messages are "METHOD /obvoto/path body"; it answers a request with its method and path and the
+// answer's body, and pushes the lights to the other connections when they change ("PUT
+// /obvoto/lights {...}"). The port's connections are handed on to an HttpListener and to a
+// WebSocketListener (Mono's HttpListener takes no WebSocket) on ports of their own.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using vtortola.WebSockets;
+using vtortola.WebSockets.Rfc6455;
 
 namespace AccessoryStandIn
 {
@@ -36,6 +46,13 @@ namespace AccessoryStandIn
 
         private readonly bool _hasScenes;
         private readonly HttpListener _listener = new HttpListener();
+        private readonly TcpListener _front;
+        private readonly WebSocketListener _webSocketListener;
+        private readonly int _httpPort = FreePort();
+        private readonly int _webSocketPort = FreePort();
+        private readonly List<TcpClient> _connections = new List<TcpClient>();
+        private readonly List<WebSocket> _webSockets = new List<WebSocket>();
+        private readonly SemaphoreSlim _writeLock = new SemaphoreSlim(1, 1);
         private readonly object _lock = new object();
         private readonly Action<string> _print;
 
@@ -127,13 +144,201 @@ namespace AccessoryStandIn
                 LightsSettings["battery"] = new JObject { ["bypass"] = false, ["energySaving"] = new JObject { ["enable"] = false, ["minimumBatteryLevel"] = 15.0 } };
             }
 
-            _listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            _listener.Prefixes.Add($"http://127.0.0.1:{_httpPort}/");
+            _front = new TcpListener(IPAddress.Loopback, port);
+            var options = new WebSocketListenerOptions();
+            options.Standards.Add(new WebSocketFactoryRfc6455());
+            _webSocketListener = new WebSocketListener(new IPEndPoint(IPAddress.Loopback, _webSocketPort), options);
+        }
+
+        /// <summary>
+        /// The WebSocket connections open now.
+        /// </summary>
+        public int WebSocketCount
+        {
+            get { lock (_lock) return _webSockets.Count; }
         }
 
         public void Start()
         {
             _listener.Start();
+            _webSocketListener.StartAsync().Wait();
+            _front.Start();
             new Thread(Serve) { IsBackground = true, Name = "AccessoryStandIn" }.Start();
+            new Thread(Relay) { IsBackground = true, Name = "AccessoryStandIn port" }.Start();
+            Task.Run(AcceptWebSocketsAsync);
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Reads the head of each connection's first request and hands the connection on: a
+        /// WebSocket upgrade to the WebSocket listener, anything else to the HTTP listener.
+        /// </summary>
+        private void Relay()
+        {
+            while (true)
+            {
+                TcpClient client;
+                try
+                {
+                    client = _front.AcceptTcpClient();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                lock (_lock) _connections.Add(client);
+                Task.Run(async () =>
+                {
+                    using (client)
+                    using (var backend = new TcpClient())
+                    {
+                        try
+                        {
+                            var stream = client.GetStream();
+                            var head = new MemoryStream();
+                            var buffer = new byte[8192];
+                            int read;
+                            while (!Encoding.ASCII.GetString(head.ToArray()).Contains("\r\n\r\n") && (read = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0)
+                            {
+                                head.Write(buffer, 0, read);
+                            }
+                            bool isWebSocket = Regex.IsMatch(Encoding.ASCII.GetString(head.ToArray()), @"^Upgrade:\s*websocket", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+                            await backend.ConnectAsync(IPAddress.Loopback, isWebSocket ? _webSocketPort : _httpPort);
+                            var backendStream = backend.GetStream();
+                            await backendStream.WriteAsync(head.ToArray(), 0, (int)head.Length);
+                            await Task.WhenAny(stream.CopyToAsync(backendStream), backendStream.CopyToAsync(stream));
+                        }
+                        catch (Exception)
+                        {
+                            // One side went away.
+                        }
+                    }
+                    lock (_lock) _connections.Remove(client);
+                });
+            }
+        }
+
+        private async Task AcceptWebSocketsAsync()
+        {
+            while (_webSocketListener.IsStarted)
+            {
+                WebSocket webSocket;
+                try
+                {
+                    webSocket = await _webSocketListener.AcceptWebSocketAsync(CancellationToken.None);
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                if (webSocket != null)
+                {
+                    _ = Task.Run(() => ServeWebSocketAsync(webSocket));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Serves the messages of one WebSocket connection until it closes.
+        /// </summary>
+        private async Task ServeWebSocketAsync(WebSocket webSocket)
+        {
+            lock (_lock) _webSockets.Add(webSocket);
+            try
+            {
+                while (webSocket.IsConnected)
+                {
+                    byte[] message;
+                    using (var stream = await webSocket.ReadMessageAsync(CancellationToken.None))
+                    {
+                        if (stream == null)
+                        {
+                            break;
+                        }
+                        using (var buffer = new MemoryStream())
+                        {
+                            await stream.CopyToAsync(buffer);
+                            message = buffer.ToArray();
+                        }
+                    }
+
+                    // "METHOD /obvoto/path body": the body starts after the second space.
+                    int methodEnd = Array.IndexOf(message, (byte)' ');
+                    int pathEnd = methodEnd < 0 ? -1 : Array.IndexOf(message, (byte)' ', methodEnd + 1);
+                    int end = pathEnd < 0 ? message.Length : pathEnd;
+                    string method = methodEnd < 0 ? "" : Encoding.UTF8.GetString(message, 0, methodEnd);
+                    string pathAndQuery = methodEnd < 0 ? "" : Encoding.UTF8.GetString(message, methodEnd + 1, end - methodEnd - 1);
+                    byte[] body = pathEnd < 0 ? new byte[0] : message.Skip(pathEnd + 1).ToArray();
+
+                    var (status, answer, note) = Serve(method, pathAndQuery, body);
+                    _print($"{method} {pathAndQuery} (WebSocket) -> {status}" + (string.IsNullOrEmpty(note) ? "" : "  " + note));
+                    if (status == 200)
+                    {
+                        await WriteAsync(webSocket, $"{method} {pathAndQuery} {answer}");
+                    }
+                    if (status == 200 && method == "PUT" && pathAndQuery == "/obvoto/lights")
+                    {
+                        PushLights(webSocket);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                _print("WebSocket closed: " + e.Message);
+            }
+            lock (_lock) _webSockets.Remove(webSocket);
+            webSocket.Dispose();
+        }
+
+        /// <summary>
+        /// One message at a time: an answer and a push may go out together.
+        /// </summary>
+        private async Task WriteAsync(WebSocket webSocket, string message)
+        {
+            await _writeLock.WaitAsync();
+            try
+            {
+                await webSocket.WriteStringAsync(message, CancellationToken.None);
+            }
+            finally
+            {
+                _writeLock.Release();
+            }
+        }
+
+        /// <summary>
+        /// Sends the lights to every WebSocket connection but the one that changed them, as an accessory
+        /// does when they change (a test calls it for a change made on the accessory itself).
+        /// </summary>
+        public void PushLights(WebSocket except = null)
+        {
+            List<WebSocket> webSockets;
+            string message;
+            lock (_lock)
+            {
+                webSockets = _webSockets.Where(w => w != except).ToList();
+                message = "PUT /obvoto/lights " + Lights.ToString(Newtonsoft.Json.Formatting.None);
+            }
+            foreach (var webSocket in webSockets)
+            {
+                try
+                {
+                    WriteAsync(webSocket, message).Wait();
+                }
+                catch (Exception e)
+                {
+                    _print("push failed: " + e.GetBaseException().Message);
+                }
+            }
         }
 
         private void Serve()
@@ -169,7 +374,6 @@ namespace AccessoryStandIn
         private void Handle(HttpListenerContext context)
         {
             var request = context.Request;
-            string path = request.Url.AbsolutePath;
             byte[] body;
             using (var buffer = new MemoryStream())
             {
@@ -177,50 +381,59 @@ namespace AccessoryStandIn
                 body = buffer.ToArray();
             }
 
+            var (status, answer, note) = Serve(request.HttpMethod, request.Url.PathAndQuery, body);
+            Reply(context, status, answer, note);
+            if (status == 200 && request.HttpMethod == "PUT" && request.Url.AbsolutePath == "/obvoto/lights")
+            {
+                PushLights();
+            }
+        }
+
+        /// <summary>
+        /// Serves one request, whichever transport brought it: its status, the answer's JSON and a
+        /// note for the print.
+        /// </summary>
+        private (int Status, string Answer, string Note) Serve(string method, string pathAndQuery, byte[] body)
+        {
+            string path = pathAndQuery.Split('?')[0];
             lock (_lock)
             {
-                _requests.Add(request.HttpMethod + " " + request.Url.PathAndQuery);
-                string method = request.HttpMethod;
+                _requests.Add(method + " " + pathAndQuery);
                 string route = path.StartsWith("/obvoto/") ? path.Substring("/obvoto/".Length) : null;
                 if (_failures.TryGetValue(method + " " + route, out var failures) && failures.Count > 0)
                 {
-                    Reply(context, failures.Dequeue(), null, "failed as asked");
-                    return;
+                    return (failures.Dequeue(), null, "failed as asked");
                 }
 
                 switch (method + " " + route)
                 {
-                    case "GET accessory-info": Reply(context, 200, AccessoryInfo, $"{body.Length} bytes"); return;
-                    case "PUT accessory-info": Merge(AccessoryInfo, body); Reply(context, 200, null, Encoding.UTF8.GetString(body)); return;
-                    case "POST identify": Reply(context, 200, null, "the light blinks"); return;
-                    case "GET lights": Reply(context, 200, Lights, Lights.ToString(Newtonsoft.Json.Formatting.None)); return;
-                    case "PUT lights": PutLights(body); Reply(context, 200, null, Encoding.UTF8.GetString(body)); return;
-                    case "GET lights/settings": Reply(context, 200, LightsSettings, ""); return;
-                    case "PUT lights/settings": Merge(LightsSettings, body); Reply(context, 200, null, Encoding.UTF8.GetString(body)); return;
-                    case "GET battery-info": Reply(context, 200, BatteryInfo, BatteryInfo.ToString(Newtonsoft.Json.Formatting.None)); return;
+                    case "GET accessory-info": return (200, AccessoryInfo.ToString(Newtonsoft.Json.Formatting.None), $"{body.Length} bytes");
+                    case "PUT accessory-info": Merge(AccessoryInfo, body); return (200, null, Encoding.UTF8.GetString(body));
+                    case "POST identify": return (200, null, "the light blinks");
+                    case "GET lights": return (200, Lights.ToString(Newtonsoft.Json.Formatting.None), Lights.ToString(Newtonsoft.Json.Formatting.None));
+                    case "PUT lights": PutLights(body); return (200, null, Encoding.UTF8.GetString(body));
+                    case "GET lights/settings": return (200, LightsSettings.ToString(Newtonsoft.Json.Formatting.None), "");
+                    case "PUT lights/settings": Merge(LightsSettings, body); return (200, null, Encoding.UTF8.GetString(body));
+                    case "GET battery-info": return (200, BatteryInfo.ToString(Newtonsoft.Json.Formatting.None), BatteryInfo.ToString(Newtonsoft.Json.Formatting.None));
                     case "PUT firmware-update/prepare":
                         FirmwareSize = (int?)JObject.Parse(Encoding.UTF8.GetString(body))["size"] ?? -1;
                         Firmware = new MemoryStream();
                         FirmwareExecuted = false;
-                        Reply(context, FirmwareSize > 0 ? 200 : 400, null, $"size {FirmwareSize}");
-                        return;
+                        return (FirmwareSize > 0 ? 200 : 400, null, $"size {FirmwareSize}");
                     case "PUT firmware-update/data":
-                        int offset = int.TryParse(request.QueryString["offset"], out int o) ? o : -1;
+                        int offset = Regex.Match(pathAndQuery, @"[?&]offset=(\d+)") is { Success: true } match ? int.Parse(match.Groups[1].Value) : -1;
                         // A chunk sent again (same offset) replaces the one received before.
                         if (Firmware == null || offset < 0 || offset > Firmware.Length || offset + body.Length > FirmwareSize)
                         {
-                            Reply(context, 400, null, $"offset {offset}, {body.Length} bytes out of order");
-                            return;
+                            return (400, null, $"offset {offset}, {body.Length} bytes out of order");
                         }
                         Firmware.SetLength(offset);
                         Firmware.Write(body, 0, body.Length);
-                        Reply(context, 200, null, $"offset {offset}, {body.Length} bytes");
-                        return;
+                        return (200, null, $"offset {offset}, {body.Length} bytes");
                     case "POST firmware-update/execute":
                         FirmwareExecuted = Firmware != null && Firmware.Length == FirmwareSize;
-                        Reply(context, FirmwareExecuted ? 200 : 400, null, $"{Firmware?.Length ?? 0} of {FirmwareSize} bytes");
-                        return;
-                    default: Reply(context, 404, null, "unknown endpoint"); return;
+                        return (FirmwareExecuted ? 200 : 400, null, $"{Firmware?.Length ?? 0} of {FirmwareSize} bytes");
+                    default: return (404, null, "unknown endpoint");
                 }
             }
         }
@@ -287,12 +500,12 @@ namespace AccessoryStandIn
             }
         }
 
-        private void Reply(HttpListenerContext context, int status, JObject body, string note)
+        private void Reply(HttpListenerContext context, int status, string body, string note)
         {
             var request = context.Request;
             _print($"{request.HttpMethod} {request.Url.PathAndQuery} -> {status}" + (string.IsNullOrEmpty(note) ? "" : "  " + note));
             context.Response.StatusCode = status;
-            byte[] bytes = Encoding.UTF8.GetBytes(body?.ToString(Newtonsoft.Json.Formatting.None) ?? "");
+            byte[] bytes = Encoding.UTF8.GetBytes(body ?? "");
             context.Response.ContentType = "application/json";
             context.Response.ContentLength64 = bytes.Length;
             if (bytes.Length > 0)
@@ -304,10 +517,16 @@ namespace AccessoryStandIn
 
         public void Dispose()
         {
+            _front.Stop();
             if (_listener.IsListening)
             {
                 _listener.Stop();
                 _listener.Close();
+            }
+            _webSocketListener.Dispose();
+            lock (_lock)
+            {
+                _connections.ForEach(c => c.Close());
             }
         }
 
@@ -325,7 +544,7 @@ namespace AccessoryStandIn
             using (var server = new AccessoryStandInServer(port, args[1], Console.WriteLine))
             {
                 server.Start();
-                Console.WriteLine($"{args[1]} stand-in at http://127.0.0.1:{port}/obvoto/ (Enter ends it)");
+                Console.WriteLine($"{args[1]} stand-in at http://127.0.0.1:{port}/obvoto/ and ws://127.0.0.1:{port}/obvoto/ws (Enter ends it)");
                 if (Console.ReadLine() == null)
                 {
                     Thread.Sleep(Timeout.Infinite);

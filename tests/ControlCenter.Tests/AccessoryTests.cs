@@ -261,6 +261,46 @@ namespace ControlCenter.Tests
             Assert.True(notifications.SendLowBatteryNotifcation(model));
         }
 
+        /// <summary>
+        /// A type that speaks WebSocket: requests, the accessory's own changes and the firmware (in
+        /// larger chunks) go over its one connection, and nothing is polled.
+        /// </summary>
+        [Fact]
+        public async Task WebSocketAccessory_SendsOverOneConnection_AndIsPushedItsChanges()
+        {
+            int port = AppTestSetup.FreePort();
+            _standIn = new AccessoryStandInServer(port, "KeyLightAir");
+            _standIn.Start();
+            _model = new WiFiAccessoryModel(new DeviceInfo { UniqueID = "Air (02:00:00:10:20:30)", Name = "Air", IpAddress = $"127.0.0.1:{port}", DeviceType = (int)WiFiAccessoryType.KeyLightAir }, true);
+            Assert.Equal(CommunicationType.WebSocket, _model.ConnectionType);
+            Assert.True(await _model.InitializeAsync());
+            Assert.Equal(1, _standIn.WebSocketCount);
+            Assert.True(await _model.Lights.SetBrightnessAsync(70));
+            Assert.Equal(70, (int)_standIn.Lights["lights"][0]["brightness"]);
+
+            int requests = _standIn.Requests.Count;
+            _standIn.Lights["lights"][0]["brightness"] = 30;
+            _standIn.PushLights();
+            await WaitForAsync(() => _model.Lights.Brightness == 30);
+            await Task.Delay(300);
+            Assert.Equal(requests, _standIn.Requests.Count);
+
+            var image = new byte[128 + 10000];
+            new Random(2).NextBytes(image);
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, image);
+            Assert.True(await _model.Common.PutFirmwareUpdate(path));
+            Assert.Equal(new[]
+            {
+                "PUT /obvoto/firmware-update/prepare",
+                "PUT /obvoto/firmware-update/data?offset=0",
+                "PUT /obvoto/firmware-update/data?offset=8192",
+                "POST /obvoto/firmware-update/execute",
+            }, _standIn.Requests.Where(r => r.Contains("firmware-update")));
+            Assert.Equal(image, _standIn.Firmware.ToArray());
+            File.Delete(path);
+        }
+
         [Fact]
         public async Task FirmwareUpload_SendsPrepareChunksAndExecuteInOrder_RetryingARefusedChunk()
         {

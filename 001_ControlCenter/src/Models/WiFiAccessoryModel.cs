@@ -29,7 +29,8 @@ namespace ControlCenter.Models
             IsDiscovered = isDiscovered;
             LastSeen = DateTime.Now;
             CommunicationInfo = new CommunicationInfo(deviceInfo.IpAddress,
-                string.IsNullOrEmpty(deviceInfo.IpAddress) && !string.IsNullOrEmpty(deviceInfo.DevicePath) ? CommunicationType.USB : CommunicationType.HTTP);
+                string.IsNullOrEmpty(deviceInfo.IpAddress) && !string.IsNullOrEmpty(deviceInfo.DevicePath) ? CommunicationType.USB
+                : ((WiFiAccessoryType)deviceInfo.DeviceType).GetAttribute<HasWebSocketAttribute>() != null ? CommunicationType.WebSocket : CommunicationType.HTTP);
 
             Common = new WiFiAccessoryRequestsCommon(this);
             Lights = new WiFiAccessoryRequestsLights(this);
@@ -203,6 +204,11 @@ namespace ControlCenter.Models
             {
                 var baseUri = new Uri("http://" + CommunicationInfo.IpAddress + "/");
                 return new CommunicationClient(new Helper.Communication.Http.HttpClient(baseUri, Helper.Communication.CommunicationConfig.Instance.Value));
+            }
+
+            if (CommunicationInfo.CommunicationType == CommunicationType.WebSocket && !string.IsNullOrEmpty(CommunicationInfo.IpAddress))
+            {
+                return new CommunicationClient(new Helper.Communication.WebSocket.WebSocketClient(new Uri("ws://" + CommunicationInfo.IpAddress + "/obvoto/ws")));
             }
 
             if (CommunicationInfo.CommunicationType == CommunicationType.USB)

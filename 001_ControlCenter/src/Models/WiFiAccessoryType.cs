@@ -52,7 +52,7 @@ namespace ControlCenter.Models
         [ModelName("Obvoto Key Light Air", 1)]
         [Analytics("KLA", "Key Light Air")]
         [Firmware("KeyLightAir.bin")]
-        [HasBrightness, HasTemperature, Has5GHzWiFi]
+        [HasBrightness, HasTemperature, Has5GHzWiFi, HasWebSocket]
         [BleProductId(200)]
         [HasDisplayNameSaveSupport]
         KeyLightAir = 200,
