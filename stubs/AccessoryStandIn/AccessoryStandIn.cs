@@ -279,15 +279,11 @@ namespace AccessoryStandIn
                     string pathAndQuery = methodEnd < 0 ? "" : Encoding.UTF8.GetString(message, methodEnd + 1, end - methodEnd - 1);
                     byte[] body = pathEnd < 0 ? new byte[0] : message.Skip(pathEnd + 1).ToArray();
 
-                    var (status, answer, note) = Serve(method, pathAndQuery, body);
+                    var (status, answer, note) = Serve(method, pathAndQuery, body, webSocket);
                     _print($"{method} {pathAndQuery} (WebSocket) -> {status}" + (string.IsNullOrEmpty(note) ? "" : "  " + note));
                     if (status == 200)
                     {
                         await WriteAsync(webSocket, $"{method} {pathAndQuery} {answer}");
-                    }
-                    if (status == 200 && method == "PUT" && pathAndQuery == "/obvoto/lights")
-                    {
-                        PushLights(webSocket);
                     }
                 }
             }
@@ -383,17 +379,24 @@ namespace AccessoryStandIn
 
             var (status, answer, note) = Serve(request.HttpMethod, request.Url.PathAndQuery, body);
             Reply(context, status, answer, note);
-            if (status == 200 && request.HttpMethod == "PUT" && request.Url.AbsolutePath == "/obvoto/lights")
-            {
-                PushLights();
-            }
         }
 
         /// <summary>
-        /// Serves one request, whichever transport brought it: its status, the answer's JSON and a
-        /// note for the print.
+        /// Serves one request, whichever transport brought it (a WebSocket names its connection): its
+        /// status, the answer's JSON and a note for the print. Lights that it changed are pushed to
+        /// the other WebSocket connections.
         /// </summary>
-        private (int Status, string Answer, string Note) Serve(string method, string pathAndQuery, byte[] body)
+        private (int Status, string Answer, string Note) Serve(string method, string pathAndQuery, byte[] body, WebSocket from = null)
+        {
+            var result = Answer(method, pathAndQuery, body);
+            if (result.Status == 200 && method == "PUT" && pathAndQuery == "/obvoto/lights")
+            {
+                PushLights(from);
+            }
+            return result;
+        }
+
+        private (int Status, string Answer, string Note) Answer(string method, string pathAndQuery, byte[] body)
         {
             string path = pathAndQuery.Split('?')[0];
             lock (_lock)
@@ -410,11 +413,11 @@ namespace AccessoryStandIn
                     case "GET accessory-info": return (200, AccessoryInfo.ToString(Newtonsoft.Json.Formatting.None), $"{body.Length} bytes");
                     case "PUT accessory-info": Merge(AccessoryInfo, body); return (200, null, Encoding.UTF8.GetString(body));
                     case "POST identify": return (200, null, "the light blinks");
-                    case "GET lights": return (200, Lights.ToString(Newtonsoft.Json.Formatting.None), Lights.ToString(Newtonsoft.Json.Formatting.None));
+                    case "GET lights": string lights = Lights.ToString(Newtonsoft.Json.Formatting.None); return (200, lights, lights);
                     case "PUT lights": PutLights(body); return (200, null, Encoding.UTF8.GetString(body));
                     case "GET lights/settings": return (200, LightsSettings.ToString(Newtonsoft.Json.Formatting.None), "");
                     case "PUT lights/settings": Merge(LightsSettings, body); return (200, null, Encoding.UTF8.GetString(body));
-                    case "GET battery-info": return (200, BatteryInfo.ToString(Newtonsoft.Json.Formatting.None), BatteryInfo.ToString(Newtonsoft.Json.Formatting.None));
+                    case "GET battery-info": string batteryInfo = BatteryInfo.ToString(Newtonsoft.Json.Formatting.None); return (200, batteryInfo, batteryInfo);
                     case "PUT firmware-update/prepare":
                         FirmwareSize = (int?)JObject.Parse(Encoding.UTF8.GetString(body))["size"] ?? -1;
                         Firmware = new MemoryStream();
