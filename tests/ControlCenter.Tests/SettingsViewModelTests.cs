@@ -96,5 +96,43 @@ namespace ControlCenter.Tests
             Assert.Equal(4000, viewModel.PowerOnTemperature);
             Assert.Contains(nameof(viewModel.PowerOnTemperature), changed);
         }
+
+        [Fact]
+        public async Task NameGivenInTheInfoTabReachesTheAccessoryAndTheSavedSettings()
+        {
+            var viewModel = await OpenSettingsAsync("KeyLight");
+            // Saved as an accessory added by IP address is.
+            lock (App.AppSettings.Application_Accessories)
+            {
+                App.AppSettings.Application_Accessories.Add(_model.DeviceInfo);
+            }
+            try
+            {
+                viewModel.DisplayName = "Desk";
+
+                await AccessoryTests.WaitForAsync(() => (string)_standIn.AccessoryInfo["displayName"] == "Desk");
+                Assert.Equal("Desk", viewModel.DisplayName);
+                var saved = new SettingsContainer();
+                Assert.True(saved.Initialize());
+                Assert.Equal("Desk", saved.Application_Accessories.Single(d => d.UniqueID == _model.UniqueID).UserDefinedName);
+            }
+            finally
+            {
+                lock (App.AppSettings.Application_Accessories)
+                {
+                    App.AppSettings.Application_Accessories.Remove(_model.DeviceInfo);
+                }
+            }
+        }
+
+        [Fact]
+        public async Task IdentifyOfTheInfoTabReachesTheAccessory()
+        {
+            var viewModel = await OpenSettingsAsync("KeyLight");
+
+            viewModel.Device.Common.IdentifyCommand.Execute(null);
+
+            await AccessoryTests.WaitForAsync(() => _standIn.Requests.Contains("POST /obvoto/identify"));
+        }
     }
 }

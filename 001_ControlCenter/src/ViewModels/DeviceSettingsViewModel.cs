@@ -96,6 +96,11 @@ namespace ControlCenter.ViewModels
             {
                 FirmwareUpdateViewModel?.SignalDeviceAdded(Device);
             }
+            if (e.PropertyName == nameof(WiFiAccessoryModel.DisplayName))
+            {
+                // Only then: each poll would put the name back into the box while it is typed in.
+                NotifyPropertyChanged(nameof(DisplayName));
+            }
             NotifyPropertyChanged(nameof(FirmwareVersionText));
             NotifyPropertyChanged(nameof(PowerInfoText));
             NotifyPropertyChanged(nameof(HasRemoteControl));
@@ -309,6 +314,16 @@ namespace ControlCenter.ViewModels
         #endregion
 
         #region info tab
+
+        /// <summary>
+        /// The accessory's name; a name given here renames it: saved with the settings, and sent
+        /// to the accessory when its firmware keeps names.
+        /// </summary>
+        public string DisplayName
+        {
+            get => Device.DisplayName;
+            set => Device.SetUserDefinedName(value, false);
+        }
 
         public string FirmwareVersionText
         {
