@@ -79,7 +79,7 @@ internal sealed class PairingUiState
         {
             // The first page has nothing to go back to, and in-progress or finished attempts
             // cannot be stepped back from; every other mode allows it.
-            if (_windowMode == AddWiFiAccessoryWindowMode.Initial)
+            if (_windowMode == AddWiFiAccessoryWindowMode.SelectType)
             {
                 return false;
             }

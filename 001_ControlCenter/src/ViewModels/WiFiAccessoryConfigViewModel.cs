@@ -102,14 +102,21 @@ public partial class WiFiAccessoryConfigViewModel : ObservableObject, IDisposabl
         DeviceList.OnPairingTypeChanged(pairingType);
 
         _session = new PairingSession(_mainViewModel);
-        _discoveryService = _session.Orchestrator.ServiceFor(pairingType);
-        _discoveryService.DeviceDiscovered += OnDeviceDiscovered;
-        _discoveryService.DeviceRemoved += OnDeviceRemoved;
-        _discoveryService.AdapterAvailabilityChanged += OnAdapterAvailabilityChanged;
-        _discoveryService.ProgressChanged += OnProgressChanged;
+        var service = _discoveryService = _session.Orchestrator.ServiceFor(pairingType);
+        service.DeviceDiscovered += OnDeviceDiscovered;
+        service.DeviceRemoved += OnDeviceRemoved;
+        service.AdapterAvailabilityChanged += OnAdapterAvailabilityChanged;
+        service.ProgressChanged += OnProgressChanged;
         DeviceList.StartSearchingTimer();
-        await _discoveryService.StartDiscoveryAsync(_session.Cancellation.Token);
-        ApplyAdapterState(_discoveryService.IsAdapterAvailable, _discoveryService.AdapterStatusMessageKey);
+        await service.StartDiscoveryAsync(_session.Cancellation.Token);
+        if (service != _discoveryService)
+        {
+            // The window closed, or went back, while the adapter started: stop what started after the session ended.
+            await service.StopDiscoveryAsync();
+            return;
+        }
+
+        ApplyAdapterState(service.IsAdapterAvailable, service.AdapterStatusMessageKey);
     }
 
     [RelayCommand(CanExecute = nameof(IsConnectButtonEnabled))]
@@ -131,31 +138,38 @@ public partial class WiFiAccessoryConfigViewModel : ObservableObject, IDisposabl
         }
 
         var token = _session.Cancellation.Token;
-        if (WindowMode == AddWiFiAccessoryWindowMode.Initial)
+        try
         {
-            WindowMode = AddWiFiAccessoryWindowMode.Connecting;
-            var (result, networks) = await _session.Orchestrator.PrepareAsync(device, token);
-            if (!result.Success)
+            if (WindowMode == AddWiFiAccessoryWindowMode.Initial)
             {
-                ShowResult(result, device, null);
-                return;
-            }
+                WindowMode = AddWiFiAccessoryWindowMode.Connecting;
+                var (result, networks) = await _session.Orchestrator.PrepareAsync(device, token);
+                if (!result.Success)
+                {
+                    ShowResult(result, device, null);
+                    return;
+                }
 
-            Networks.Clear();
-            foreach (var network in networks)
+                Networks.Clear();
+                foreach (var network in networks)
+                {
+                    Networks.Add(network);
+                }
+
+                SelectedNetwork = Networks.FirstOrDefault();
+                WindowMode = AddWiFiAccessoryWindowMode.Credentials;
+            }
+            else if (WindowMode == AddWiFiAccessoryWindowMode.Credentials && SelectedNetwork != null)
             {
-                Networks.Add(network);
+                WindowMode = AddWiFiAccessoryWindowMode.Connecting;
+                var network = SelectedNetwork;
+                var result = await _session.Orchestrator.CompleteAsync(device, network, Password, BandPreference, token);
+                ShowResult(result, device, network.SSID);
             }
-
-            SelectedNetwork = Networks.FirstOrDefault();
-            WindowMode = AddWiFiAccessoryWindowMode.Credentials;
         }
-        else if (WindowMode == AddWiFiAccessoryWindowMode.Credentials && SelectedNetwork != null)
+        catch (OperationCanceledException) when (token.IsCancellationRequested)
         {
-            WindowMode = AddWiFiAccessoryWindowMode.Connecting;
-            var network = SelectedNetwork;
-            var result = await _session.Orchestrator.CompleteAsync(device, network, Password, BandPreference, token);
-            ShowResult(result, device, network.SSID);
+            // Cancel, or closing the window, ended the session: the pairing ends quietly.
         }
     }
 

@@ -15,11 +15,10 @@ namespace ControlCenter.WPF.Converters
             // The direct cast assumes the binding source is always an AddWiFiAccessoryWindowMode;
             // a null or other type throws instead of falling back.
             var mode = (AddWiFiAccessoryWindowMode)value;
-            // Only the network selection, add IP and credentials steps show the identify button;
+            // Only the credentials step, where an accessory is chosen, shows the identify button;
             // any other or new mode collapses it.
             switch (mode)
             {
-                case AddWiFiAccessoryWindowMode.AddIP:
                 case AddWiFiAccessoryWindowMode.Credentials:
                     return Visibility.Visible;
                 default:
