@@ -56,12 +56,21 @@ namespace ControlCenter.Helper
 
         private static void Show(string title, string text)
         {
+            // The tray icon lives on the UI thread, whose message loop brings its balloon's events.
+            var dispatcher = System.Windows.Application.Current?.Dispatcher;
+            if (dispatcher != null && !dispatcher.CheckAccess())
+            {
+                dispatcher.BeginInvoke(new Action(() => Show(title, text)));
+                return;
+            }
+
             var icon = new NotifyIcon
             {
                 Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath) ?? SystemIcons.Information,
                 Visible = true,
             };
             icon.BalloonTipClosed += (s, e) => icon.Dispose();
+            icon.BalloonTipClicked += (s, e) => icon.Dispose();
             icon.ShowBalloonTip(10000, title, text, ToolTipIcon.Warning);
         }
     }
