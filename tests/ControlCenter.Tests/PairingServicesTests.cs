@@ -1,8 +1,11 @@
+using System;
+using System.Reflection;
 using System.Threading.Tasks;
 using ControlCenter.Helper.Discovery;
 using ControlCenter.Helper.Pairing;
 using ControlCenter.Helper.Pairing.BLE;
 using ControlCenter.Helper.Pairing.WiFi;
+using ControlCenter.ViewModels;
 using Xunit;
 
 namespace ControlCenter.Tests
@@ -63,6 +66,33 @@ namespace ControlCenter.Tests
             Assert.Equal(PairingState.Failed, service.State);
             Assert.Null(service.ConnectedDevice);
             Assert.False(WiFiPairingService.IsWiFiPairingInProgress);
+        }
+
+        [Fact]
+        public async Task WiFiPairing_FindsTheJoinedAccessoryByItsMacAddress()
+        {
+            AppTestSetup.InitializeApp();
+            using var accessory = AppTestSetup.StartAccessory();
+            var viewModel = new MainViewModel();
+            var joined = await viewModel.AddDeviceByIpAsync("127.0.0.1:" + accessory.Port);
+            var mac = (string)accessory.AccessoryInfo["macAddress"];
+            using var ble = new BLEPairingService();
+            using var wifi = new WiFiPairingService();
+            var orchestrator = Activator.CreateInstance(typeof(MainViewModel).Assembly.GetType("ControlCenter.ViewModels.PairingFlowOrchestrator"), ble, wifi, viewModel);
+            var findPairedDevice = orchestrator.GetType().GetMethod("FindPairedDevice", BindingFlags.Instance | BindingFlags.NonPublic);
+            // The accessory's access point, by another name than the accessory's: only its MAC address tells.
+            var network = new WiFiNetwork { SSID = "Setup", Name = "Setup" };
+            network.Interfaces.Add(new WiFiNetworkInterface { WAC = new WifiNetworkWAC { UniqueId = mac } });
+            var device = new WiFiPairableDevice(network);
+            try
+            {
+                Assert.Same(joined, findPairedDevice.Invoke(orchestrator, new object[] { device, PairingResult.Succeeded(null, device.UniqueId) }));
+                Assert.Null(findPairedDevice.Invoke(orchestrator, new object[] { device, PairingResult.Succeeded(null, "02:00:00:99:99:99") }));
+            }
+            finally
+            {
+                await viewModel.StopAsync();
+            }
         }
 
         [Fact]

@@ -135,14 +135,11 @@ internal sealed class PairingFlowOrchestrator : IDisposable
 
     private WiFiAccessoryModel? FindPairedDevice(IPairableDevice device, PairingResult result)
     {
-        if (!string.IsNullOrEmpty(result.ExpectedUniqueId) && _mainViewModel.FindDevice(result.ExpectedUniqueId) is { } byId)
-        {
-            return byId;
-        }
-
         lock (_mainViewModel.ConnectedDevices)
         {
-            return _mainViewModel.ConnectedDevices.FirstOrDefault(d => d.DeviceName == device.Name || d.DisplayName == device.Name);
+            // The expected id is the accessory's MAC address, which an accessory's UniqueID holds as "Name (MAC)".
+            return _mainViewModel.ConnectedDevices.FirstOrDefault(d => d.DeviceInfo.HasSameMacAddress(result.ExpectedUniqueId))
+                ?? _mainViewModel.ConnectedDevices.FirstOrDefault(d => d.DeviceName == device.Name || d.DisplayName == device.Name);
         }
     }
 
