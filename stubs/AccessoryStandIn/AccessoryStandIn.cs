@@ -113,7 +113,8 @@ namespace AccessoryStandIn
             {
                 ["productName"] = t.ProductName,
                 ["hardwareBoardType"] = t.BoardType,
-                ["macAddress"] = "02:00:00:10:20:30",
+                // A locally administered address of its own, from the port as the serial number is.
+                ["macAddress"] = $"02:00:00:10:{port >> 8 & 0xFF:X2}:{port & 0xFF:X2}",
                 ["firmwareBuildNumber"] = 230,
                 ["firmwareVersion"] = "1.1.0",
                 ["serialNumber"] = "SI" + port,

@@ -131,7 +131,7 @@ namespace ControlCenter.Tests
             Assert.Equal("Obvoto Key Light", model.Common.AccessoryInfo.ProductName);
             Assert.Equal(WiFiAccessoryType.KeyLight, model.AccessoryType);
             Assert.StartsWith("Obvoto Key Light ", model.DisplayName);
-            Assert.Equal(model.DeviceName + " (02:00:00:10:20:30)", model.UniqueID);
+            Assert.Equal(model.DeviceName + $" (02:00:00:10:{_standIn.Port >> 8:X2}:{_standIn.Port & 0xFF:X2})", model.UniqueID);
             Assert.True(model.HasLights && model.Lights.IsInitialized);
             Assert.False(model.HasBattery);
             Assert.True(model.HasWiFiSignalInfo);

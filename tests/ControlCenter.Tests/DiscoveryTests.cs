@@ -9,6 +9,7 @@ using ControlCenter.Helper.Communication;
 using ControlCenter.Helper.Discovery;
 using ControlCenter.Helper.Utils;
 using ControlCenter.Models;
+using ControlCenter.ViewModels;
 using Windows.Devices.Enumeration;
 using Xunit;
 
@@ -131,6 +132,38 @@ namespace ControlCenter.Tests
             {
                 await service.StopAsync();
                 Forget(id);
+            }
+        }
+
+        [Fact]
+        public async Task TwoStandInsAddedByIpAddressAreFoundAsTwoAfterARestart()
+        {
+            AppTestSetup.InitializeApp();
+            using var first = AppTestSetup.StartAccessory();
+            using var second = AppTestSetup.StartAccessory();
+            var viewModel = new MainViewModel();
+            var addresses = new[] { "127.0.0.1:" + first.Port, "127.0.0.1:" + second.Port };
+            var ids = new string[2];
+            for (int i = 0; i < 2; i++)
+            {
+                ids[i] = (await viewModel.AddDeviceByIpAsync(addresses[i]))?.UniqueID;
+            }
+            await viewModel.StopAsync();
+
+            var service = new DeviceDiscoveryService();
+            var added = new ConcurrentQueue<DeviceInfo>();
+            service.DeviceAdded += (s, d) => added.Enqueue(d);
+            try
+            {
+                Assert.True(await service.StartAsync(Configuration()));
+                Assert.Equal(addresses[0], (await WaitForAsync(added, ids[0]))?.IpAddress);
+                Assert.Equal(addresses[1], (await WaitForAsync(added, ids[1]))?.IpAddress);
+                Assert.Equal(2, App.AppSettings.Application_Accessories.Count(d => ids.Contains(d.UniqueID)));
+            }
+            finally
+            {
+                await service.StopAsync();
+                Forget(ids);
             }
         }
 
