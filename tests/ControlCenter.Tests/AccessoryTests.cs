@@ -80,7 +80,7 @@ namespace ControlCenter.Tests
             return _model;
         }
 
-        private static async Task WaitForAsync(Func<bool> condition)
+        internal static async Task WaitForAsync(Func<bool> condition)
         {
             var end = DateTime.UtcNow.AddSeconds(20);
             while (!condition() && DateTime.UtcNow < end)

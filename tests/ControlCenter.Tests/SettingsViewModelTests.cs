@@ -18,6 +18,7 @@ namespace ControlCenter.Tests
     {
         private AccessoryStandInServer _standIn;
         private WiFiAccessoryModel _model;
+        private MainViewModel _main;
 
         public SettingsViewModelTests()
         {
@@ -26,6 +27,7 @@ namespace ControlCenter.Tests
 
         public void Dispose()
         {
+            _main?.StopAsync().Wait();
             _model?.UninitializeAsync().Wait();
             _standIn?.Dispose();
         }
@@ -37,6 +39,43 @@ namespace ControlCenter.Tests
         {
             (_standIn, _model) = await FirmwareUpdateTests.StartAccessoryAsync(type);
             return new DeviceSettingsViewModel(null, _model, false, DeviceSettingsTab.Settings) { IsUIInitialized = true };
+        }
+
+        /// <summary>
+        /// A light strip added by IP address, as the add accessory window and the pairing add it.
+        /// </summary>
+        private async Task<SceneManager> AddLightStripByIpAsync()
+        {
+            _standIn = AppTestSetup.StartAccessory("LightStrip");
+            _main = new MainViewModel();
+            _model = await _main.AddDeviceByIpAsync("127.0.0.1:" + _standIn.Port);
+            return _model.Lights.SceneManager;
+        }
+
+        [Fact]
+        public async Task LightStripAddedByIpAddressHasItsScenesAtOnce()
+        {
+            var scenes = await AddLightStripByIpAsync();
+
+            Assert.NotEmpty(scenes.Scenes);
+            Assert.NotEmpty(scenes.Schemas);
+            Assert.Contains(FavoriteColor.Default(), scenes.FavoriteColors);
+        }
+
+        [Fact]
+        public async Task ChosenAndAddedScenesPlayOnTheAccessory()
+        {
+            var scenes = await AddLightStripByIpAsync();
+            var viewModel = new DeviceSettingsViewModel(_main, _model, false, DeviceSettingsTab.Scenes) { IsUIInitialized = true };
+
+            viewModel.HighlightedScene = scenes.Scenes[1];
+            await AccessoryTests.WaitForAsync(() => (string)_standIn.Lights["lights"][0]["id"] == scenes.Scenes[1].Id);
+            // A new scene of a type already in the list.
+            viewModel.SelectedSchema = scenes.Schemas.First(s => s.Id == scenes.Scenes[1].Id);
+            var added = viewModel.HighlightedScene;
+            Assert.NotEqual(scenes.Scenes[1].Id, added.Id);
+            await AccessoryTests.WaitForAsync(() => (string)_standIn.Lights["lights"][0]["id"] == added.Id);
+            Assert.Same(added, scenes.ActiveScene);
         }
 
         [Fact]

@@ -45,6 +45,15 @@ namespace ControlCenter.Models
         {
             _lights = lights;
 
+            // Without a WPF application (the tests under Mono) the lists get no view.
+            if (Application.Current != null)
+            {
+                SetUpViews();
+            }
+        }
+
+        private void SetUpViews()
+        {
             // Collection synchronization and the collection view are set up on the UI thread,
             // because WPF binds views to the dispatcher they are created on.
             Application.Current.Dispatcher.Invoke(() =>

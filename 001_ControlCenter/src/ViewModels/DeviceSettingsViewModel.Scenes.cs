@@ -23,7 +23,7 @@ namespace ControlCenter.ViewModels
             DeleteSceneCommand = new RelayCommand(() => DeleteScene());
             RearrangeFavoriteColorsCommand = new RelayCommand<(int, int)>(i => SceneManager?.RearrangeFavoriteColor(i.Item1, i.Item2));
             RearrangeScenesCommand = new RelayCommand<(int, int)>(i => SceneManager?.RearrangeScene(i.Item1, i.Item2));
-            highlightedScene = SceneManager?.ActiveScene ?? SceneManager?.WithCollectionLock(m => m.Scenes.FirstOrDefault());
+            highlightedScene = SceneManager?.ActiveScene;
         }
 
         partial void OnLightsValueChanged(string propertyName)
@@ -138,16 +138,23 @@ namespace ControlCenter.ViewModels
 
         /// <summary>
         /// The scene chosen in the list: the one that copy, delete, the colour popover and the AI
-        /// generator work on.
+        /// generator work on. Choosing it plays it on the accessory; the active scene is the one
+        /// chosen when the window opens.
         /// </summary>
         public LightStripSceneModel HighlightedScene
         {
             get => highlightedScene;
-            set => SetProperty(ref highlightedScene, value);
+            set
+            {
+                if (SetProperty(ref highlightedScene, value) && value != null && IsUIInitialized)
+                {
+                    SceneManager?.SetActiveSceneOnDeviceThrottled(value, SceneFromUi);
+                }
+            }
         }
 
         /// <summary>
-        /// Choosing a scene type in the dropdown adds a scene of that type and highlights it.
+        /// Choosing a scene type in the dropdown adds a scene of that type and chooses it.
         /// </summary>
         public LightStripSceneSchemaModel SelectedSchema
         {
@@ -184,7 +191,7 @@ namespace ControlCenter.ViewModels
             if (HighlightedScene != null && SceneManager != null)
             {
                 SceneManager.DeleteScene(HighlightedScene, SceneFromUi);
-                HighlightedScene = SceneManager.WithCollectionLock(m => m.Scenes.FirstOrDefault());
+                HighlightedScene = null;
             }
         }
 

@@ -183,20 +183,24 @@ namespace ControlCenter.ViewModels
                 IsAvailable = true,
             };
             var device = await AddDeviceAsync(deviceInfo, false);
-            if (device == null)
+            if (device != null)
             {
-                return null;
+                SaveDevice(device);
             }
+            return device;
+        }
 
+        private static void SaveDevice(WiFiAccessoryModel device)
+        {
             lock (App.AppSettings.Application_Accessories)
             {
-                if (!App.AppSettings.Application_Accessories.Any(d => d.UniqueID == device.UniqueID))
+                if (App.AppSettings.Application_Accessories.Any(d => d.UniqueID == device.UniqueID))
                 {
-                    App.AppSettings.Application_Accessories.Add(device.DeviceInfo);
+                    return;
                 }
+                App.AppSettings.Application_Accessories.Add(device.DeviceInfo);
             }
             App.AppSettings.SaveSettings();
-            return device;
         }
 
         private async Task<WiFiAccessoryModel> AddDeviceAsync(DeviceInfo deviceInfo, bool isDiscovered)
@@ -231,6 +235,11 @@ namespace ControlCenter.ViewModels
                 return existing;
             }
 
+            if (!isDiscovered)
+            {
+                // Saved before its lights' scenes and colours are made: they are read from the saved accessory.
+                SaveDevice(device);
+            }
             App.TraceLine(TraceLevel.Info, "Accessory '" + device.DisplayName + "' added");
             device.PropertyChanged += OnDevicePropertyChanged;
             device.OpenSettings += OnDeviceOpenSettings;
