@@ -197,6 +197,7 @@ namespace ControlCenter.Models
                 ActiveColor = null;
                 ActiveScene = newScene;
                 Changed?.Invoke(this, options);
+                Analytics.Instance.SendEvent_SceneChanged(_lights.Parent, newScene, ToOrigin(options));
             }
 
             return hasChanged;
@@ -256,6 +257,7 @@ namespace ControlCenter.Models
                 ActiveScene = null;
                 ActiveColor = newColor;
                 Changed?.Invoke(this, options);
+                Analytics.Instance.SendEvent_ColorChanged(_lights.Parent, newColor, ToOrigin(options));
             }
 
             return hasChanged;
@@ -847,6 +849,9 @@ namespace ControlCenter.Models
         /// This returns null when no accessory in the settings has this device's UniqueID.
         /// </summary>
         private DeviceInfo GetDeviceInfo() => App.AppSettings.Application_Accessories.FirstOrDefault(d => d.UniqueID == _lights.Parent.UniqueID);
+
+        private static Origin ToOrigin(SceneOptions options)
+            => options.HasFlag(SceneOptions.FromWebSocket) ? Origin.WebSocket : options.HasFlag(SceneOptions.FromDevice) ? Origin.Device : Origin.UI;
 
         /// <summary>
         /// Options that already name a target (brightness, on/off, colour or scene) are kept as

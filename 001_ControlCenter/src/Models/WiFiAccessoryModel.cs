@@ -180,6 +180,10 @@ namespace ControlCenter.Models
 
             IsInitialized = isInitialized;
             App.TraceLine(isInitialized ? TraceLevel.Info : TraceLevel.Warning, $"{DisplayName} ({CommunicationInfo.IpAddress}) initialized: {isInitialized}");
+            if (isInitialized)
+            {
+                Helper.Analytics.Instance.SendEvent_AccessoryInitialized(this);
+            }
             return isInitialized;
         }
 

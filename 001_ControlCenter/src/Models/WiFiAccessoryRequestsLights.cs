@@ -137,10 +137,30 @@ namespace ControlCenter.Models
             return Task.CompletedTask;
         }
 
-        public Task<bool> SetIsOnAsync(bool on) => PutLightAsync(new WiFiAccessoryLightsValue { On = on ? 1 : 0 });
+        /// <summary>
+        /// On/off and brightness changes send an active legacy scene again with the new value, and
+        /// a brightness change an active colour too (the SceneManager's TryUpdateIsOn and
+        /// TryUpdateBrightness).
+        /// </summary>
+        public async Task<bool> SetIsOnAsync(bool on)
+        {
+            var isSet = await PutLightAsync(new WiFiAccessoryLightsValue { On = on ? 1 : 0 });
+            if (isSet && SceneManager?.CanUpdateIsOn == true)
+            {
+                await SceneManager.TryUpdateIsOn(SceneOptions.ForIsOn);
+            }
+            return isSet;
+        }
 
-        public Task<bool> SetBrightnessAsync(int value)
-            => PutLightAsync(new WiFiAccessoryLightsValue { Brightness = Math.Max(BrightnessMin, Math.Min(BrightnessMax, value)) });
+        public async Task<bool> SetBrightnessAsync(int value)
+        {
+            var isSet = await PutLightAsync(new WiFiAccessoryLightsValue { Brightness = Math.Max(BrightnessMin, Math.Min(BrightnessMax, value)) });
+            if (isSet && SceneManager?.CanUpdateBrightness == true)
+            {
+                await SceneManager.TryUpdateBrightness(SceneOptions.ForBrightness);
+            }
+            return isSet;
+        }
 
         public Task<bool> SetTemperatureAsync(int kelvin)
             => PutLightAsync(new WiFiAccessoryLightsValue { Temperature = Math.Max(TemperatureMin, Math.Min(TemperatureMax, kelvin)) });
