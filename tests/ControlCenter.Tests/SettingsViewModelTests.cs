@@ -45,11 +45,16 @@ namespace ControlCenter.Tests
         /// A light strip added by IP address, as the add accessory window and the pairing add it.
         /// </summary>
         private async Task<SceneManager> AddLightStripByIpAsync()
+            => (await AddByIpAsync("LightStrip")).Lights.SceneManager;
+
+        /// <summary>
+        /// An accessory added by IP address, as the add accessory window and the pairing add it (and save it).
+        /// </summary>
+        private async Task<WiFiAccessoryModel> AddByIpAsync(string type)
         {
-            _standIn = AppTestSetup.StartAccessory("LightStrip");
+            _standIn = AppTestSetup.StartAccessory(type);
             _main = new MainViewModel();
-            _model = await _main.AddDeviceByIpAsync("127.0.0.1:" + _standIn.Port);
-            return _model.Lights.SceneManager;
+            return _model = await _main.AddDeviceByIpAsync("127.0.0.1:" + _standIn.Port);
         }
 
         [Fact]
@@ -139,29 +144,15 @@ namespace ControlCenter.Tests
         [Fact]
         public async Task NameGivenInTheInfoTabReachesTheAccessoryAndTheSavedSettings()
         {
-            var viewModel = await OpenSettingsAsync("KeyLight");
-            // Saved as an accessory added by IP address is.
-            lock (App.AppSettings.Application_Accessories)
-            {
-                App.AppSettings.Application_Accessories.Add(_model.DeviceInfo);
-            }
-            try
-            {
-                viewModel.DisplayName = "Desk";
+            var viewModel = new DeviceSettingsViewModel(_main, await AddByIpAsync("KeyLight"), false, DeviceSettingsTab.Info) { IsUIInitialized = true };
 
-                await AccessoryTests.WaitForAsync(() => (string)_standIn.AccessoryInfo["displayName"] == "Desk");
-                Assert.Equal("Desk", viewModel.DisplayName);
-                var saved = new SettingsContainer();
-                Assert.True(saved.Initialize());
-                Assert.Equal("Desk", saved.Application_Accessories.Single(d => d.UniqueID == _model.UniqueID).UserDefinedName);
-            }
-            finally
-            {
-                lock (App.AppSettings.Application_Accessories)
-                {
-                    App.AppSettings.Application_Accessories.Remove(_model.DeviceInfo);
-                }
-            }
+            viewModel.DisplayName = "Desk";
+
+            await AccessoryTests.WaitForAsync(() => (string)_standIn.AccessoryInfo["displayName"] == "Desk");
+            Assert.Equal("Desk", viewModel.DisplayName);
+            var saved = new SettingsContainer();
+            Assert.True(saved.Initialize());
+            Assert.Equal("Desk", saved.Application_Accessories.Single(d => d.UniqueID == _model.UniqueID).UserDefinedName);
         }
 
         [Fact]
