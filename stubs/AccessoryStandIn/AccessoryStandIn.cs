@@ -163,7 +163,7 @@ namespace AccessoryStandIn
         public void Start()
         {
             _listener.Start();
-            _webSocketListener.StartAsync().Wait();
+            _webSocketListener.StartAsync().GetAwaiter().GetResult();
             _front.Start();
             new Thread(Serve) { IsBackground = true, Name = "AccessoryStandIn" }.Start();
             new Thread(Relay) { IsBackground = true, Name = "AccessoryStandIn port" }.Start();

@@ -64,9 +64,8 @@ namespace ControlCenter.Tests
 
         private async Task<WiFiAccessoryModel> AddAccessoryAsync(string type, string uniqueId = null)
         {
-            int port = AppTestSetup.FreePort();
-            _standIn = new AccessoryStandInServer(port, type);
-            _standIn.Start();
+            _standIn = AppTestSetup.StartStandIn(type);
+            int port = _standIn.Port;
             _model = new WiFiAccessoryModel(new DeviceInfo
             {
                 UniqueID = uniqueId ?? Globals.AddIpPlaceholderDeviceID,
@@ -268,9 +267,8 @@ namespace ControlCenter.Tests
         [Fact]
         public async Task WebSocketAccessory_SendsOverOneConnection_AndIsPushedItsChanges()
         {
-            int port = AppTestSetup.FreePort();
-            _standIn = new AccessoryStandInServer(port, "KeyLightAir");
-            _standIn.Start();
+            _standIn = AppTestSetup.StartStandIn("KeyLightAir");
+            int port = _standIn.Port;
             _model = new WiFiAccessoryModel(new DeviceInfo { UniqueID = "Air (02:00:00:10:20:30)", Name = "Air", IpAddress = $"127.0.0.1:{port}", DeviceType = (int)WiFiAccessoryType.KeyLightAir }, true);
             Assert.Equal(CommunicationType.WebSocket, _model.ConnectionType);
             Assert.True(await _model.InitializeAsync());

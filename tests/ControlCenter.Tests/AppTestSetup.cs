@@ -52,10 +52,30 @@ namespace ControlCenter.Tests
         /// </summary>
         public static AccessoryStandInServer StartAccessory(string type = "KeyLight")
         {
-            var accessory = new AccessoryStandInServer(FreePort(), type);
-            accessory.Lights["lights"][0]["on"] = 1;
-            accessory.Start();
-            return accessory;
+            return StartStandIn(type, accessory => accessory.Lights["lights"][0]["on"] = 1);
+        }
+
+        /// <summary>
+        /// A started accessory stand-in on 127.0.0.1, prepared before it starts. Its ports are found
+        /// free and bound only when it starts, and another test's listener can take one in between:
+        /// then it is made again on other ports.
+        /// </summary>
+        public static AccessoryStandInServer StartStandIn(string type, Action<AccessoryStandInServer> prepare = null)
+        {
+            for (int attempt = 1; ; attempt++)
+            {
+                var standIn = new AccessoryStandInServer(FreePort(), type);
+                prepare?.Invoke(standIn);
+                try
+                {
+                    standIn.Start();
+                    return standIn;
+                }
+                catch (Exception e) when (attempt < 10 && (e is SocketException || e is HttpListenerException))
+                {
+                    standIn.Dispose();
+                }
+            }
         }
     }
 }

@@ -35,10 +35,8 @@ namespace ControlCenter.Tests
 
         internal static async Task<(AccessoryStandInServer, WiFiAccessoryModel)> StartAccessoryAsync(string type, Action<AccessoryStandInServer> prepare = null)
         {
-            int port = AppTestSetup.FreePort();
-            var standIn = new AccessoryStandInServer(port, type);
-            prepare?.Invoke(standIn);
-            standIn.Start();
+            var standIn = AppTestSetup.StartStandIn(type, prepare);
+            int port = standIn.Port;
             var model = new WiFiAccessoryModel(new DeviceInfo { UniqueID = $"{type}-{port}", Name = type, IpAddress = $"127.0.0.1:{port}" }, false);
             Assert.True(await model.InitializeAsync());
             return (standIn, model);

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using AccessoryStandIn;
 using ControlCenter.Models;
@@ -95,12 +94,8 @@ namespace ControlCenter.Tests
         [Fact]
         public async Task LightStrip_KeepsAndAnswersTheSceneItIsSent_UntilAColorEndsIt()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            _standIn = new AccessoryStandInServer(port, "LightStrip");
-            _standIn.Start();
+            _standIn = AppTestSetup.StartStandIn("LightStrip");
+            int port = _standIn.Port;
             _model = new WiFiAccessoryModel(new DeviceInfo { UniqueID = "Strip A (02:00:00:10:20:30)", Name = "Strip A", IpAddress = $"127.0.0.1:{port}" }, false);
             Assert.True(await _model.InitializeAsync());
             var lights = _model.Lights;

@@ -74,12 +74,13 @@ namespace ControlCenter.Tests
             var viewModel = new DeviceSettingsViewModel(_main, _model, false, DeviceSettingsTab.Scenes) { IsUIInitialized = true };
 
             viewModel.HighlightedScene = scenes.Scenes[1];
-            await AccessoryTests.WaitForAsync(() => (string)_standIn.Lights["lights"][0]["id"] == scenes.Scenes[1].Id);
+            // The program makes a scene active once the accessory has answered.
+            await AccessoryTests.WaitForAsync(() => (string)_standIn.Lights["lights"][0]["id"] == scenes.Scenes[1].Id && scenes.ActiveScene == scenes.Scenes[1]);
             // A new scene of a type already in the list.
             viewModel.SelectedSchema = scenes.Schemas.First(s => s.Id == scenes.Scenes[1].Id);
             var added = viewModel.HighlightedScene;
             Assert.NotEqual(scenes.Scenes[1].Id, added.Id);
-            await AccessoryTests.WaitForAsync(() => (string)_standIn.Lights["lights"][0]["id"] == added.Id);
+            await AccessoryTests.WaitForAsync(() => (string)_standIn.Lights["lights"][0]["id"] == added.Id && scenes.ActiveScene != scenes.Scenes[1]);
             Assert.Same(added, scenes.ActiveScene);
         }
 
