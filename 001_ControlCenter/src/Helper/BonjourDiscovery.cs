@@ -120,7 +120,14 @@ namespace ControlCenter.Helper
             {
                 foreach (Ping ping in pingDiscovery)
                 {
-                    ping.SendAsyncCancel();
+                    try
+                    {
+                        ping.SendAsyncCancel();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // The ping has already completed (Mono throws where .NET returns)
+                    }
                 }
             }
 
