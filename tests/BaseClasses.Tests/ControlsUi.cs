@@ -5,6 +5,10 @@ using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
+// Under Mono, test methods started at the same moment on several threads now and then fail to
+// compile ("Method has zero rva") or crash the test host: the test classes run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BaseClasses.Tests
 {
 	/// <summary>The controls tests share the display, so they run one after another.</summary>

@@ -160,7 +160,8 @@ namespace ControlCenter.Tests
             // A failed poll does not end the polling.
             _standIn.FailNext("GET lights", 500);
             light["brightness"] = 30;
-            await WaitForAsync(() => lights.Brightness == 30);
+            // The program takes the new value, then tells of it.
+            await WaitForAsync(() => lights.Brightness == 30 && changedOnDevice);
             Assert.True(changedOnDevice);
         }
 
