@@ -41,7 +41,7 @@ namespace ControlCenter.Tests
                 }
 
                 RegisterPackScheme();
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "ControlCenter.Tests." + Process.GetCurrentProcess().Id));
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "ControlCenter.Tests." + Guid.NewGuid().ToString("N")));
                 Assert.True(App.AppSettings.Initialize());
                 App.AppSettings.Application_DevicePollingMs = 100;
                 App.AppSettings.Application_DisableWindowsNotifications = true;
