@@ -73,6 +73,7 @@ namespace ControlCenter
                         catch (Exception)
                         {
                             // Any error, retry
+                            try { server.Disconnect(); } catch (Exception) { }
                         }
                     }
                 }
