@@ -50,7 +50,7 @@ namespace ControlCenter.Helper
                 _ => _productionEndpoint,
             };
 
-            var result = await _httpClient.PostAsync(uri, content, token);
+            using var result = await _httpClient.PostAsync(uri, content, token);
 
             // A non-success status throws here before the body is read.
             result.EnsureSuccessStatusCode();
