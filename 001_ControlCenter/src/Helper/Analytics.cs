@@ -110,7 +110,7 @@ namespace ControlCenter.Helper
         /// </summary>
         public async Task EndSessionAsync()
         {
-            await mParticle?.SendEventSessionEndAsync();
+            await (mParticle?.SendEventSessionEndAsync() ?? Task.CompletedTask);
         }
 
         /// <summary>
@@ -246,7 +246,7 @@ namespace ControlCenter.Helper
         /// </summary>
         private async void SendEvent_LightsSettingsChanged_Throttled(Dictionary<string, object> customAttributes)
         {
-            await mParticle?.SendEventCustomEventAsync(Events.LightsSettingsChanged, AnalyticsCustomEventType.Other, customAttributes);
+            await (mParticle?.SendEventCustomEventAsync(Events.LightsSettingsChanged, AnalyticsCustomEventType.Other, customAttributes) ?? Task.CompletedTask);
         }
 
         /// <summary>
