@@ -106,14 +106,13 @@ namespace ControlCenter.Helper
         /// </summary>
         public void Stop()
         {
+            App.AppSettings.Application_Accessories.CollectionChanged -= Application_Accessories_CollectionChanged;
+
             // Stop discovery thread
             if (discoveryBackgroundThreadStopEvent != null)
             {
                 discoveryBackgroundThreadStopEvent.Set();
             }
-
-            // Stop the device watcher
-            StopDeviceDiscovery();
 
             // Stop all pings
             lock (pingDiscovery)
@@ -135,12 +134,23 @@ namespace ControlCenter.Helper
             if (discoveryBackgroundThread != null)
             {
                 discoveryBackgroundThread.Abort();
+                discoveryBackgroundThread.Join();
                 discoveryBackgroundThread = null;
             }
             if (pingBackgroundThread != null)
             {
                 pingBackgroundThread.Abort();
                 pingBackgroundThread = null;
+            }
+
+            // Stop the device watcher
+            StopDeviceDiscovery();
+
+            // Release the stop event of the discovery thread
+            if (discoveryBackgroundThreadStopEvent != null)
+            {
+                discoveryBackgroundThreadStopEvent.Close();
+                discoveryBackgroundThreadStopEvent = null;
             }
 
             // Clear all found devices
@@ -255,6 +265,12 @@ namespace ControlCenter.Helper
                         // Process finished request
                         ping.PingCompleted += (object sender, PingCompletedEventArgs e) =>
                         {
+                            lock (pingDiscovery)
+                            {
+                                pingDiscovery.Remove(ping);
+                            }
+                            ping.Dispose();
+
                             // Lock
                             lock (discoveredDevicesWiFi)
                             {
@@ -288,7 +304,7 @@ namespace ControlCenter.Helper
                                         }
                                     }
                                 }
-                                else
+                                else if (!e.Cancelled)
                                 {
                                     // Reset ping timeout counter
                                     device.PingTimeoutCounter = 0;
@@ -323,18 +339,16 @@ namespace ControlCenter.Helper
                         }
                         catch
                         {
+                            lock (pingDiscovery)
+                            {
+                                pingDiscovery.Remove(ping);
+                            }
+                            ping.Dispose();
+
                             // Remove device
                             RemoveDevice(deviceInfo.UniqueID);
                         }
                     }
-                }
-
-                // Remove all pings
-                lock (pingDiscovery)
-                {
-                    // Only this round's pings are dropped from the cancel list, just before the
-                    // thread sleeps until the next round.
-                    pingDiscovery.Clear();
                 }
 
                 // Wait for next ping intervall
