@@ -454,7 +454,7 @@ namespace ControlCenter.Helper.Pairing.BLE
         #region Helper Methods
 
         /// <summary>
-        /// Expects alternating tag and value parts after the first underscore-separated field. Tags
+        /// Expects alternating tag and value parts after the first two underscore-separated fields. Tags
         /// other than SRVC, CACR and TLSK, and non-numeric values, are ignored.
         /// </summary>
         private static CertificateInstallState ParseInstallState(string response)
@@ -464,7 +464,7 @@ namespace ControlCenter.Helper.Pairing.BLE
             var state = new CertificateInstallState();
 
             var parts = response.Split('_');
-            for (int i = 1; i < parts.Length - 1; i += 2)
+            for (int i = 2; i < parts.Length - 1; i += 2)
             {
                 var type = parts[i];
                 if (int.TryParse(parts[i + 1], out int value))
