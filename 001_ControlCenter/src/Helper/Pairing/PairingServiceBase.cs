@@ -53,9 +53,9 @@ namespace ControlCenter.Helper.Pairing
             {
                 lock (_lock)
                 {
-                    // The wrapper is a view of the live list, not a copy. It reflects later
-                    // additions and removals.
-                    return _discoveredDevices.AsReadOnly();
+                    // The result is a copy taken under the lock, not a view of the live list. It
+                    // does not reflect later additions and removals.
+                    return _discoveredDevices.ToArray();
                 }
             }
         }
@@ -66,7 +66,7 @@ namespace ControlCenter.Helper.Pairing
             {
                 lock (_lock)
                 {
-                    return _availableNetworks.AsReadOnly();
+                    return _availableNetworks.ToArray();
                 }
             }
         }
