@@ -388,6 +388,10 @@ namespace ControlCenter.Helper
                             break;
                     }
                 }
+                else
+                {
+                    pointer += 1;
+                }
             }
 
             // A well-formed RSN element with no recognised AKM is still reported as RSNA.
@@ -489,6 +493,10 @@ namespace ControlCenter.Helper
                         default:
                             break;
                     }
+                }
+                else
+                {
+                    pointer += 1;
                 }
             }
 
