@@ -181,8 +181,7 @@ namespace ControlCenter.Models
             if (existingDevice is null || discoveredDevice is null)
                 return false;
 
-            // Two null UniqueIDs compare equal here and count as a match.
-            if (existingDevice.UniqueID == discoveredDevice.UniqueID)
+            if (!string.IsNullOrWhiteSpace(discoveredDevice.UniqueID) && existingDevice.UniqueID == discoveredDevice.UniqueID)
                 return true;
 
             if (!string.IsNullOrWhiteSpace(discoveredDevice.DevicePath) && existingDevice.HasSameDevicePath(discoveredDevice.DevicePath))
@@ -202,7 +201,7 @@ namespace ControlCenter.Models
             if (existingDevice is null || otherDevice is null)
                 return false;
 
-            if (existingDevice.UniqueID == otherDevice.UniqueID)
+            if (!string.IsNullOrWhiteSpace(otherDevice.UniqueID) && existingDevice.UniqueID == otherDevice.UniqueID)
                 return true;
 
             if (!string.IsNullOrWhiteSpace(otherDevice.SerialNumber) && string.Equals(existingDevice.SerialNumber, otherDevice.SerialNumber, StringComparison.OrdinalIgnoreCase))
