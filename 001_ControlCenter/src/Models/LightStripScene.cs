@@ -96,9 +96,10 @@ namespace ControlCenter.Models
                 hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Name);
                 hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Id);
                 hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(SchemaId);
-                // This hashes the list by reference while Equals compares its contents, so equal
-                // scenes with separate lists usually hash differently.
-                hashCode = hashCode * -1521134295 + EqualityComparer<List<FavoriteColor>>.Default.GetHashCode(Colors);
+                // The list is hashed by its contents in order, matching how Equals compares it.
+                if (Colors != null)
+                    foreach (var color in Colors)
+                        hashCode = hashCode * -1521134295 + EqualityComparer<FavoriteColor>.Default.GetHashCode(color);
                 hashCode = hashCode * -1521134295 + TransitionSpeed.GetHashCode();
                 hashCode = hashCode * -1521134295 + DurationMs.GetHashCode();
                 return hashCode;
