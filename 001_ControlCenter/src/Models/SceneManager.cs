@@ -399,6 +399,7 @@ namespace ControlCenter.Models
             var currentScene = FileManager.GetDeviceScene(_lights.Parent.UniqueID, sceneId);
             if (overwriteExistingSceneSettings && currentScene != null)
             {
+                currentScene = currentScene.Duplicate();
                 currentScene.CopyFromDevice(copiedScene);
                 currentScene.LightStripDeviceUniqueID = _lights.Parent.UniqueID;
             }
