@@ -460,9 +460,11 @@ namespace ControlCenter.Models
 
             bool result = true;
 
+            System.IO.StreamWriter writer = null;
+
             try
             {
-                System.IO.StreamWriter writer = new System.IO.StreamWriter(filePath);
+                writer = new System.IO.StreamWriter(filePath);
 
                 XmlWriterSettings xmlSettings = new XmlWriterSettings();
                 xmlSettings.Indent = true;
@@ -489,6 +491,18 @@ namespace ControlCenter.Models
             catch (Exception)
             {
                 result = false;
+            }
+            finally
+            {
+                try
+                {
+                    // Disposing flushes what is left, which throws again when the write failed.
+                    writer?.Dispose();
+                }
+                catch (Exception)
+                {
+                    result = false;
+                }
             }
 
             if (result)
