@@ -13,7 +13,7 @@ namespace ControlCenter.Models
         /// <summary>
         /// The fixed length is needed so Marshal can copy the header from raw bytes.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 41, ArraySubType = UnmanagedType.U8)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 41, ArraySubType = UnmanagedType.U1)]
         public byte[] ObvotoHeader;
         public byte BoardType;
         public ushort VersionMajor;
@@ -31,7 +31,7 @@ namespace ControlCenter.Models
         /// <summary>
         /// The signature is always 64 bytes long.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64, ArraySubType = UnmanagedType.U8)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64, ArraySubType = UnmanagedType.U1)]
         public byte[] Signature;
     }
 
