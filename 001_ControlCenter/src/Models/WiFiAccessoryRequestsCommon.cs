@@ -80,7 +80,7 @@ namespace ControlCenter.Models
                 _accessoryInfoEventToken = communicationClient.RegisterForNotifications<WiFiAccessoryInfo>(Endpoints.GetAccessoryInfo,
                     response =>
                     {
-                        if (response.Succeeded)
+                        if (response.Succeeded && !IsSettingValue)
                         {
                             UpdateAccessoryInfo(response.Parse());
                         }
@@ -273,6 +273,13 @@ namespace ControlCenter.Models
                                 if (!dataResponse.Succeeded)
                                 {
                                     App.TraceLine(System.Diagnostics.TraceLevel.Error, $"Firmware Update: Send data failed with {(int)dataResponse.StatusCode}");
+                                    if ((dataResponse.StatusCode == HttpStatusCode.BadRequest || dataResponse.StatusCode == HttpStatusCode.RequestTimeout) && retries < maxRetries)
+                                    {
+                                        retries++;
+                                        Thread.Sleep(200);
+                                        fileStream.Position = offset;
+                                        continue;
+                                    }
                                     break;
                                 }
                             }
@@ -584,9 +591,9 @@ namespace ControlCenter.Models
 
         void UpdateWiFiInfo(WiFiAccessoryInfo accessoryInfo)
         {
-            // Without Wi-Fi data, the icon and tooltip keep their previous values and only the
-            // indicator is hidden.
-            if (accessoryInfo.WiFiInfo == null)
+            // Without Wi-Fi data or a signal reading, the icon and tooltip keep their previous
+            // values and only the indicator is hidden.
+            if (accessoryInfo.WiFiInfo == null || accessoryInfo.WiFiInfo.RSSI == null)
             {
                 Parent.HasWiFiSignalInfo = false;
                 return;
