@@ -158,11 +158,11 @@ namespace ControlCenter.ViewModels
         private bool IsBleFlowSelected => _pairingType == AccessoryPairingType.Bluetooth;
 
         /// <summary>
-        /// Only a missing adapter shows this warning. IsWiFiEnabled changes the title and
-        /// description but not the visibility.
+        /// A missing adapter or a disabled Wi-Fi shows this warning. IsWiFiEnabled also changes
+        /// the title and description.
         /// </summary>
         public Visibility WiFiAdapterWarningVisibility =>
-            IsWiFiFlowSelected && !IsWiFiAdapterExisting
+            IsWiFiFlowSelected && (!IsWiFiAdapterExisting || !IsWiFiEnabled)
                 ? Visibility.Visible
                 : Visibility.Collapsed;
 
@@ -255,14 +255,19 @@ namespace ControlCenter.ViewModels
         /// <summary>
         /// The timer's AutoReset is left at its default of true, so stopping it here makes the
         /// switch from "searching" to "no devices found" happen once per StartSearchingTimer call.
-        /// The null check covers StopSearchingTimer having cleared the field before this handler
-        /// ran.
+        /// A tick from a timer that is no longer the current one is ignored, which also covers
+        /// StopSearchingTimer having cleared the field before this handler ran.
         /// </summary>
         private void SearchingTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
+            if (!ReferenceEquals(sender, _searchingTimer))
+            {
+                return;
+            }
+
             NoDevicesWarningTitle = Loc.GetString("AddWifiAccessoryWindow_NoDevicesWarningTitle");
             NoDevicesWarningsVisibility = Visibility.Visible;
-            _searchingTimer?.Stop();
+            (sender as Timer)?.Stop();
         }
 
         [ObservableProperty]
