@@ -318,27 +318,31 @@ namespace ControlCenter.ViewModels
 					String fileName = Globals.KEY_LIGHT_FIRMWARE_FILE;
 					this.updateFileName = Path.Combine(Path.GetDirectoryName(exePath), fileName);
 
-					// On failure newVersion is "---" and buildNumber is "-", so the Version
-					// constructor below throws and the exception leaves this constructor.
-					if (GetFirmwareVersionFromFile(this.updateFileName, out String newVersion, out String buildNumber))
+					// On failure the file version cannot be read, so the dialog opens in the
+					// Error state.
+					if (!GetFirmwareVersionFromFile(this.updateFileName, out String newVersion, out String buildNumber))
 					{
-						this.newFirmwareVersion = $"{newVersion} ({buildNumber})";
-					}
-
-					// Compare the installed firmware version with the version of the file.
-					Version versionDevice = new Version(parentViewModel.Device.Common.AccessoryInfo.FirmwareVersion + "." + parentViewModel.Device.Common.AccessoryInfo.FirmwareBuildNumber.ToString());
-					Version versionNew = new Version(newVersion + "." + buildNumber.ToString());
-					// An equal version is treated as up to date, so the same firmware is never
-					// offered again.
-					if (versionDevice.CompareTo(versionNew) >= 0)
-					{
-						// That file is older or equal - no need to do anything!
-						this.UpdateState = FirmwareUpdateState.UpToDate;
+						this.UpdateState = FirmwareUpdateState.Error;
 					}
 					else
 					{
-						// The file is newer - ask for confirmation.
-						this.UpdateState = FirmwareUpdateState.Confirmation;
+						this.newFirmwareVersion = $"{newVersion} ({buildNumber})";
+
+						// Compare the installed firmware version with the version of the file.
+						Version versionDevice = new Version(parentViewModel.Device.Common.AccessoryInfo.FirmwareVersion + "." + parentViewModel.Device.Common.AccessoryInfo.FirmwareBuildNumber.ToString());
+						Version versionNew = new Version(newVersion + "." + buildNumber.ToString());
+						// An equal version is treated as up to date, so the same firmware is never
+						// offered again.
+						if (versionDevice.CompareTo(versionNew) >= 0)
+						{
+							// That file is older or equal - no need to do anything!
+							this.UpdateState = FirmwareUpdateState.UpToDate;
+						}
+						else
+						{
+							// The file is newer - ask for confirmation.
+							this.UpdateState = FirmwareUpdateState.Confirmation;
+						}
 					}
 				}
 			}
@@ -385,6 +389,9 @@ namespace ControlCenter.ViewModels
 				// monitoring loops and turns the dialog into the Error state.
 				CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
 				CancellationToken cancellationToken = cancellationTokenSource.Token;
+
+				// Leave the Confirmation state at once so the Update button is hidden.
+				this.UpdateState = FirmwareUpdateState.Preparing;
 
 				// The upload and the monitoring run on two separate pool tasks; the upload task
 				// reports success only through firmwareUpdateSuccess.
@@ -562,9 +569,9 @@ namespace ControlCenter.ViewModels
 					return false;
 				}
 
-				// The name field is 41 bytes and must equal the ASCII text exactly, so any
-				// trailing bytes after "Main Firmware" make the check fail.
-				Byte[] nameOfElf = fileContent.Skip(4).Take(41).ToArray();
+				// The name field is 41 bytes of null-terminated ASCII text, and the text before
+				// the terminator must equal "Main Firmware" exactly.
+				Byte[] nameOfElf = fileContent.Skip(4).Take(41).TakeWhile(b => b != 0x00).ToArray();
 				Byte[] expectedELfEncoded = Encoding.ASCII.GetBytes("Main Firmware");
 
 				if (!nameOfElf.SequenceEqual(expectedELfEncoded))
