@@ -102,6 +102,16 @@ namespace ControlCenter.WPF.Behaviors
             AssociatedObject.IsVisibleChanged += AssociatedObject_IsVisibleChanged;
         }
 
+        protected override void OnDetaching()
+        {
+            AssociatedObject.MouseDown -= OnCanvasMouseDown;
+            AssociatedObject.MouseMove -= OnCanvasMouseMove;
+            AssociatedObject.MouseUp -= OnCanvasMouseUp;
+            AssociatedObject.SizeChanged -= AssociatedObject_SizeChanged;
+            AssociatedObject.IsVisibleChanged -= AssociatedObject_IsVisibleChanged;
+            base.OnDetaching();
+        }
+
 
         #region Event handlers
 
