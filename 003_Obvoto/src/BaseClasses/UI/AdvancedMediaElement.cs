@@ -35,10 +35,10 @@ namespace BaseClasses.UI
 				bool flag = _currentPosition != value;
 				if (flag)
 				{
-					// The setter only raises the notification; the value comes from
-					// _currentPosition, which is assigned next.
-					CurrentPositionMSNotifiable = value.TotalMilliseconds;
+					// The value is stored first, so the millisecond view reads the new
+					// position from _currentPosition when notified.
 					_currentPosition = value;
+					NotifyPropertyChanged("CurrentPositionMSNotifiable");
 					NotifyPropertyChanged("CurrentPositionNotifiable");
 				}
 			}
