@@ -24,7 +24,20 @@ namespace BaseClasses.UI
                 "IsChecked",
                 typeof(bool),
                 typeof(ButtonImageDpiAware),
-                new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+                new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnIsCheckedChanged));
+
+        private static void OnIsCheckedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var button = (ButtonImageDpiAware)d;
+            var value = (bool)e.NewValue;
+            // If the matching picture is null, Source keeps what it showed, such as the
+            // pressed picture.
+            if (value && button.CheckedSource != null)
+                button.Source = button.CheckedSource;
+            else if (!value && button.NormalSource != null)
+                button.Source = button.NormalSource;
+            button.InvalidateVisual();
+        }
 
         #region Public Definition
 
@@ -78,13 +91,6 @@ namespace BaseClasses.UI
             set
             {
                 SetValue(IsCheckedProperty, value);
-                // If the matching picture is null, Source keeps what it showed, such as the
-                // pressed picture.
-                if (value && CheckedSource != null)
-                    Source = CheckedSource;
-                else if (!value && NormalSource != null)
-                    Source = NormalSource;
-                InvalidateVisual();
             }
         }
 
