@@ -65,6 +65,16 @@ namespace BaseClasses.UI.TreeView
         {
             lock (_sel)
             {
+                if ((e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Replace) && e.OldItems != null)
+                {
+                    foreach (T oldItem in e.OldItems)
+                    {
+                        foreach (T recursiveOldItem in TreeNodeHelper<T>.GetAllNodesBreadthFirst(oldItem))
+                        {
+                            recursiveOldItem.SelectedItemChanged -= OnSelectedItemChanged;
+                        }
+                    }
+                }
                 // Only the single item at NewStartingIndex is hooked; for adds of several items at
                 // once the rest are not.
                 if (new[] {NotifyCollectionChangedAction.Add, NotifyCollectionChangedAction.Replace}.Contains(e.Action))
