@@ -1579,13 +1579,13 @@ namespace BaseClasses.UI
             }
 
             // now draw the images
-            double imageY = (this.Height - leftImage.Height) / 2.0;
+            double imageY = (this.ActualHeight - leftImage.Height) / 2.0;
             Rect leftImageRect = new Rect(0, imageY, leftImage.Width, leftImage.Height);
             // The middle piece is stretched to fill whatever width the two caps leave. Example:
             // Width 200, left cap 10 and right cap 20 give a middle 170 wide at x = 10, with the
             // right cap at x = 180. If the caps together are wider than the control, the width
-            // goes negative and Rect throws.
-            Rect middleImageRect = new Rect(leftImage.Width, imageY, this.Width - leftImage.Width - rightImage.Width, middleImage.Height);
+            // is held at zero.
+            Rect middleImageRect = new Rect(leftImage.Width, imageY, Math.Max(0.0, this.ActualWidth - leftImage.Width - rightImage.Width), middleImage.Height);
             Rect rightImageRect = new Rect(leftImage.Width + middleImageRect.Width, imageY, rightImage.Width, rightImage.Height);
             // The arrow starts at the shared imageY and is then shifted horizontally, and
             // vertically centred, within whichever end cap it overlays.
@@ -1666,13 +1666,13 @@ namespace BaseClasses.UI
                 int textOffsetY = textOffsetRight + 4 + (int)rightImage.Width;
                 // The text is centred vertically using whole-number halves. TextOffsetTop and
                 // TextOffsetBottom are not used in this calculation.
-                int textLocationY = (int)this.Height / 2 - (int)ft.Height / 2;
+                int textLocationY = (int)this.ActualHeight / 2 - (int)ft.Height / 2;
                 // When the text is wider than the space between the two reserves, MaxTextWidth is
                 // capped to that space, and CharacterEllipsis trims it. Example: Width 200 with
                 // reserves 7 and 24 caps it at 169.
-                if (ft.Width > this.Width - textOffsetX - textOffsetY)
+                if (ft.Width > this.ActualWidth - textOffsetX - textOffsetY)
                 {
-                    ft.MaxTextWidth = (this.Width - textOffsetX - textOffsetY);
+                    ft.MaxTextWidth = Math.Max(0.0, this.ActualWidth - textOffsetX - textOffsetY);
                 }
                 Point textLocation;
                 if (!ControlIsRightToLeft)
@@ -1683,7 +1683,7 @@ namespace BaseClasses.UI
                 {
                     // In right-to-left flow the origin is placed at the right reserve, Width -
                     // textOffsetY, rather than at the left offset.
-                    textLocation = new Point((int)this.Width - textOffsetY, textLocationY);
+                    textLocation = new Point((int)this.ActualWidth - textOffsetY, textLocationY);
                 }
                 drawingContext.DrawText(ft, textLocation);
             }
