@@ -314,8 +314,12 @@ internal sealed class InflateUtils {
         }
 
         internal void ReadBytes(byte[] buffer, int offset, int count) {
-            int read = mStream.Read(buffer, offset, count);
-            BitPosition += read << 3;
+            int total = 0;
+            int read;
+            while (total < count && (read = mStream.Read(buffer, offset + total, count - total)) > 0) {
+                total += read;
+            }
+            BitPosition += total << 3;
         }
     }
 
@@ -343,7 +347,7 @@ internal sealed class InflateUtils {
             TotalWritten += count;
 
             if (count >= Size) {
-                Array.Copy(data, offset, mBuffer, 0, Size);
+                Array.Copy(data, offset + count - Size, mBuffer, 0, Size);
                 mPosition = 0;
                 return;
             }
