@@ -135,6 +135,10 @@ namespace Obvoto.BaseClasses.AutoUpdate
                 // checked over the chain, excluding the root.
                 uint result = WinVerifyTrust(IntPtr.Zero, WINTRUST_ACTION_GENERIC_VERIFY_V2, winTrustDataPtr);
 
+                // Release the state data allocated by the verify action.
+                Marshal.WriteInt32(winTrustDataPtr, (int)Marshal.OffsetOf(typeof(WINTRUST_DATA), "dwStateAction"), 2); // WTD_STATEACTION_CLOSE
+                WinVerifyTrust(IntPtr.Zero, WINTRUST_ACTION_GENERIC_VERIFY_V2, winTrustDataPtr);
+
                 // The file info is only needed during the call.
                 Marshal.FreeHGlobal(winTrustFileInfoPtr);
                 
