@@ -194,8 +194,10 @@ namespace Obvoto.BaseClasses.AutoUpdate
                     {
                         HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(downloadUrl);
                         webRequest.AllowAutoRedirect = false;
-                        HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
-                        fileName = Path.GetFileName(webResponse.Headers["Location"]);
+                        using (HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse())
+                        {
+                            fileName = Path.GetFileName(webResponse.Headers["Location"]);
+                        }
                     }
 
                     if (fileName.Length > 0)
@@ -229,7 +231,8 @@ namespace Obvoto.BaseClasses.AutoUpdate
                     }
                     catch
                     {
-
+                        error = true;
+                        return false;
                     }
                     return true;
                 }
@@ -395,9 +398,10 @@ namespace Obvoto.BaseClasses.AutoUpdate
                 if (releaseNoteItem.url.Length > 0)
                 {
                     Uri url = new Uri(releaseNoteItem.url);
-                    WebClientTimeOut client = new WebClientTimeOut { Encoding = System.Text.Encoding.UTF8, TimeOut = 2000 };
-                    release_notes = client.DownloadString(url);
-                    client.Dispose();
+                    using (WebClientTimeOut client = new WebClientTimeOut { Encoding = System.Text.Encoding.UTF8, TimeOut = 2000 })
+                    {
+                        release_notes = client.DownloadString(url);
+                    }
                 }
             }
             catch
@@ -465,9 +469,10 @@ namespace Obvoto.BaseClasses.AutoUpdate
 
             try
             {
-                WebClientTimeOut client = new WebClientTimeOut { TimeOut = 2500 };
-                config = client.DownloadString(configUrl);
-                client.Dispose();
+                using (WebClientTimeOut client = new WebClientTimeOut { TimeOut = 2500 })
+                {
+                    config = client.DownloadString(configUrl);
+                }
             }
             catch
             {
@@ -489,10 +494,11 @@ namespace Obvoto.BaseClasses.AutoUpdate
 
                     try
                     {
-                        WebClientTimeOut client = new WebClientTimeOut();
-                        client.TimeOut = 2500;
-                        downloadedCfg = client.DownloadString(thirdPartySettingsUrl);
-                        client.Dispose();
+                        using (WebClientTimeOut client = new WebClientTimeOut())
+                        {
+                            client.TimeOut = 2500;
+                            downloadedCfg = client.DownloadString(thirdPartySettingsUrl);
+                        }
                     }
                     catch
                     {
@@ -627,11 +633,12 @@ namespace Obvoto.BaseClasses.AutoUpdate
 
             try
             {
-                WebClientTimeOut client = new WebClientTimeOut();
-                client.Headers.Add(HttpRequestHeader.UserAgent, Common.GetUserAgent());
-                client.TimeOut = 5000;
-                client.DownloadFile(builder.Uri.AbsoluteUri, filePath);
-                client.Dispose();
+                using (WebClientTimeOut client = new WebClientTimeOut())
+                {
+                    client.Headers.Add(HttpRequestHeader.UserAgent, Common.GetUserAgent());
+                    client.TimeOut = 5000;
+                    client.DownloadFile(builder.Uri.AbsoluteUri, filePath);
+                }
             }
             catch (Exception e)
             {
