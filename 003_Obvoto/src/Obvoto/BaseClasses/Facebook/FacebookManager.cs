@@ -132,7 +132,7 @@ namespace Obvoto.BaseClasses.Facebook
                     localeStr = "de_DE"; break;
                 case "italiano":
                     localeStr = "it_IT"; break;
-                case "юсский":
+                case "русский":
                     localeStr = "ru_RU"; break;
                 case "svenska":
                     localeStr = "sv_SE"; break;
@@ -322,7 +322,7 @@ namespace Obvoto.BaseClasses.Facebook
                         // response without "id" throws out of the handler.
                         videoId = resultData["id"].ToString();
 
-                        uploadUrl = FACEBOOK_MY_VIDEOS_LINK + videoId;
+                        uploadUrl = FACEBOOK_LINK + "/" + videoId;
                     }
                 }
                 else
