@@ -351,7 +351,7 @@ namespace Obvoto.BaseClasses.Facebook
 
 			// The chosen level is written back to the manager before mapping, so the next dialog
 			// preselects it in OnCreateControl.
-			fbManager.FacebookPrivacyLevel = (FacebookPrivacy)((AdvancedComboBoxItem)comboBoxPrivacy.SelectedItem).ItemData;
+			fbManager.FacebookPrivacyLevel = comboBoxPrivacy.SelectedItem == null ? FacebookPrivacy.None : (FacebookPrivacy)((AdvancedComboBoxItem)comboBoxPrivacy.SelectedItem).ItemData;
 			AccessToken accessToken = comboBoxAccount.SelectedItem as AccessToken;
 			// AccessToken returns the decrypted key, not the stored encrypted one, and it is only
 			// set once Upload passes its null checks.
