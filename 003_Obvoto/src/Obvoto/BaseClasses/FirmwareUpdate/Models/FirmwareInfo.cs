@@ -20,8 +20,8 @@ namespace Obvoto.BaseClasses.FirmwareUpdate.Models
 
 		public bool Equals(FirmwareInfo other)
 		{
-			// Throws NullReferenceException when other is null.
-			return FirmwareVersion == other.FirmwareVersion && FirmwareBuildNumber == other.FirmwareBuildNumber;
+			// A null other is never equal.
+			return other != null && FirmwareVersion == other.FirmwareVersion && FirmwareBuildNumber == other.FirmwareBuildNumber;
 		}
 		
 		public override string ToString()
