@@ -26,6 +26,7 @@ namespace Obvoto.BaseClasses
 
         // Watch for RegChange
         private System.Management.ManagementEventWatcher m_watcher;
+        private readonly object m_sync = new object();
 
         private bool ms_soundCaptureRunning;
         private bool ms_isUsingSoundCapture;
@@ -44,8 +45,11 @@ namespace Obvoto.BaseClasses
                 {
                     return;
                 }
-                ms_selectedMode = value;
-                WriteRegistryValues();
+                lock (m_sync)
+                {
+                    ms_selectedMode = value;
+                    WriteRegistryValues();
+                }
             }
         }
         public bool SoundCaptureIsRunning
@@ -60,8 +64,11 @@ namespace Obvoto.BaseClasses
                 {
                     return;
                 }
-                ms_soundCaptureRunning = value;
-                WriteRegistryValues();
+                lock (m_sync)
+                {
+                    ms_soundCaptureRunning = value;
+                    WriteRegistryValues();
+                }
             }
         }
         public string SelectedAudioInput
@@ -76,8 +83,11 @@ namespace Obvoto.BaseClasses
                 {
                     return;
                 }
-                ms_audioInput = value;
-                WriteRegistryValues();
+                lock (m_sync)
+                {
+                    ms_audioInput = value;
+                    WriteRegistryValues();
+                }
             }
         }
         public string DefaultAudioInput
@@ -92,8 +102,11 @@ namespace Obvoto.BaseClasses
                 {
                     return;
                 }
-                ms_defaultInput = value;
-                WriteRegistryValues();
+                lock (m_sync)
+                {
+                    ms_defaultInput = value;
+                    WriteRegistryValues();
+                }
             }
         }
         public string DefaultAudioOutput
@@ -108,8 +121,11 @@ namespace Obvoto.BaseClasses
                 {
                     return;
                 }
-                ms_defaultOutput = value;
-                WriteRegistryValues();
+                lock (m_sync)
+                {
+                    ms_defaultOutput = value;
+                    WriteRegistryValues();
+                }
             }
         }
         /// <summary>
@@ -135,8 +151,11 @@ namespace Obvoto.BaseClasses
                 {
                     return;
                 }
-                ms_audioEndpointName = value;
-                WriteRegistryValues();
+                lock (m_sync)
+                {
+                    ms_audioEndpointName = value;
+                    WriteRegistryValues();
+                }
             }
         }
         public string PcGamingSoundOutput
@@ -151,8 +170,11 @@ namespace Obvoto.BaseClasses
                 {
                     return;
                 }
-                ms_pcGamingSoundOutput = value;
-                WriteRegistryValues();
+                lock (m_sync)
+                {
+                    ms_pcGamingSoundOutput = value;
+                    WriteRegistryValues();
+                }
             }
         }
         public string ExePath
@@ -167,8 +189,11 @@ namespace Obvoto.BaseClasses
                 {
                     return;
                 }
-                s_ExePath = value;
-                WriteRegistryValues();
+                lock (m_sync)
+                {
+                    s_ExePath = value;
+                    WriteRegistryValues();
+                }
             }
         }
         public bool UseSoundCapture
@@ -183,8 +208,11 @@ namespace Obvoto.BaseClasses
                 {
                     return;
                 }
-                ms_isUsingSoundCapture = value;
-                WriteRegistryValues();
+                lock (m_sync)
+                {
+                    ms_isUsingSoundCapture = value;
+                    WriteRegistryValues();
+                }
             }
         }
         
@@ -293,6 +321,7 @@ namespace Obvoto.BaseClasses
                 // Systems\GameCapture becomes Software\\Obvoto Systems\\GameCapture.
                 string query = String.Format(@"SELECT * FROM RegistryKeyChangeEvent WHERE Hive = 'HKEY_USERS' AND KeyPath = '{0}\\{1}'", m_userSID, RegSubKey.Replace(@"\", @"\\"));
                 System.Management.WqlEventQuery wql = new System.Management.WqlEventQuery(query);
+                StopRegistryListener();
                 m_watcher = new System.Management.ManagementEventWatcher(wql);
                 m_watcher.EventArrived += RegistryChanged;
 
@@ -330,7 +359,11 @@ namespace Obvoto.BaseClasses
         /// </summary>
         private void RegistryChanged(object sender, System.Management.EventArrivedEventArgs e)
         {
-            bool ret = ReadRegistryValues();
+            bool ret;
+            lock (m_sync)
+            {
+                ret = ReadRegistryValues();
+            }
 
             // inform the Application
             if (SettingsChanged != null)
@@ -453,7 +486,10 @@ namespace Obvoto.BaseClasses
             {
                 // SetValue stores the enum as its name string, for example "Music", which
                 // Enum.Parse reads back.
-                m_exeKey.SetValue(RegMode, ms_selectedMode);
+                if (ms_selectedMode != SoundCaptureMode.Invalid)
+                {
+                    m_exeKey.SetValue(RegMode, ms_selectedMode);
+                }
                 m_exeKey.SetValue(RegSelectedAudioInput, ms_audioInput);
                 m_exeKey.SetValue(RegDefaultAudioInput, ms_defaultInput);
                 m_exeKey.SetValue(RegDefaultAudioOutput, ms_defaultOutput);
