@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Input;
@@ -15,7 +16,7 @@ namespace Obvoto.BaseClasses.Hotkeys
         private readonly IList<HotkeyRegistrar.HotkeyInfo> hotkeys = (IList<HotkeyRegistrar.HotkeyInfo>)new List<HotkeyRegistrar.HotkeyInfo>();
         private bool processingDisabled;
 
-        [DllImport("user32.dll")]
+        [DllImport("user32.dll", SetLastError = true)]
         private static extern bool RegisterHotKey(IntPtr hWnd, int id, uint fsModifiers, uint vk);
 
         [DllImport("user32.dll")]
@@ -78,9 +79,9 @@ namespace Obvoto.BaseClasses.Hotkeys
         public int RegisterHotKey(ModifierKeys modifierKeys, Key key)
         {
             int id = HotkeyRegistrar.IdGenerator.GetId();
-            // The return value of RegisterHotKey is ignored, so a failed registration is still
-            // recorded and its id returned.
-            HotkeyRegistrar.RegisterHotKey(this.windowHandle, id, (uint)modifierKeys, (uint)KeyInterop.VirtualKeyFromKey(key));
+            // A failed registration throws and is neither recorded nor given an id.
+            if (!HotkeyRegistrar.RegisterHotKey(this.windowHandle, id, (uint)modifierKeys, (uint)KeyInterop.VirtualKeyFromKey(key)))
+                throw new Win32Exception(Marshal.GetLastWin32Error());
             this.hotkeys.Add(new HotkeyRegistrar.HotkeyInfo((uint)KeyInterop.VirtualKeyFromKey(key), id));
             return id;
         }
