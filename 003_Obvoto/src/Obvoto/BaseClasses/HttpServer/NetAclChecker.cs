@@ -40,7 +40,7 @@ namespace Obvoto.BaseClasses.HttpServer
                 return;
 
             string cmdArguments =
-                String.Format(@"/c netsh http add urlacl url={0} user={1}\{2}", address, domain, user);
+                String.Format(@"/c netsh http add urlacl url={0} user={1}", address, String.IsNullOrEmpty(domain) ? user : domain + @"\" + user);
 
 
             string filename = "cmd.exe";
@@ -128,14 +128,15 @@ namespace Obvoto.BaseClasses.HttpServer
 
                 toDelete.Add(line);
             }
+            process.WaitForExit();
+            process.Dispose();
             foreach (string del in toDelete)
             {
-                /* substring(indexOf(http) to end of str) and then substring 0 to last indexOf("/")
+                /* substring(indexOf(http) to end of str), with surrounding whitespace trimmed
                  */
                 int startIndex = del.IndexOf("http");
                 string url = del.Substring(startIndex);
-                int index = url.LastIndexOf('/');
-                DeleteAddress(url.Remove(index));
+                DeleteAddress(url.Trim());
 
             }
         }
