@@ -192,14 +192,13 @@ namespace Obvoto.BaseClasses.iTunes
 
             // check for user using differant location for the media location
             string fileNameLocationSettings = "";
-            // Without the media library file, the lookup falls back to a path built from the music
-            // library file name, which exists as a file and not a directory, so the
-            // Directory.Exists check below fails.
+            // Without the media library file, the music library file is read for the folder
+            // location instead.
             if (!System.IO.File.Exists(fileName))
             {
-                fileNameLocationSettings = Path.Combine(directoryIter.FullName, "iTunes Music Library.xml");
+                fileName = Path.Combine(directoryIter.FullName, "iTunes Music Library.xml");
             }
-            else
+            if (System.IO.File.Exists(fileName))
             {
                 // is user using differant location for the media location
                 try
@@ -220,7 +219,7 @@ namespace Obvoto.BaseClasses.iTunes
                         // empty and the method returns false.
                         if (mediaFolder.StartsWith(file))
                         {
-                            mediaFolder = System.Web.HttpUtility.UrlDecode(mediaFolder);
+                            mediaFolder = Uri.UnescapeDataString(mediaFolder);
                             mediaFolder = mediaFolder.Replace(file, "");
                             mediaFolder = mediaFolder.Replace("/", "\\");
                             fileNameLocationSettings = mediaFolder;
