@@ -16,9 +16,12 @@ namespace Obvoto.BaseClasses.ITunes {
 			
 			try {
 				iTunesHelper iTunes = new iTunesHelper();
-				iTunes.Initialize();
-				iTunes.SetView_Videos();
-				iTunes.Release();
+				try {
+					iTunes.Initialize();
+					iTunes.SetView_Videos();
+				} finally {
+					iTunes.Release();
+				}
 				//--- Simply start iTunes... 
 				UploadSettings outUploadSettings = (UploadSettings)threadUploadSettings; 
 				if (outUploadSettings != null && outUploadSettings.outFilePathes.Count > 0) {
