@@ -37,20 +37,22 @@ namespace Obvoto.BaseClasses
 
 		public void RemoveAllCommands()
 		{
-			// Set so CheckForExecution starts no worker while the queue is being changed.
-			isPending = true;
 			lock(this){
+				// Set so CheckForExecution starts no worker while the queue is being changed.
+				bool wasPending = isPending;
+				isPending = true;
 				m_Queue.Clear();
+				isPending = wasPending;
 			}
-			isPending = false;
 		}
 
 		public void RemoveCommand(ICommand command)
 		{
-			isPending = true;
-			// Count is read before the lock, so commands enqueued meanwhile are not examined.
-			int size = m_Queue.Count;
 			lock(this){
+				bool wasPending = isPending;
+				isPending = true;
+				// Count is read under the lock, so it matches the entries present.
+				int size = m_Queue.Count;
 				// Rotating exactly size entries keeps the order of the remaining commands and
 				// removes every occurrence of the command.
 				for (int i = 0; i < size; i++)
@@ -59,8 +61,8 @@ namespace Obvoto.BaseClasses
 					if(temp != command)
 						m_Queue.Enqueue(temp);
 				}
+				isPending = wasPending;
 			}
-			isPending = false;
 		}
 
 		/// <summary>
@@ -69,12 +71,15 @@ namespace Obvoto.BaseClasses
 		/// </summary>
 		public void CheckForExecution()
 		{
-			if(!isPending)
-			{
-				if(m_Queue.Count > 0)
+			lock(this){
+				if(!isPending)
 				{
-					Thread thread = new Thread(new ThreadStart(ExecuteCommand));
-					thread.Start();
+					if(m_Queue.Count > 0)
+					{
+						isPending = true;
+						Thread thread = new Thread(new ThreadStart(ExecuteCommand));
+						thread.Start();
+					}
 				}
 			}
 		}
@@ -84,22 +89,29 @@ namespace Obvoto.BaseClasses
 			try
 			{
 				isPending = true;
-				while(m_Queue.Count > 0)
+				while(true)
 				{					
 					ICommand myCommand;
 					lock(this){
+						if(m_Queue.Count == 0)
+						{
+							isPending = false;
+							break;
+						}
 						// The command runs outside the lock so AddCommand is not blocked while it
 						// executes.
 						myCommand = m_Queue.Dequeue();
 					}
 					myCommand.Execute();
 				}
-				isPending = false;
 			}
 			catch(Exception ex)
 			{
-				// If a command throws, isPending stays true and later calls to CheckForExecution
-				// start no worker.
+				// If a command throws, the worker stops and the remaining commands wait for the
+				// next call to CheckForExecution.
+				lock(this){
+					isPending = false;
+				}
 				Common.WriteExceptionToEventLog(ex);
 			}
 		}
