@@ -74,8 +74,8 @@ namespace Obvoto.BaseClasses.Localization
 				this.AddLanguage("Swedish", Strings_Swedish.ResourceManager );
 				this.AddLanguage("Arabic", Strings_Arabic.ResourceManager );
 
-				// The stored choice is applied first, but the system-language block below always
-				// overwrites name, code and direction and calls SetLanguage again.
+				// The stored choice is applied first; the system-language block below overwrites
+				// name, code and direction, and the stored choice is applied again at the end.
 				this.SetLanguage(Loc.GetLanguage());
 			}
 
@@ -114,6 +114,8 @@ namespace Obvoto.BaseClasses.Localization
 			// If English was never added, only the name is stored; AddLanguage attaches the table
 			// once English is registered.
 			this.SetLanguage(this.myLanguageName);
+			if (defaultStrings && !string.IsNullOrEmpty(Loc.GetLanguage()))
+				this.SetLanguage(Loc.GetLanguage());
 			this.SetFallbackLanguage("English");
 		}
 
