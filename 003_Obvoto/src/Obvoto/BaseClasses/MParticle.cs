@@ -343,6 +343,7 @@ namespace Obvoto.BaseClasses
                         {
                             // Read response body in case it contains details
                             string responseBody = await response.Content.ReadAsStringAsync();
+                            ExceptionHandler.Instance.HandleWarning(new HttpRequestException(string.Format("Status {0}: {1}", (int)response.StatusCode, responseBody)), "The server rejected the usage analytics data upload. This is not a critical issue as the plugin functioned correctly.", false);
                         }
                     }
 
