@@ -253,7 +253,8 @@ namespace Obvoto.BaseClasses
             Environment = "Production";
 
             // Add all common data
-            using (var registryKeySOFTWARE = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography"))
+            using (var registryKeyLocalMachine = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64))
+            using (var registryKeySOFTWARE = registryKeyLocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography"))
             {
                 // Anonymous hardware ID
                 string userID = registryKeySOFTWARE.GetValue("MachineGuid").ToString().Replace(@"\", "").Replace("/", "");
