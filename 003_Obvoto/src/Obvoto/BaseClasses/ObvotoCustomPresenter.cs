@@ -196,6 +196,8 @@ namespace Obvoto.BaseClasses
 						if(custom != null && d3DImage != null && d3DImage.IsFrontBufferAvailable)
 						{
 							d3DImage.Lock();
+							try
+							{
 							IntPtr surface;
 							// The surface is returned without an added reference, so it is used
 							// only between this call and DoneWithBackBuffer.
@@ -208,8 +210,12 @@ namespace Obvoto.BaseClasses
 							}
 							// Unlock runs before DoneWithBackBuffer so WPF has finished with the
 							// surface first.
-							d3DImage.Unlock();
-							custom.DoneWithBackBuffer();
+							}
+							finally
+							{
+								d3DImage.Unlock();
+								custom.DoneWithBackBuffer();
+							}
 						}
 					}
 					catch(Exception e)
@@ -242,6 +248,8 @@ namespace Obvoto.BaseClasses
 							if (d3DImage.IsFrontBufferAvailable)
 							{
 								d3DImage.Lock();
+								try
+								{
 								IntPtr surface = IntPtr.Zero;
 								getPreviewFrame(overlay, out surface);
 								if(surface != IntPtr.Zero)
@@ -249,10 +257,14 @@ namespace Obvoto.BaseClasses
 									d3DImage.SetBackBuffer(D3DResourceType.IDirect3DSurface9, surface);
 									d3DImage.AddDirtyRect(new Int32Rect(0, 0, d3DImage.PixelWidth, d3DImage.PixelHeight));
 								}
-								d3DImage.Unlock();
-								// The frame is released only after Unlock, and only when the front
-								// buffer was available.
-								releasePreviewFrame(overlay);
+								}
+								finally
+								{
+									d3DImage.Unlock();
+									// The frame is released only after Unlock, and only when the front
+									// buffer was available.
+									releasePreviewFrame(overlay);
+								}
 							}
 						}
 					}
@@ -275,9 +287,9 @@ namespace Obvoto.BaseClasses
 	static class PresenterNativeMethods
 	{
 		/// <summary>
-		/// The path is relative to the current working directory, not the assembly location.
+		/// The library is resolved by the standard search order, starting with the application folder.
 		/// </summary>
-		[DllImport(".\\ObvotoCustomPresenter.dll", EntryPoint = "DllGetClassObject")]
+		[DllImport("ObvotoCustomPresenter.dll", EntryPoint = "DllGetClassObject")]
 		public extern static int GetEvrPresenterClassFactory(ref System.Guid clsid, ref Guid riid, [MarshalAs(UnmanagedType.IUnknown)] out object ppv);
 		public static Guid m_iidClassFactory = typeof(COM.IClassFactory).GUID;
 	}
