@@ -32,9 +32,9 @@ namespace Obvoto.BaseClasses.Shell {
 							uploadUrl = us.outFilePathes[0];
 							arguments = "";
 							foreach (string url in us.outFilePathes) {
-								// Quoted paths are appended with no separator between them, so
-								// each path is wrapped in its own quotes.
-								arguments = arguments + "\"" + url + "\"";
+								// Each path is wrapped in its own quotes and separated from the
+								// previous one by a space.
+								arguments = arguments + (arguments.Length > 0 ? " " : "") + "\"" + url + "\"";
 							}
 						}
 						break;
@@ -61,6 +61,7 @@ namespace Obvoto.BaseClasses.Shell {
 							arguments = "/select,";
 							foreach (string url in us.outFilePathes) {
 								arguments = arguments + "\"" + url + "\"";
+								break;
 							}
 						}
 
