@@ -127,9 +127,10 @@ namespace Obvoto.BaseClasses.Streaming.Beam
             {
                 // The download gives up after 2500 ms so that an unreachable server falls through
                 // quickly to the backup copy.
-                var wc = new WebClientTimeOut { TimeOut = 2500 };
-                serversData = wc.DownloadString(getUrl);
-                wc.Dispose();
+                using (var wc = new WebClientTimeOut { TimeOut = 2500 })
+                {
+                    serversData = wc.DownloadString(getUrl);
+                }
             }
             catch (Exception exception)
             {
@@ -170,10 +171,11 @@ namespace Obvoto.BaseClasses.Streaming.Beam
                         Common.SafeCreateDirectory(Path.GetDirectoryName(backupFilePath));
                     }
 
-                    var sw = new StreamWriter(backupFilePath);
-                    sw.Write(serversData);
-                    sw.Close();
-                    sw.Dispose();
+                    using (var sw = new StreamWriter(backupFilePath))
+                    {
+                        sw.Write(serversData);
+                        sw.Close();
+                    }
                 }
                 catch (Exception exception)
                 {
