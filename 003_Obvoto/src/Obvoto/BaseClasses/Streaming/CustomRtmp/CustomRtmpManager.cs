@@ -98,8 +98,17 @@ namespace Obvoto.BaseClasses.Streaming.CustomRtmp
             {
                 // SelectedAccount must be set before StartStreaming runs, since it is dereferenced
                 // here on the worker thread with no null check.
-                string server = SelectedAccount.DecryptSecrect(StreamingManager.STREAMING_ENCRYPTION_KEY);
-                string key = SelectedAccount.DecryptKey(StreamingManager.STREAMING_ENCRYPTION_KEY);
+                string server, key;
+                try
+                {
+                    server = SelectedAccount.DecryptSecrect(StreamingManager.STREAMING_ENCRYPTION_KEY);
+                    key = SelectedAccount.DecryptKey(StreamingManager.STREAMING_ENCRYPTION_KEY);
+                }
+                catch (Exception)
+                {
+                    callback?.Invoke(HttpStatusCode.InternalServerError, "", "", "", "", accessToken);
+                    return;
+                }
                 // The callback runs on the BackgroundWorker thread, so any UI work it does must be
                 // marshalled back to the form thread.
                 callback?.Invoke(HttpStatusCode.OK, "", server, "", key, accessToken);
