@@ -225,7 +225,7 @@ namespace Obvoto.BaseClasses.Streaming.Dailymotion
 			Log.Instance.TraceLine(System.Diagnostics.TraceLevel.Info, "Url: " + uri.ToString());
 
             // Checks are ordered. The first match decides the action, but none of them returns, so
-            // every path still falls through to RequestAccessToken below.
+            // a URL carrying a code still reaches RequestAccessToken below.
             if (uri.AbsoluteUri == logoutUrl)
 			{
 				// cancel, no token
@@ -305,9 +305,12 @@ namespace Obvoto.BaseClasses.Streaming.Dailymotion
 				}
             }
 
-            // Runs for every navigation, including those that have already cancelled the browser.
-            // RequestAccessToken then closes the browser unless the URL carries a code.
-            RequestAccessToken(uri.AbsoluteUri, closeBrowserDelegate);
+            // Runs only for navigations whose query carries a code, which RequestAccessToken
+            // then exchanges for a token.
+            if (!String.IsNullOrEmpty(HttpUtility.ParseQueryString(uri.Query).Get(FRAGMENT_CODE)))
+            {
+                RequestAccessToken(uri.AbsoluteUri, closeBrowserDelegate);
+            }
         }
 
         public override void RequestAccessToken(string url, VoidDelegate closeBrowserDelegate)
@@ -580,13 +583,15 @@ namespace Obvoto.BaseClasses.Streaming.Dailymotion
             {
                 if (HttpStatusCode.OK == statusCode)
                 {
+                    Dictionary<string, string> channelsDict = new Dictionary<string, string>();
                     foreach (DailymotionChannel_Json channel in (responseData as DailymotionChannellist_Json).channels)
                     {
                         // Dictionary.Add throws on a duplicate channel id. The throw happens
                         // inside the callback, so bGotChannels stays false and the wait runs to
                         // its timeout.
-                        resultsDict.Add(channel.id, channel.name);
+                        channelsDict.Add(channel.id, channel.name);
                     }
+                    resultsDict = channelsDict;
                 }
                 bGotChannels = true;
             });
@@ -598,8 +603,8 @@ namespace Obvoto.BaseClasses.Streaming.Dailymotion
                 int timerResolution = 1;
                 Thread.Sleep(timerResolution);
 				        // Blocks the calling thread until the channels arrive or
-				        // STREAMING_TIMEOUT_MS passes. On timeout, an empty or partly filled
-				        // dictionary is returned while the callback may still add to it later.
+				        // STREAMING_TIMEOUT_MS passes. On timeout, an empty dictionary is
+				        // returned and a late callback fills a separate one.
 				        if (timeout.ElapsedMilliseconds >= Obvoto.BaseClasses.Streaming.StreamingManager.STREAMING_TIMEOUT_MS)
 				        {
 					        break;
@@ -779,7 +784,7 @@ namespace Obvoto.BaseClasses.Streaming.Dailymotion
             request.AddParameter("code", code);
             // Sent through SendRequest with no access token, because this call obtains the first
             // token. The redirect_uri must match the one used in the authorization URL.
-            SendRequest(DAILYMOTION_URL_AUTHORIZE, request, null, typeof(DailymotionToken_Json), true, responseDelegate);
+            SendRequest(DAILYMOTION_API_AUTHORITY, request, null, typeof(DailymotionToken_Json), true, responseDelegate);
         }
 
         private void GetTokenFromRefreshToken(string refreshToken, bool enableLogging, ResponseResultDelegate responseDelegate)
@@ -789,9 +794,8 @@ namespace Obvoto.BaseClasses.Streaming.Dailymotion
             request.AddParameter("client_id", _sClientId);
             request.AddParameter("client_secret", _sClientSecret);
             request.AddParameter("refresh_token", refreshToken);
-            // Posts to the authorize URL base, so the token endpoint path is resolved against the
-            // developer site, not the API authority.
-            SendRequest(DAILYMOTION_URL_AUTHORIZE, request, null, typeof(DailymotionToken_Json), enableLogging, responseDelegate);
+            // Posts to the API authority, so the token endpoint path is resolved against it.
+            SendRequest(DAILYMOTION_API_AUTHORITY, request, null, typeof(DailymotionToken_Json), enableLogging, responseDelegate);
         }
 
         private void GetUser(string combinedToken, ResponseResultDelegate responseDelegate)
@@ -996,17 +1000,16 @@ namespace Obvoto.BaseClasses.Streaming.Dailymotion
                         // the status code.
                         if(enableLogging)
                         {
-                            Log.Instance.TraceLine(System.Diagnostics.TraceLevel.Error, "ERROR HTTP Status Code = " + ((int)statusCode) +": Failed to request to ${baseUrl}");
+                            Log.Instance.TraceLine(System.Diagnostics.TraceLevel.Error, "ERROR HTTP Status Code = " + ((int)statusCode) +": Failed to request to " + baseUrl);
 
                             if (null != response.Content)
                             {
                                 try
                                 {
-                                    // This may replace the pre-filled error with null or with an
-                                    // object whose details are empty. The null check below only
-                                    // guards the log line, and the error is still what gets
-                                    // delivered.
-                                    error = JsonConvert.DeserializeObject<DailymotionError_Json>(response.Content);
+                                    // This may replace the pre-filled error with an object whose
+                                    // details are empty. A null result keeps the pre-filled
+                                    // error, which is what then gets delivered.
+                                    error = JsonConvert.DeserializeObject<DailymotionError_Json>(response.Content) ?? error;
                                 }
 		                        catch
 		                        {
