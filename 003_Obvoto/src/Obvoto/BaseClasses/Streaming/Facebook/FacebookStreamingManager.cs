@@ -324,8 +324,10 @@ namespace Obvoto.BaseClasses.Streaming.Facebook
 						{
 							if (_logoutDelegate != null)
 								_logoutDelegate();
+							Application.ExitThread();
 						});
 						_webBrowser.Navigate(logoutUri);		// start the logout process. Perform a GET action on the logout URI
+						Application.Run();
 						return;
 					}
 				}
@@ -400,7 +402,7 @@ namespace Obvoto.BaseClasses.Streaming.Facebook
 							sError = e.Error.Message;
 							if (callback != null)
 								callback(System.Net.HttpStatusCode.InternalServerError, e.Error.Message, null, null, null, null);
-							break;
+							return;
 						}
 
 						// Response available
@@ -438,6 +440,7 @@ namespace Obvoto.BaseClasses.Streaming.Facebook
 									// passed in, which may be empty when streaming to the own
 									// timeline.
 									streamId = existingStreamId;
+									string startedBroadcastId = broadcastId;
 									GetRemainingTime(
 										accessToken,
 										new IntDelegate(delegate(int secondsLeft)
@@ -445,7 +448,7 @@ namespace Obvoto.BaseClasses.Streaming.Facebook
 											// A limit of 30 seconds or less schedules no warning,
 											// because the timer fires 30 seconds before the end
 											// and would need a zero or negative due time.
-											if (secondsLeft <= 30)
+											if (secondsLeft <= 30 || startedBroadcastId != broadcastId)
 												return;
 
 											_remainingSeconds = secondsLeft;
@@ -900,7 +903,7 @@ namespace Obvoto.BaseClasses.Streaming.Facebook
 					} while (false);
 				};
 
-				fb.GetTaskAsync("/" + broadcastId + "?fields=permalink_url");
+				fb.GetTaskAsync("/me");
 			}
 			catch (Exception ex)
 			{
@@ -1059,12 +1062,12 @@ namespace Obvoto.BaseClasses.Streaming.Facebook
 						if (response == null)
 							break;
 
-						if (!response.Keys.Contains("is_live_now"))
+						if (!response.Keys.Contains("live_views"))
 							break;
 
 						StreamingStatistics stats = new StreamingStatistics();
 
-						stats.numViews = Convert.ToInt32(response["is_live_now"]);
+						stats.numViews = Convert.ToInt32(response["live_views"]);
 
 						if (_callback != null)
 							_callback(stats);
