@@ -47,7 +47,7 @@ namespace Obvoto.BaseClasses.Streaming.RestreamIo
 			AuthorisationUrl = "https://api.restream.io/oauth/token";
 			AuthorisationUrl += "?response_type=code";
 			AuthorisationUrl = AuthorisationUrl + "&client_id=" + clientId;
-			AuthorisationUrl = AuthorisationUrl + "&redirect_uri=" + System.Web.HttpUtility.HtmlEncode( redirectUri );
+			AuthorisationUrl = AuthorisationUrl + "&redirect_uri=" + System.Web.HttpUtility.UrlEncode( redirectUri );
 			AuthorisationUrl = AuthorisationUrl + "&force_verify=true&state=" + stateGuid.ToString();
 		}
 
@@ -64,9 +64,10 @@ namespace Obvoto.BaseClasses.Streaming.RestreamIo
 			string				jsonData			= "";
 			try
 			{
-				WebClientTimeOut	webClient			= new WebClientTimeOut {TimeOut = 2500};
-				jsonData = webClient.DownloadString( serversUrl );
-				webClient.Dispose();
+				using( WebClientTimeOut	webClient			= new WebClientTimeOut {TimeOut = 2500} )
+				{
+					jsonData = webClient.DownloadString( serversUrl );
+				}
 			}
 			catch( Exception ex )
 			{
@@ -94,6 +95,7 @@ namespace Obvoto.BaseClasses.Streaming.RestreamIo
 				Log.Instance.TraceLine( TraceLevel.Info, "GetServers() Backing up to local file: " + backupFilePath );
 				try
 				{
+					if( JsonConvert.DeserializeObject<List<RestreamIoServer_Json>>( jsonData ) == null ) throw new InvalidDataException( "No server list in downloaded data" );
 					if( !Directory.Exists( Path.GetDirectoryName( backupFilePath ) ) )
 					{
 						Common.SafeCreateDirectory( Path.GetDirectoryName( backupFilePath ) );
@@ -168,6 +170,11 @@ namespace Obvoto.BaseClasses.Streaming.RestreamIo
                                 string newCombinedToken = CombineToken(tokenData.accessToken, tokenData.refreshToken);
 
                                 TokenRefreshedDelegate?.Invoke(newCombinedToken);
+                                accessGrantedDelegate?.Invoke(true);
+                            }
+                            else
+                            {
+                                accessGrantedDelegate?.Invoke(false);
                             }
                         }
                         else
