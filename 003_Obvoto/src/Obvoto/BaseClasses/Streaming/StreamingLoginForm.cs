@@ -65,12 +65,12 @@ namespace Obvoto.BaseClasses.Streaming
 		protected override void OnCreateControl()
 		{
 			base.OnCreateControl();
-			bool endBrowserSession = this.streamingManager.EndBrowserSession;
+			bool endBrowserSession = this.streamingManager != null && this.streamingManager.EndBrowserSession;
 			if (endBrowserSession)
 			{
 				Win32.InternetSetOption(IntPtr.Zero, 42, IntPtr.Zero, 0);
 			}
-			bool suppressCookiePersist = this.streamingManager.SuppressCookiePersist;
+			bool suppressCookiePersist = this.streamingManager != null && this.streamingManager.SuppressCookiePersist;
 			if (suppressCookiePersist)
 			{
 				Win32.SuppressCookiePersist();
@@ -78,7 +78,7 @@ namespace Obvoto.BaseClasses.Streaming
 			this.CenterToScreen();
 			this.BringToFront();
 			// A non-empty LogoutUrl loads the logout page instead of the authorisation page.
-			bool flag5 = string.IsNullOrEmpty(this.LogoutUrl);
+			bool flag5 = string.IsNullOrEmpty(this.LogoutUrl) && this.streamingManager != null;
 			if (flag5)
 			{
 				Log.Instance.TraceLine(TraceLevel.Info, "Loading: " + this.streamingManager.AuthorisationUrl);
