@@ -41,18 +41,19 @@ namespace Obvoto.BaseClasses.Streaming
         /// </summary>
         public virtual DialogResult ShowLoginForm(string productNameString, string logoutUrl, VoidDelegate cancelledDelegate, IntPtrDelegate hwndFormDelegate)
         {
-            StreamingLoginForm loginForm = new StreamingLoginForm(this);
-
-            loginForm.ProductNameString = productNameString;
-            loginForm.LogoutUrl = logoutUrl;
-            loginForm.Cancelled = cancelledDelegate;
-
-            if (hwndFormDelegate != null)
+            using (StreamingLoginForm loginForm = new StreamingLoginForm(this))
             {
-                hwndFormDelegate(loginForm.Handle);
-            }
+                loginForm.ProductNameString = productNameString;
+                loginForm.LogoutUrl = logoutUrl;
+                loginForm.Cancelled = cancelledDelegate;
 
-            return loginForm.ShowDialog();
+                if (hwndFormDelegate != null)
+                {
+                    hwndFormDelegate(loginForm.Handle);
+                }
+
+                return loginForm.ShowDialog();
+            }
         }
 
         public abstract void RequestAccessToken(string url, VoidDelegate closeBrowserDelegate);
@@ -146,10 +147,12 @@ namespace Obvoto.BaseClasses.Streaming
 
             try
             {
-                WebClientTimeOut wc = new WebClientTimeOut();
-                wc.TimeOut = 2500;
-                string source = wc.DownloadString(URLString);
-                wc.Dispose();
+                string source;
+                using (WebClientTimeOut wc = new WebClientTimeOut())
+                {
+                    wc.TimeOut = 2500;
+                    source = wc.DownloadString(URLString);
+                }
 
                 if (!string.IsNullOrEmpty(source))
                 {
