@@ -196,7 +196,14 @@ namespace Obvoto.BaseClasses.Streaming
                             stopwatch.Stop();
                             if (success == true)
                             {
-                                responseMs = stopwatch.ElapsedMilliseconds;
+                                try
+                                {
+                                    client.EndConnect(asyncResult);
+                                    responseMs = stopwatch.ElapsedMilliseconds;
+                                }
+                                catch (SocketException)
+                                {
+                                }
                             }
                             client.Close();
                         }
