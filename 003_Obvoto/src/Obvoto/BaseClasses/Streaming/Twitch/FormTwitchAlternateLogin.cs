@@ -291,8 +291,16 @@ namespace Obvoto.BaseClasses.Streaming.Twitch
                 if (sr != null)
                 {
                   string strResponse = sr.ReadToEnd();
-                  Dictionary<string, object> values = JsonConvert.DeserializeObject<Dictionary<string, object>>(strResponse);
-                  if (values.ContainsKey("message"))
+                  Dictionary<string, object> values = null;
+                  try
+                  {
+                    values = JsonConvert.DeserializeObject<Dictionary<string, object>>(strResponse);
+                  }
+                  catch (System.Exception ex)
+                  {
+                    Log.Instance.TraceLine(TraceLevel.Error, "FormTwitchAlternateLogin.RequestToken: error response could not be parsed '" + ex.Message + "'.");
+                  }
+                  if (values != null && values.ContainsKey("message"))
                   {
                     errorMessage = values["message"].ToString();
                     Log.Instance.TraceLine(TraceLevel.Error, "FormTwitchAlternateLogin.RequestToken: GET token returned error '" + errorMessage + "'.");
