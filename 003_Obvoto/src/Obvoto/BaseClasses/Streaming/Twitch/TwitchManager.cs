@@ -291,7 +291,8 @@ namespace Obvoto.BaseClasses.Streaming.Twitch
                                 {
                                     // Error bodies are expected to be JSON. A "message" field is
                                     // logged if present, otherwise the raw content is logged.
-                                    Dictionary<string, object> error = JsonConvert.DeserializeObject<Dictionary<string, object>>(response.Content);
+                                    Dictionary<string, object> error = null;
+                                    try { error = JsonConvert.DeserializeObject<Dictionary<string, object>>(response.Content); } catch (Exception) { }
                                     if (error != null && error.ContainsKey("message"))
                                     {
                                         string errorMessage = error["message"].ToString();
@@ -575,8 +576,9 @@ namespace Obvoto.BaseClasses.Streaming.Twitch
 
                                 if (response.Content != null)
                                 {
-                                    var error = JsonConvert.DeserializeObject<Dictionary<string, object>>(response.Content);
-                                    if (error.ContainsKey("message"))
+                                    Dictionary<string, object> error = null;
+                                    try { error = JsonConvert.DeserializeObject<Dictionary<string, object>>(response.Content); } catch (Exception) { }
+                                    if (error != null && error.ContainsKey("message"))
                                     {
                                         resultKey = error["message"].ToString();
 
@@ -655,7 +657,7 @@ namespace Obvoto.BaseClasses.Streaming.Twitch
         }
 
         /// <summary>
-        /// Resolves the user id, then the game id if a game is set, then sends one PUT with title
+        /// Resolves the user id, then the game id if a game is set, then sends one PATCH with title
         /// and game_id. Fields that are empty are left out, so they are not changed.
         /// </summary>
         public override void UpdateChannel(string userName, string accessToken, StreamingTags tags)
@@ -695,11 +697,11 @@ namespace Obvoto.BaseClasses.Streaming.Twitch
                         // With no tags, or with both values empty, this sends "{}".
                         string json = JsonConvert.SerializeObject(data);
 
-                        // TWITCH_API already ends in '/', so this URL contains a double slash
-                        // before "channels".
-                        string url = string.Format("{0}/channels/{1}", TWITCH_API, userId);
+                        // TWITCH_API already ends in '/', so no slash is added before
+                        // "channels".
+                        string url = string.Format("{0}channels?broadcaster_id={1}", TWITCH_API, userId);
                         byte[] dataBuffer = Encoding.UTF8.GetBytes(json);
-                        request.UploadData(url, "PUT", dataBuffer);
+                        request.UploadData(url, "PATCH", dataBuffer);
                     }
                     catch (Exception ex)
                     {
