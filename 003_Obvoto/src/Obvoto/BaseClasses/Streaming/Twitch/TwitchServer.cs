@@ -186,12 +186,18 @@ namespace Obvoto.BaseClasses.Streaming.Twitch
 						bool success = result.AsyncWaitHandle.WaitOne(1500);
 						sw.Stop();
 
-						if (success)
+						try
 						{
-							s.EndConnect(result);
-							responseMs = sw.ElapsedMilliseconds;
+							if (success)
+							{
+								s.EndConnect(result);
+								responseMs = sw.ElapsedMilliseconds;
+							}
 						}
-						s.Close();
+						finally
+						{
+							s.Close();
+						}
 					}
 				}
 				catch
