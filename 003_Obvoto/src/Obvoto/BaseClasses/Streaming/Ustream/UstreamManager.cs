@@ -522,7 +522,7 @@ namespace Obvoto.BaseClasses.Streaming.Ustream
                     JToken jToken = JObject.Parse(statisticsJsonString)["results"][0]["channel"]["viewerCount"];
                     if (jToken != null)
                     {
-                        viewerCount = jToken.Value<int>("viewerCount");
+                        viewerCount = (int)jToken;
                     }
                 }
                 catch
