@@ -44,13 +44,17 @@ namespace Obvoto.BaseClasses
             catch (Exception wex)
             {
                 // If WMI fails, the watcher stays null and the themes keep whatever was read
-                // before the failure. Dispose would then throw on the null watcher.
+                // before the failure. Dispose then has no watcher to release.
                 ExceptionHandler.Instance.HandleWarning(wex, "WindowsThemeWatcher");
             }
         }
 
         public void Dispose()
         {
+            if (this.watcher == null)
+            {
+                return;
+            }
             this.watcher.EventArrived -= new EventArrivedEventHandler(this.Watcher_EventArrived);
             this.watcher.Dispose();
         }
