@@ -171,7 +171,16 @@ namespace Obvoto.BaseClasses.Twitter
 
 		private void backgroundWorkerNavigate_DoWork(object sender, DoWorkEventArgs e)
 		{
-			this.NavigateToTwitter();
+			var url = this.twitterManager.GetAuthenticationUrl();
+			this.Invoke((MethodInvoker)delegate { this.webBrowserTwitter.Navigate(url); });
+		}
+
+		private void backgroundWorkerNavigate_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+		{
+			if (e.Error != null && !this.IsDisposed)
+			{
+				MessageBox.Show(this, e.Error.Message);
+			}
 		}
 
 		public void EnableScrollBars(bool enable)
@@ -200,6 +209,7 @@ namespace Obvoto.BaseClasses.Twitter
 			this.tableLayoutPanel1.SuspendLayout();
 			this.SuspendLayout();
 			this.backgroundWorkerNavigate.DoWork += new DoWorkEventHandler(this.backgroundWorkerNavigate_DoWork);
+			this.backgroundWorkerNavigate.RunWorkerCompleted += new RunWorkerCompletedEventHandler(this.backgroundWorkerNavigate_RunWorkerCompleted);
 			this.tableLayoutPanel1.BackgroundImageLayout = ImageLayout.None;
 			this.tableLayoutPanel1.ColumnCount = 8;
 			this.tableLayoutPanel1.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f));
