@@ -128,9 +128,19 @@ namespace Obvoto.BaseClasses.Twitter
                 {
                     threadRunning = true;
                     var uploader = Tweetinvi.Upload.CreateChunkedUploader();
-                    Auth.SetUserCredentials(clientInfo.ConsumerKey, clientInfo.ConsumerSecret, accessToken.DecryptKey(TokenEncryptionKey), accessToken.DecryptSecrect(TokenEncryptionKey));
-                    var user = User.GetAuthenticatedUser();
-                    sourceFile = File.OpenRead(fileToUpload);
+                    try
+                    {
+                        Auth.SetUserCredentials(clientInfo.ConsumerKey, clientInfo.ConsumerSecret, accessToken.DecryptKey(TokenEncryptionKey), accessToken.DecryptSecrect(TokenEncryptionKey));
+                        var user = User.GetAuthenticatedUser();
+                        sourceFile = File.OpenRead(fileToUpload);
+                    }
+                    catch (Exception e)
+                    {
+                        Log.Instance.TraceLine(TraceLevel.Error, Resources.TTC_ASYNC_UPLOAD_FAILED_EXCEPTION + e.Message);
+                        threadRunning = false;
+                        UploadEnded(status, 0);
+                        return;
+                    }
                     var fileSize = sourceFile.Length;
                     if (MaxAllowedSize < fileSize && AllowUploadsOverSizeLimit == false)
                     {
@@ -176,7 +186,7 @@ namespace Obvoto.BaseClasses.Twitter
                                     }
                                     else
                                     {
-                                        var upldSegments = Math.Max(1, (int)(fileSize / chunkSizeInByte));
+                                        var upldSegments = Math.Max(1, (int)((fileSize + chunkSizeInByte - 1) / chunkSizeInByte));
                                         int progress = ((uploader.NextSegmentIndex) * 100) / upldSegments;
 
                                         var currentPos = (uploader.NextSegmentIndex - 1) * chunkSizeInByte;
@@ -239,9 +249,8 @@ namespace Obvoto.BaseClasses.Twitter
                 if (tweet != null)
                 {
                     tweetContentForUpload = null;
-                    UploadEnded(status, media != null ? media.MediaId.Value : 0);
                 }
-                if (media != null && media.UploadedMediaInfo.ProcessingInfo.CheckAfterInMilliseconds > 0)
+                if (media != null && media.UploadedMediaInfo?.ProcessingInfo != null && media.UploadedMediaInfo.ProcessingInfo.CheckAfterInMilliseconds > 0)
                 {
                     var info = new AsyncStatusInfo();
                     info.mediaId = media.MediaId.Value;
@@ -364,6 +373,7 @@ namespace Obvoto.BaseClasses.Twitter
             {
                 sourceFile.Close();
             }
+            threadRunning = false;
         }
 
         private static bool GetMediaTypeAndCategory(string fileExtension, ref string mediaCategory, ref string mediaType)
@@ -446,6 +456,7 @@ namespace Obvoto.BaseClasses.Twitter
                             else
                             {
                                 // status info wait time expired - we don't wait any more
+                                UploadEnded(UploadStatus.Error, 0);
                             }
                         }
                         else
@@ -458,10 +469,15 @@ namespace Obvoto.BaseClasses.Twitter
                         UploadEnded(UploadStatus.Error, 0);
                     }
                 }
+                else
+                {
+                    UploadEnded(UploadStatus.Error, 0);
+                }
             }
             catch
             {
                 responseJson = null;
+                UploadEnded(UploadStatus.Error, 0);
             }
         }
     }
