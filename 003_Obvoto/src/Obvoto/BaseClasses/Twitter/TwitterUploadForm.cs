@@ -230,6 +230,7 @@ namespace Obvoto.BaseClasses.Twitter
             // This checks whichever account the combo box holds after UpdateAccounts. With no
             // selection, it gives false, and Upload will try again later.
             m_bAuthenticatedSuccessfully = Authenticate();
+            m_strCurrentCredentials = string.Empty;
 
             Common.ProviderInfo info = (Common.ProviderInfo)comboBoxProvider.SelectedItem;
             if( info != null  )
@@ -279,7 +280,10 @@ namespace Obvoto.BaseClasses.Twitter
                 m_nSelectedProviderId = info.providerId;
                 m_strProviderUrl = info.providerUrl;
                 // This is a bitwise test, so other flags on the provider do not affect visibility.
-                checkBoxReUpload.Visible = ((info.providerFlags & Common.ProviderInfo.ProviderFlags.PoviderFlag_ReUpload) == Common.ProviderInfo.ProviderFlags.PoviderFlag_ReUpload);
+                bool bReUploadAllowed = ((info.providerFlags & Common.ProviderInfo.ProviderFlags.PoviderFlag_ReUpload) == Common.ProviderInfo.ProviderFlags.PoviderFlag_ReUpload);
+                checkBoxReUpload.Visible = bReUploadAllowed;
+                if (bReUploadAllowed == false)
+                    checkBoxReUpload.Checked = false;
             }
             
             textBoxMessage.MaxLength = TwitterManager.TWITTER_MAX_CHAR - info.UrlLength;
@@ -363,6 +367,7 @@ namespace Obvoto.BaseClasses.Twitter
                     if (bUserNameFound == false)
                     {
                         lstTokens.Add(finalAccessToken);
+                        m_pAccessTokens = lstTokens;
                         UpdateAccounts();
                     }
 
@@ -526,7 +531,8 @@ namespace Obvoto.BaseClasses.Twitter
 
         /// <summary>
         /// A failed check offers to delete the account. Accepting it calls RemoveAccount, which
-        /// leaves the first remaining account selected but does not authenticate it.
+        /// leaves the first remaining account selected; once setup is done, that selection change
+        /// authenticates it.
         /// </summary>
         private bool Authenticate()
         {
@@ -541,8 +547,8 @@ namespace Obvoto.BaseClasses.Twitter
                 if (bRet == false)
                 {
                     String strText = String.Format(m_oLocalization.GetString("MsgBoxTwitterTokenError"), accessToken.name);
-                    DialogResult dlgAnswer = UI.AdvancedMessageBox.Show( "Stream Deck",
-                        "MsgBoxTwitterTokenErrorCaption",
+                    DialogResult dlgAnswer = UI.AdvancedMessageBox.Show( ProductNameString,
+                        m_oLocalization.GetString("MsgBoxTwitterTokenErrorCaption"),
                         strText,
                         m_oLocalization.GetString("MsgBoxTwitterTokenErrorDelete"),
                         m_oLocalization.GetString("cancel"),
