@@ -62,14 +62,17 @@ namespace Obvoto.BaseClasses.Twitter
 
 		        var twitterUploadSettings = (TwitterUploadSettings) threadUploadSettings;
 		        // Only the first output path is uploaded, and an empty path is passed when the
-		        // list is empty. The chunk size given is 1 MiB, not
+		        // list is empty. The chunk size given is
 		        // preferredUploadChunkSizeInByte.
 		        this.twitterAsyncUploader = new TwitterAsyncUploader(this.twitterClientInfo,
 		            this.accessToken,
 		            twitterUploadSettings.outFilePathes.Count > 0 ? twitterUploadSettings.outFilePathes[0] : "",
-		            1024*1024, twitterUploadSettings.description);
+		            this.preferredUploadChunkSizeInByte, twitterUploadSettings.description);
 		        TwitterAsyncUploader.UploadEndedDelegate uploadEnded = (success, mediaId) =>
 		        {
+		            // Runs just before the uploader's finish, so the catch below does not report a
+		            // second one.
+		            this.finishCalled = true;
 		        };
 
 		        this.statusMessage = loc.GetString(17813);
@@ -77,9 +80,14 @@ namespace Obvoto.BaseClasses.Twitter
 		    }
 		    catch (Exception ex)
 		    {
-		        // Exceptions are only logged here, so the finish callback may never fire on this
-		        // path.
+		        // Exceptions are logged here, and an error finish is reported once if none was
+		        // reported yet.
 		        Common.WriteExceptionToEventLog(ex);
+		        if (!this.finishCalled)
+		        {
+		            OnFinished(UploadStatus.Error, null);
+		            this.finishCalled = true;
+		        }
 		    }
 		}
 
