@@ -65,6 +65,9 @@ namespace Obvoto.BaseClasses.UI {
                 return;
             }
 
+            if (cbState == ComboBoxState.Pressed) {
+                cbState = ComboBoxState.Normal;
+            }
             OnMouseEnter(e);
         }
 
@@ -129,9 +132,11 @@ namespace Obvoto.BaseClasses.UI {
                       brush,
                       boundary,
                       sf);
+                sf.Dispose();
 
                 if (ai.Enabled) {
                     e.DrawFocusRectangle();
+                    brush.Dispose();
                 }
             }
             base.OnDrawItem(e);
@@ -211,29 +216,32 @@ namespace Obvoto.BaseClasses.UI {
                 }
 
                 if (HasIcons()) {
-                    x += imageRect.Right;
+                    x = imageRect.Right;
                 }
 
                 RectangleF textRect =
                     new RectangleF(
                       x,
                       y,
-                      Width - buttonRect.Width,
+                      buttonRect.Left - x,
                       Height);
 
                 StringFormat sf = new StringFormat();
                 sf.Trimming = StringTrimming.EllipsisCharacter;
                 sf.FormatFlags = StringFormatFlags.LineLimit;
 
-                e.Graphics.DrawString(ai.Text, Font, new SolidBrush(ForeColor), textRect, sf);
+                var textBrush = new SolidBrush(ForeColor);
+                e.Graphics.DrawString(ai.Text, Font, textBrush, textRect, sf);
+                textBrush.Dispose();
+                sf.Dispose();
             }
         } 
 
         private bool HasIcons() {
-            // The foreach casts each item, so any item that is not an AdvancedComboBoxItem throws
-            // InvalidCastException. An empty list returns false.
-            foreach (AdvancedComboBoxItem item in Items) {
-                if (item.Icon != null) {
+            // Items that are not an AdvancedComboBoxItem are skipped. An empty list returns false.
+            foreach (object o in Items) {
+                AdvancedComboBoxItem item = o as AdvancedComboBoxItem;
+                if (item != null && item.Icon != null) {
                     return true;
                 }
             }
@@ -249,7 +257,7 @@ namespace Obvoto.BaseClasses.UI {
             Point b3 = new Point(rect.X + rect.Width / 2, rect.Y + rect.Height / 2 + 2);
 
             g.FillPolygon(
-              new SolidBrush(SystemColors.ControlText),
+              SystemBrushes.ControlText,
               new Point[] { b1, b2, b3 } );
         }
     }
