@@ -171,25 +171,25 @@ namespace Obvoto.BaseClasses.UI
 			else if (ScrollBarRenderer.IsSupported)
 			{
 				Rectangle arrowLeft = new Rectangle(0, 0, SystemInformation.HorizontalScrollBarArrowWidth, SystemInformation.HorizontalScrollBarHeight);
-				ScrollBarArrowButtonState stateLeft = ScrollBarArrowButtonState.UpNormal;
+				ScrollBarArrowButtonState stateLeft = ScrollBarArrowButtonState.LeftNormal;
 				if (!this.Enabled)
-					stateLeft = ScrollBarArrowButtonState.UpDisabled;
+					stateLeft = ScrollBarArrowButtonState.LeftDisabled;
 				if (this.lineUp)
-					stateLeft = ScrollBarArrowButtonState.UpPressed;
+					stateLeft = ScrollBarArrowButtonState.LeftPressed;
 				ScrollBarRenderer.DrawArrowButton(e.Graphics, arrowLeft, stateLeft);
 
 				Rectangle track = new Rectangle(SystemInformation.HorizontalScrollBarArrowWidth, 0, this.Width - 2 * SystemInformation.HorizontalScrollBarArrowWidth, SystemInformation.HorizontalScrollBarHeight);
 				ScrollBarState stateTrack = ScrollBarState.Normal;
 				if (!this.Enabled)
 					stateTrack = ScrollBarState.Disabled;
-				ScrollBarRenderer.DrawUpperVerticalTrack(e.Graphics, track, stateTrack);
+				ScrollBarRenderer.DrawLeftHorizontalTrack(e.Graphics, track, stateTrack);
 
 				Rectangle arrowRight = new Rectangle(this.Width - SystemInformation.HorizontalScrollBarArrowWidth, 0, SystemInformation.HorizontalScrollBarArrowWidth, SystemInformation.HorizontalScrollBarHeight);
-				ScrollBarArrowButtonState stateRight = ScrollBarArrowButtonState.DownNormal;
+				ScrollBarArrowButtonState stateRight = ScrollBarArrowButtonState.RightNormal;
 				if (!this.Enabled)
-					stateRight = ScrollBarArrowButtonState.DownDisabled;
+					stateRight = ScrollBarArrowButtonState.RightDisabled;
 				if (this.lineDown)
-					stateRight = ScrollBarArrowButtonState.DownPressed;
+					stateRight = ScrollBarArrowButtonState.RightPressed;
 				ScrollBarRenderer.DrawArrowButton(e.Graphics, arrowRight, stateRight);
 			}
 		}
