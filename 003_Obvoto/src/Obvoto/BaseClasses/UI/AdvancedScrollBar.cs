@@ -24,6 +24,7 @@ namespace Obvoto.BaseClasses.UI
 		protected MessageHook messageHook = new MessageHook();
 
 		private int offset;
+		private Control sizeChangedParent;
 		#endregion
 
 		#region Protected Properties to override...
@@ -447,6 +448,7 @@ namespace Obvoto.BaseClasses.UI
 			this.timerMouseDown.Enabled = false;
 			// While a button or the track is held, the panel moves again every 100 ms.
 			this.timerMouseDown.Interval = 100;
+			this.timerMouseDown.Tick -= new EventHandler(timerMouseDown_Tick);
 			this.timerMouseDown.Tick += new EventHandler(timerMouseDown_Tick);
 			if (Parent != null)
 			{
@@ -456,7 +458,10 @@ namespace Obvoto.BaseClasses.UI
 				if (Rectangle.Empty != bounds)
 					this.Bounds = bounds;
 
+				if (sizeChangedParent != null)
+					sizeChangedParent.SizeChanged -= new EventHandler(Parent_SizeChanged);
 				Parent.SizeChanged += new EventHandler(Parent_SizeChanged);
+				sizeChangedParent = Parent;
 			}
 			// The message hook supplies wheel and key input even when the mouse is over other
 			// controls. It is released in OnHandleDestroyed.
@@ -466,6 +471,21 @@ namespace Obvoto.BaseClasses.UI
 			messageHook.KeyDown += new KeyEventHandlerEx(messageHook_KeyDown);
 
 			UpdateVisibleState();
+		}
+
+		protected override void OnParentChanged(EventArgs e)
+		{
+			base.OnParentChanged(e);
+			if (sizeChangedParent != null && sizeChangedParent != Parent)
+			{
+				sizeChangedParent.SizeChanged -= new EventHandler(Parent_SizeChanged);
+				sizeChangedParent = null;
+			}
+			if (Created && Parent != null && sizeChangedParent == null)
+			{
+				Parent.SizeChanged += new EventHandler(Parent_SizeChanged);
+				sizeChangedParent = Parent;
+			}
 		}
 
 		protected override void OnHandleDestroyed(EventArgs e)
