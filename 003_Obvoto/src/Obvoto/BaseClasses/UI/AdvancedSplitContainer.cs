@@ -10,6 +10,7 @@ namespace Obvoto.BaseClasses.UI
     public class AdvancedSplitContainer : SplitContainer
     {
         private bool RedrawDuring = true;
+        private bool DragFixed = false;
 
         [System.ComponentModel.DefaultValue(true)]
         public bool RedrawDuringResizing
@@ -32,23 +33,25 @@ namespace Obvoto.BaseClasses.UI
 
         void AdvancedSplitContainer_MouseDown(object sender, MouseEventArgs e)
         {
-            if (RedrawDuring == true)
+            if (RedrawDuring == true && this.IsSplitterFixed == false)
             {
                 // Fixing the splitter stops the base class's own drag, so MouseMove below can set
                 // SplitterDistance directly.
                 this.IsSplitterFixed = true;
+                DragFixed = true;
             }
         }
         void AdvancedSplitContainer_MouseUp(object sender, MouseEventArgs e)
         {
-            if (RedrawDuring == true)
+            if (DragFixed == true)
             {
                 this.IsSplitterFixed = false;
+                DragFixed = false;
             }
         }
         void AdvancedSplitContainer_MouseMove(object sender, MouseEventArgs e)
         {
-            if(this.IsSplitterFixed == true)
+            if(this.IsSplitterFixed == true && DragFixed == true)
             {
                 if (RedrawDuring == true)
                 {
@@ -80,6 +83,7 @@ namespace Obvoto.BaseClasses.UI
                     else
                     {
                         this.IsSplitterFixed = false;
+                        DragFixed = false;
                     }
                 }
             }
