@@ -30,6 +30,8 @@ namespace Obvoto.BaseClasses.UI
         private bool mMultiline;
         private Orientation mOrientation = Orientation.Vertical;
         private AdvancedTextBoxMode mAdvancedTextBoxMode;
+        private Bitmap mGeneratedBackground;
+        private bool mBackgroundImageDirty;
 
         /// <summary>
         /// Backing field for AdvancedTextChanged; both edit boxes and the label raise it with this
@@ -211,7 +213,7 @@ namespace Obvoto.BaseClasses.UI
             {
                 // Size check skips rebuilding. Changing an image without a resize still rebuilds,
                 // because the property setters call this method directly.
-                if (Size == BackgroundImage.Size)
+                if (Size == BackgroundImage.Size && !mBackgroundImageDirty)
                 {
                     return;
                 }
@@ -227,6 +229,7 @@ namespace Obvoto.BaseClasses.UI
             if (imageMid == null)
             {
                 graphics.Dispose();
+                bitmap.Dispose();
                 return;
             }
 
@@ -390,8 +393,12 @@ namespace Obvoto.BaseClasses.UI
             }
 
             // The bitmap's size now matches the control, so the size check skips the next call
-            // until a resize.
+            // until a resize or a change of images or orientation.
             BackgroundImage = bitmap;
+            if (mGeneratedBackground != null)
+                mGeneratedBackground.Dispose();
+            mGeneratedBackground = bitmap;
+            mBackgroundImageDirty = false;
 
             graphics.Dispose();
         }
@@ -403,6 +410,11 @@ namespace Obvoto.BaseClasses.UI
                 if (components != null)
                 {
                     components.Dispose();
+                }
+                if (mGeneratedBackground != null)
+                {
+                    mGeneratedBackground.Dispose();
+                    mGeneratedBackground = null;
                 }
             }
 
@@ -486,6 +498,7 @@ namespace Obvoto.BaseClasses.UI
 
                 mOrientation = value;
 
+                mBackgroundImageDirty = true;
                 UpdateBackgroundImage();
                 Invalidate();
             }
@@ -671,6 +684,7 @@ namespace Obvoto.BaseClasses.UI
 
                 mImageTopLeft = value;
 
+                mBackgroundImageDirty = true;
                 UpdateBackgroundImage();
 
                 Invalidate();
@@ -690,6 +704,7 @@ namespace Obvoto.BaseClasses.UI
 
                 mImageMiddle = value;
 
+                mBackgroundImageDirty = true;
                 UpdateBackgroundImage();
 
                 Invalidate();
@@ -709,6 +724,7 @@ namespace Obvoto.BaseClasses.UI
 
                 mImageBottomRight = value;
 
+                mBackgroundImageDirty = true;
                 UpdateBackgroundImage();
 
                 Invalidate();

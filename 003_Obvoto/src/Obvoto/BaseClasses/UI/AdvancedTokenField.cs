@@ -387,6 +387,7 @@ namespace Obvoto.BaseClasses.UI
 		{
 			// The inner field is a child control and is disposed through the base class.
 			if (disposing && this.m_ComponentContainer != null) this.m_ComponentContainer.Dispose();
+			if (disposing && this.generatedBackground != null) this.generatedBackground.Dispose();
 			base.Dispose(disposing);
 		}
 		
