@@ -482,6 +482,7 @@ namespace Obvoto.BaseClasses.UI
 
                 textSpace.Multiline = mMultiline;
                 richSpace.Multiline = mMultiline;
+                UpdateTextBoxRect();
             }
         }
 

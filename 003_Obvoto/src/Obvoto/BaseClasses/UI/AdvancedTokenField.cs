@@ -26,6 +26,8 @@ namespace Obvoto.BaseClasses.UI
 
 		private Image imageBottomRight;
 
+		private Bitmap generatedBackground;
+
 		/// <summary>
 		/// Font and ForeColor are also pushed to the inner field, because it is set up with its own
 		/// values in InitializeComponent.
@@ -84,6 +86,7 @@ namespace Obvoto.BaseClasses.UI
 			}
 			set {
 				this.tokenField.Multiline = value;
+				this.UpdateTextBoxRect();
 			}
 		}
 		
@@ -343,14 +346,14 @@ namespace Obvoto.BaseClasses.UI
 		
 		private void UpdateBackgroundImage()
 		{
-			// Skips the redraw only when a bitmap already matches the control size, so changes to
-			// images or orientation while the size stays the same keep the old background.
-			if (this.BackgroundImage != null && this.Size == this.BackgroundImage.Size) {
+			// Skips the redraw only when an assigned, not generated, image already matches the
+			// control size.
+			if (this.BackgroundImage != null && this.BackgroundImage != this.generatedBackground && this.Size == this.BackgroundImage.Size) {
 				return;
 			}
 
-			// A new bitmap is made on every redraw, and the old BackgroundImage is replaced
-			// without being disposed here.
+			// A new bitmap is made on every redraw, and the previously generated bitmap is
+			// disposed once replaced.
 			Bitmap bitmap = new Bitmap(this.Width, this.Height);
 			Graphics g = Graphics.FromImage(bitmap);
 
@@ -377,10 +380,18 @@ namespace Obvoto.BaseClasses.UI
 					GraphicsHelper.DrawImageHorizontal(g, this.imageMiddle, 0, 0, this.Width, 0, true, false, 1f);
 				}
 
+				Bitmap previous = this.generatedBackground;
+				this.generatedBackground = bitmap;
 				this.BackgroundImage = bitmap;
+				if (previous != null) {
+					previous.Dispose();
+				}
 			}
 
 			g.Dispose();
+			if (this.generatedBackground != bitmap) {
+				bitmap.Dispose();
+			}
 		}
 		
 		protected override void Dispose(bool disposing)
