@@ -178,7 +178,7 @@ namespace Obvoto.BaseClasses.UI
 		{
 			get
 			{
-				return base.ImageList;
+				return base.StateImageList;
 			}
 			set
 			{
@@ -977,7 +977,7 @@ namespace Obvoto.BaseClasses.UI
 			int num;
 			// With HideSelection on, the selection images are shown only while the control has
 			// focus; otherwise the row gets normal stripes.
-			if (node.IsSelected && (!HideSelection || Focused))
+			if (node.IsSelected && (!HideSelection || Focused) && selectionLeft != null && selectionMiddle != null && selectionRight != null)
 			{
 				num = 0;
 				// Left and right caps keep their own widths and the middle image fills what
@@ -1060,6 +1060,7 @@ namespace Obvoto.BaseClasses.UI
 			}
 			graphics.DrawString(node.Text, Font, brush2, layoutRectangle, stringFormat);
 			brush2.Dispose();
+			stringFormat.Dispose();
 		}
 
 		/// <summary>
