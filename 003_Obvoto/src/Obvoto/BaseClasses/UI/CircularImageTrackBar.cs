@@ -171,7 +171,7 @@ namespace Obvoto.BaseClasses.UI
                 if (value == m_minimum)
                     return;
 
-                if (m_minimum > m_maximum)
+                if (value > m_maximum)
                     return;
 
                 m_minimum = value;
@@ -195,7 +195,7 @@ namespace Obvoto.BaseClasses.UI
                 if (value == m_maximum)
                     return;
 
-                if (m_maximum < m_minimum)
+                if (value < m_minimum)
                     return;
 
                 m_maximum = value;
@@ -883,10 +883,11 @@ namespace Obvoto.BaseClasses.UI
 
             if (knob != null)
             {
+                Image resizedKnob = null;
                 if (knob.Width > Width || knob.Height > Height)
                 {
                     // Resize image
-                    knob = GraphicsHelper.ResizeImage(knob, Width, Height, true);
+                    knob = resizedKnob = GraphicsHelper.ResizeImage(knob, Width, Height, true);
                 }
 
                 // Rotates about the control centre by translating there, rotating, and translating
@@ -900,6 +901,9 @@ namespace Obvoto.BaseClasses.UI
 
                 float alpha = Enabled || ImageKnobDisabled != null ? 1.0f : 0.2f;
                 GraphicsHelper.DrawImageAlpha(e.Graphics, knob, knobRect, new Rectangle(new Point(0, 0), knob.Size), alpha);
+
+                if (resizedKnob != null)
+                    resizedKnob.Dispose();
             }
 
             if (this.ShowCenterDisplay)
@@ -922,6 +926,10 @@ namespace Obvoto.BaseClasses.UI
                     e.Graphics.DrawString(this.CenterDisplayString, font, brush, m_centerDisplayLabel);
                 }
                 catch { }
+                finally
+                {
+                    brush.Dispose();
+                }
             }
 
             // Free resources
@@ -1038,7 +1046,7 @@ namespace Obvoto.BaseClasses.UI
                 return;
 
             // Get distance for one tick
-            int clicks = (int)(m_smallChange * ((double)e.Delta / SystemInformation.MouseWheelScrollDelta));
+            double clicks = m_smallChange * ((double)e.Delta / SystemInformation.MouseWheelScrollDelta);
 
             Value += clicks;
         }
@@ -1152,6 +1160,9 @@ namespace Obvoto.BaseClasses.UI
             // Uses the same clockwise measure as the full sweep, so the ratio below is 0 at the
             // start angle and 1 at the end angle.
             double distanceToCursor = CalculateDistanceDegrees(m_startDegrees, cursorAngle);
+            // The start angle itself is the beginning of the sweep, not a full turn.
+            if (distanceToCursor == 360)
+                distanceToCursor = 0;
 
             // Cursor outside
             if (distanceToCursor < 0 || distanceToCursor > distanceToStart)
@@ -1170,7 +1181,7 @@ namespace Obvoto.BaseClasses.UI
 
         /// <summary>
         /// Returns how many degrees lie going clockwise from startDegrees to endDegrees, as 360 +
-        /// start - end after unwrapping. A start of 0 is treated as 360 and an end at or below the
+        /// start - end after unwrapping. A start of 0 is treated as 360 and an end below the
         /// start gains 360, so the result is always in (0, 360]. Example: start 225, end 315 gives
         /// 360 + 225 - 675 = 270 with end unwrapped to 675. Equal angles give a full 360.
         /// </summary>
@@ -1180,7 +1191,7 @@ namespace Obvoto.BaseClasses.UI
             if (startDegrees == 0)
                 startDegrees = 360;
 
-            if (endDegrees <= startDegrees)
+            if (endDegrees < startDegrees)
                 endDegrees += 360;
 
             return 360 + (startDegrees - endDegrees);
