@@ -146,6 +146,8 @@ namespace Obvoto.BaseClasses.UI
                 foreach (GradientButton btn in groupButtons)
                     btn.Selected = false;
             }
+
+            base.OnMouseDown(e);
         }
 
         protected override void OnMouseUp(MouseEventArgs e)
@@ -160,6 +162,8 @@ namespace Obvoto.BaseClasses.UI
                     Invalidate();
                 }
             }
+
+            base.OnMouseUp(e);
         }
 
         protected override void OnTextChanged(EventArgs e)
