@@ -14,7 +14,7 @@ namespace Obvoto.BaseClasses.UI
         InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IAdviseSink
     {
-        void OnDataChange([In] FORMATETC pFormatetc, [In] STGMEDIUM pStgmed);
+        void OnDataChange([In] ref FORMATETC pFormatetc, [In] ref STGMEDIUM pStgmed);
         void OnViewChange([In, MarshalAs(UnmanagedType.U4)] int dwAspect, [In, MarshalAs(UnmanagedType.I4)] int lindex);
         void OnRename([In, MarshalAs(UnmanagedType.Interface)] object pmk);
         void OnSave();
