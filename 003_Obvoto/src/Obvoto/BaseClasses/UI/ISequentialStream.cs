@@ -23,7 +23,9 @@ namespace Obvoto.BaseClasses.UI
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface ISequentialStream
     {
+        [PreserveSig]
         int Read(IntPtr pv, uint cb, out uint pcbRead);
+        [PreserveSig]
         int Write(IntPtr pv, uint cb, out uint pcbWritten);
     }
 
