@@ -78,6 +78,7 @@ namespace Obvoto.BaseClasses.UI
 		private Point checkboxPos = new Point(0,0);
 		private Point radiobuttonPos = new Point(0,0);
 		private bool ignoreClicks = false;
+		private static readonly object composedImageTag = new object();
 		#endregion
 
 		/// <summary>
@@ -799,6 +800,28 @@ namespace Obvoto.BaseClasses.UI
 		#region interface
 		#region overrides
 		/// <summary>
+		/// Recreates the timers when the handle is created again.
+		/// </summary>
+		protected override void OnHandleCreated(EventArgs e)
+		{
+			base.OnHandleCreated(e);
+			if (this.timerBlend == null)
+			{
+				this.timerBlend = new Timer();
+				this.timerBlend.Tick += this.timerBlend_Tick;
+				this.timerBlend.Interval = (int)this.stateBlendSpeed/this.stateBlendSteps;
+				this.timerBlend.Enabled = this.imagePrev != null;
+			}
+			if (this.timerSpinner == null)
+			{
+				this.timerSpinner = new Timer();
+				this.timerSpinner.Tick += this.timerSpinner_Tick;
+				this.timerSpinner.Interval = 50;
+				this.timerSpinner.Enabled = this.loadingIconEnabled;
+			}
+		}
+
+		/// <summary>
 		/// Stops and releases the timers when the handle is destroyed.
 		/// </summary>
 		protected override void OnHandleDestroyed(EventArgs e)
@@ -899,6 +922,7 @@ namespace Obvoto.BaseClasses.UI
 					this.imageCurrent,rect2,
 					0,0,this.imageCurrent.Width,this.imageCurrent.Height,
 					GraphicsUnit.Pixel,imageAttributes);
+				imageAttributes.Dispose();
 			}
 			else if (this.imageCurrent != null)
 			{
@@ -908,7 +932,10 @@ namespace Obvoto.BaseClasses.UI
 			else
 			{
 				// With no image set, only the back color is filled.
-				e.Graphics.FillRectangle(new SolidBrush(this.BackColor),new Rectangle(0,0,this.Width,this.Height));
+				using (SolidBrush backBrush = new SolidBrush(this.BackColor))
+				{
+					e.Graphics.FillRectangle(backBrush,new Rectangle(0,0,this.Width,this.Height));
+				}
 			}
 
 			if (this.showCheckBox)
@@ -1029,6 +1056,7 @@ namespace Obvoto.BaseClasses.UI
 			this.Invalidate();
 			if ((this.opacity < 0.0f) || (this.opacity > 1.0f))
 			{
+				DisposeComposedImage(this.imagePrev);
 				this.imagePrev = null;
 				this.timerBlend.Enabled = false;
 			}
@@ -1166,6 +1194,7 @@ namespace Obvoto.BaseClasses.UI
 
 					// The previous output is kept as the fade source before imageCurrent is
 					// replaced.
+					DisposeComposedImage(this.imagePrev);
 					this.imagePrev = this.imageCurrent;
 					this.imageCalculated = imageMiddle;
 					this.colorCurrent = buttonColor;
@@ -1195,6 +1224,7 @@ namespace Obvoto.BaseClasses.UI
 							// the copy and never onto the assigned image.
 							buffer = new Bitmap(imageMiddle);
 						}
+						buffer.Tag = composedImageTag;
 						this.imageCurrent = buffer;
 						Graphics bufferGraphics = Graphics.FromImage(buffer);
 						bufferGraphics.TextRenderingHint = this.textRenderingHint;
@@ -1272,7 +1302,9 @@ namespace Obvoto.BaseClasses.UI
 									Bitmap shadowImage = new Bitmap(foregroundSize.Width, foregroundSize.Height);
 									Graphics shadowGraphics = Graphics.FromImage(shadowImage);
 									shadowGraphics.TextRenderingHint = this.textRenderingHint;
-									shadowGraphics.DrawString(this.text,this.font,new SolidBrush(Color.FromArgb(128,Color.Black)),foregroundRect,stringFormat);
+									SolidBrush shadowBrush = new SolidBrush(Color.FromArgb(128,Color.Black));
+									shadowGraphics.DrawString(this.text,this.font,shadowBrush,foregroundRect,stringFormat);
+									shadowBrush.Dispose();
 									foregroundGraphics.DrawImage(shadowImage,shadowDistance,shadowDistance,shadowImage.Width,shadowImage.Height);
 									shadowGraphics.Dispose();
 									shadowImage.Dispose();
@@ -1295,6 +1327,7 @@ namespace Obvoto.BaseClasses.UI
 							foregroundImage.Dispose();
 						}
 
+						stringFormat.Dispose();
 						bufferGraphics.Dispose();
 					}
 					else
@@ -1404,6 +1437,7 @@ namespace Obvoto.BaseClasses.UI
 							middleWidth += this.textMargin.Left + this.textMargin.Right;
 						}
 					}
+					stringFormat.Dispose();
 					buffer.Dispose();
 					return middleWidth + 10;
 				}
@@ -1426,6 +1460,17 @@ namespace Obvoto.BaseClasses.UI
 			stringFormat.Trimming = StringTrimming.EllipsisCharacter;
 			stringFormat.FormatFlags = StringFormatFlags.NoWrap;
 			return stringFormat;
+		}
+
+		/// <summary>
+		/// Dispose an image composed by this control once it is no longer shown
+		/// </summary>
+		private void DisposeComposedImage(Image image)
+		{
+			if (image != null && image != this.imageCurrent && image.Tag == composedImageTag)
+			{
+				image.Dispose();
+			}
 		}
 		#endregion
 	}
