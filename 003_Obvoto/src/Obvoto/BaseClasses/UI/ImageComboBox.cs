@@ -939,6 +939,7 @@ namespace Obvoto.BaseClasses.UI {
 
                 e.Graphics.TextRenderingHint = textRenderingHint;
                 e.Graphics.DrawString(Text, Font, fontbrush, (RectangleF)textRect, format);
+                format.Dispose();
 
                 fontbrush.Dispose();
                 fontbrush = null;
@@ -1031,6 +1032,7 @@ namespace Obvoto.BaseClasses.UI {
             }
 
             e.Graphics.DrawString(text, Font, fontbrush, (RectangleF)textRect, textFormat);
+            textFormat.Dispose();
 
             fontbrush.Dispose();
             fontbrush = null;
