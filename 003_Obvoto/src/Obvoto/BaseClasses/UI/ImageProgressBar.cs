@@ -454,6 +454,17 @@ namespace Obvoto.BaseClasses.UI
             peakTimer.Tick += new EventHandler(timer_Tick);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                peakTimer.Enabled = false;
+                peakTimer.Tick -= new EventHandler(timer_Tick);
+                peakTimer.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         #region Events
 
         protected override void OnPaint(PaintEventArgs e)
@@ -623,7 +634,10 @@ namespace Obvoto.BaseClasses.UI
                         }
                         else
                         {
-                            e.Graphics.FillRectangle(new SolidBrush(this.BackColor), new Rectangle(0, 0, Width, Height));
+                            using (SolidBrush backBrush = new SolidBrush(this.BackColor))
+                            {
+                                e.Graphics.FillRectangle(backBrush, new Rectangle(0, 0, Width, Height));
+                            }
                         }
                     }
                     #endregion
@@ -717,7 +731,7 @@ namespace Obvoto.BaseClasses.UI
                                     {
                                         int tilepixel = System.Math.Min(pixel, middlepixel);
                                         startingpixel += tilepixel;
-                                        GraphicsHelper.DrawImageVertical(e.Graphics, imageIndicatorMiddle, 0, this.Height - tilepixel - startingpixel, tilepixel, 0, true, false, 1);
+                                        GraphicsHelper.DrawImageVertical(e.Graphics, imageIndicatorMiddle, 0, this.Height - startingpixel, tilepixel, 0, true, false, 1);
                                         pixel -= tilepixel;
                                     }
                                     #endregion
@@ -726,7 +740,7 @@ namespace Obvoto.BaseClasses.UI
                                     {
                                         int thispixel = System.Math.Min(pixel, imageIndicatorHigh.Height);
                                         startingpixel += thispixel;
-                                        GraphicsHelper.DrawImageVertical(e.Graphics, imageIndicatorHigh, 0, this.Height - thispixel - startingpixel, thispixel, 0, false, false, 1);
+                                        GraphicsHelper.DrawImageVertical(e.Graphics, imageIndicatorHigh, 0, this.Height - startingpixel, thispixel, 0, false, false, 1);
                                         pixel -= thispixel;
                                     }
                                     #endregion
@@ -735,8 +749,8 @@ namespace Obvoto.BaseClasses.UI
                             if (alwaysDrawTrack == false)
                             {
                                 // The track starts at the top edge of the filled area, measured
-                                // from the top of the control.
-                                DrawTrack(this.Height - startingpixel, endy, middlepixel, e.Graphics);
+                                // from the bottom of the control.
+                                DrawTrack(startingpixel, endy, middlepixel, e.Graphics);
                             }
                         }
                         #endregion
@@ -760,7 +774,10 @@ namespace Obvoto.BaseClasses.UI
                         }
                         else
                         {
-                            e.Graphics.FillRectangle(new SolidBrush(this.BackColor), new Rectangle(0, 0, this.Width, this.Height));
+                            using (SolidBrush backBrush = new SolidBrush(this.BackColor))
+                            {
+                                e.Graphics.FillRectangle(backBrush, new Rectangle(0, 0, this.Width, this.Height));
+                            }
                         }
                     }
                     #endregion
@@ -930,7 +947,7 @@ namespace Obvoto.BaseClasses.UI
 
                         if (imageTrackLow != null)
                         {
-                            remainingImageSpaceMiddle += imageTrackLow.Width;
+                            remainingImageSpaceMiddle += imageTrackLow.Height;
                         }
                         if (remainingImageSpaceMiddle > 0)
                         {
@@ -946,11 +963,11 @@ namespace Obvoto.BaseClasses.UI
 
                     if (imageTrackHigh != null)
                     {
-                        int remainingImageSpaceTop = imageTrackHigh.Width + sizeMiddle - drawn;
-                        if (imageTrackLow != null) remainingImageSpaceTop += imageTrackLow.Width;
+                        int remainingImageSpaceTop = imageTrackHigh.Height + sizeMiddle - drawn;
+                        if (imageTrackLow != null) remainingImageSpaceTop += imageTrackLow.Height;
                         if (remainingImageSpaceTop > 0)
                         {
-                            remainingImageSpaceTop = System.Math.Min(remainingImageSpaceTop, imageTrackHigh.Width);
+                            remainingImageSpaceTop = System.Math.Min(remainingImageSpaceTop, imageTrackHigh.Height);
                             GraphicsHelper.DrawImageVertical(graphics, imageTrackHigh, 0, Height - drawn - remainingImageSpaceTop,
                                 remainingImageSpaceTop, imageTrackHigh.Height - drawn - remainingImageSpaceTop, false, false, 1);
                             height -= remainingImageSpaceTop;
