@@ -332,7 +332,7 @@ namespace Obvoto.BaseClasses.UI
 					offset = Math.Min(index, _path.Length) ;
 
 					// get destination path
-					if (index < _path.Length - 1)
+					if (index < _path.Length)
 						breadcrumb.DestinationPath = _path.Remove(index) ;
 					else
 						breadcrumb.DestinationPath = _path ;
@@ -370,7 +370,7 @@ namespace Obvoto.BaseClasses.UI
 						offset = Math.Min(index, _path.Length) ;
 
 						// get destination path
-						if (index < _path.Length - 1)
+						if (index < _path.Length)
 							breadcrumb.DestinationPath = _path.Remove(index) ;
 						else
 							breadcrumb.DestinationPath = _path ;
@@ -527,7 +527,9 @@ namespace Obvoto.BaseClasses.UI
 		bool MeasureString(string text, ref int width, ref int height)
 		{
 			// create dummy rect for measurement
-			SizeF size = Graphics.FromHwnd(this.Handle).MeasureString(text, this.Font) ;
+			SizeF size ;
+			using (Graphics graphics = Graphics.FromHwnd(this.Handle))
+				size = graphics.MeasureString(text, this.Font) ;
 
 			// get size
 			width = (int)(size.Width + 1) ;
