@@ -78,6 +78,7 @@ namespace Obvoto.BaseClasses.UI
 			Marshal.ReleaseComObject(ppLkbyt);
 			Marshal.ReleaseComObject(clientSite);
 			Marshal.ReleaseComObject(ppstgOpen);
+			Marshal.Release(reObject.poleobj);
 		}
 		
 		/// <summary>
