@@ -95,6 +95,16 @@ namespace Obvoto.BaseClasses.UI
 		
 		#region Override Methods 
 
+		protected override void Dispose(bool disposing)
+		{
+			if(disposing && _rectBrush != null)
+			{
+				_rectBrush.Dispose();
+				_rectBrush = null;
+			}
+			base.Dispose(disposing);
+		}
+
 		/// <summary>
 		/// The shape is drawn in the background pass so child controls paint above it.
 		/// </summary>
