@@ -125,6 +125,10 @@ namespace Obvoto.BaseClasses.UI
                 {
                     this.suggestionText = value;
                     this.UpdateUserPaint();
+                    if (this.userPaint)
+                    {
+                        this.Invalidate();
+                    }
                 }
             }
         }
@@ -139,6 +143,10 @@ namespace Obvoto.BaseClasses.UI
             set
             {
                 this.suggestionColor = value;
+                if (this.userPaint)
+                {
+                    this.Invalidate();
+                }
             }
         }
     }
