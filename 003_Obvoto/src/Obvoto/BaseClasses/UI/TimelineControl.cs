@@ -177,7 +177,7 @@ namespace Obvoto.BaseClasses.UI
           // width is subtracted.
           if (this.ImageMarkerTrimAfter != null)
             this.posImageMarkerTrimAfter.X = this.trackBarVolume.Left + this.PositionToPixel(this.trimAfterBeginPosition) - this.ImageMarkerTrimAfter.Width;
-          this.trackBarVolume.TrimAfterBeginPercent = this.PixelToPercent(this.posImageMarkerTrimAfter.X - this.trackBarVolume.Left + this.ImageMarkerTrimAfter.Width);
+          this.trackBarVolume.TrimAfterBeginPercent = this.PixelToPercent(this.PositionToPixel(this.trimAfterBeginPosition));
         }
         if (this.TrimAfterBeginPositionChanged != null)
           this.TrimAfterBeginPositionChanged(this.trimAfterBeginPosition);
@@ -205,7 +205,7 @@ namespace Obvoto.BaseClasses.UI
         if (this.currentPosition > this.maxPosition)
         {
           this.currentPosition = this.maxPosition;
-          if (this.trackBarVolume != null)
+          if (this.trackBarVolume != null && this.ImageMarkerCurrentPosition != null)
           {
             this.posImageMarkerCurrentPosition.X = this.trackBarVolume.Left - this.ImageMarkerCurrentPosition.Width / 2 + this.PositionToPixel(this.currentPosition);
             this.trackBarVolume.CurrentPositionPercent = this.PixelToPercent(this.posImageMarkerCurrentPosition.X + this.ImageMarkerCurrentPosition.Width / 2 - this.trackBarVolume.Left);
@@ -213,21 +213,27 @@ namespace Obvoto.BaseClasses.UI
           if (this.CurrentPositionChanged != null)
             this.CurrentPositionChanged(this.currentPosition);
         }
-        // Only the marker pixel is moved here. The bar's trim percent is not updated in this
-        // branch.
+        // The marker pixel and the bar's trim percent are both moved here.
         if (this.trimBeforeEndPosition > this.maxPosition)
         {
           this.trimBeforeEndPosition = this.maxPosition;
           if (this.trackBarVolume != null)
+          {
             this.posImageMarkerTrimBefore.X = this.trackBarVolume.Left + this.PositionToPixel(this.trimBeforeEndPosition);
+            this.trackBarVolume.TrimBeforeEndPercent = this.PixelToPercent(this.PositionToPixel(this.trimBeforeEndPosition));
+          }
           if (this.TrimBeforeEndPositionChanged != null)
             this.TrimBeforeEndPositionChanged(this.trimBeforeEndPosition);
         }
         if (this.trimAfterBeginPosition > this.maxPosition)
         {
           this.trimAfterBeginPosition = this.maxPosition;
-          if (this.trackBarVolume != null && this.ImageMarkerTrimAfter != null)
-            this.posImageMarkerTrimAfter.X = this.trackBarVolume.Left + this.PositionToPixel(this.trimAfterBeginPosition) - this.ImageMarkerTrimAfter.Width;
+          if (this.trackBarVolume != null)
+          {
+            if (this.ImageMarkerTrimAfter != null)
+              this.posImageMarkerTrimAfter.X = this.trackBarVolume.Left + this.PositionToPixel(this.trimAfterBeginPosition) - this.ImageMarkerTrimAfter.Width;
+            this.trackBarVolume.TrimAfterBeginPercent = this.PixelToPercent(this.PositionToPixel(this.trimAfterBeginPosition));
+          }
           if (this.TrimAfterBeginPositionChanged != null)
             this.TrimAfterBeginPositionChanged(this.trimAfterBeginPosition);
         }
@@ -595,11 +601,12 @@ namespace Obvoto.BaseClasses.UI
             if (num != this.currentPosition)
             {
               this.currentPosition = num;
-              this.posImageMarkerCurrentPosition.X = this.trackBarVolume.Left - this.ImageMarkerCurrentPosition.Width / 2 + this.PositionToPixel(this.currentPosition);
+              if (this.ImageMarkerCurrentPosition != null)
+                this.posImageMarkerCurrentPosition.X = this.trackBarVolume.Left - this.ImageMarkerCurrentPosition.Width / 2 + this.PositionToPixel(this.currentPosition);
               if (this.CurrentPositionChanged != null)
                 this.CurrentPositionChanged(this.currentPosition);
             }
-            double percent = this.PixelToPercent(this.posImageMarkerCurrentPosition.X + this.ImageMarkerCurrentPosition.Width / 2 - this.trackBarVolume.Left);
+            double percent = this.PixelToPercent(this.PositionToPixel(this.currentPosition));
             if (percent != this.trackBarVolume.CurrentPositionPercent)
               this.trackBarVolume.CurrentPositionPercent = percent;
           }
@@ -644,20 +651,19 @@ namespace Obvoto.BaseClasses.UI
             }
             // The playhead is centred on the trim-before marker's left edge, which is where its
             // position lies.
-            int x = this.posImageMarkerTrimBefore.X - this.ImageMarkerCurrentPosition.Width / 2;
-            if (x != this.posImageMarkerCurrentPosition.X)
-                this.posImageMarkerCurrentPosition.X = x;
+            if (this.ImageMarkerCurrentPosition != null)
+                this.posImageMarkerCurrentPosition.X = this.posImageMarkerTrimBefore.X - this.ImageMarkerCurrentPosition.Width / 2;
             double percent1 = this.PixelToPercent(this.posImageMarkerTrimBefore.X - this.trackBarVolume.Left);
             if (percent1 != this.trackBarVolume.TrimBeforeEndPercent)
                 this.trackBarVolume.TrimBeforeEndPercent = percent1;
-            double percent2 = this.PixelToPercent(this.posImageMarkerCurrentPosition.X + this.ImageMarkerCurrentPosition.Width / 2 - this.trackBarVolume.Left);
+            double percent2 = percent1;
             if (percent2 != this.trackBarVolume.CurrentPositionPercent)
                 this.trackBarVolume.CurrentPositionPercent = percent2;
             return;
         }
-        // The trim-after marker's lower limit is the trim-before marker's X minus its width, not
-        // plus it, so the two limits differ from those used for trim-before.
-        if (this.ImageMarkerTrimAfter != null && this.isTrimAfterBeginSelected && this.MoveImage(this.ImageMarkerTrimAfter, TimelineControl.ImageAligment.Right, ref this.posImageMarkerTrimAfter, this.posImageMarkerTrimBefore.X - this.ImageMarkerTrimBefore.Width, this.trackBarVolume.Right - this.ImageMarkerTrimAfter.Width))
+        // The trim-after marker's lower limit is the trim-before marker's X minus the trim-after
+        // marker's width, not plus it, so the two limits differ from those used for trim-before.
+        if (this.ImageMarkerTrimAfter != null && this.isTrimAfterBeginSelected && this.MoveImage(this.ImageMarkerTrimAfter, TimelineControl.ImageAligment.Right, ref this.posImageMarkerTrimAfter, this.posImageMarkerTrimBefore.X - this.ImageMarkerTrimAfter.Width, this.trackBarVolume.Right - this.ImageMarkerTrimAfter.Width))
         {
             // The trim-after position is read at the marker's right edge, because the marker is
             // drawn Right-aligned.
@@ -676,13 +682,12 @@ namespace Obvoto.BaseClasses.UI
             }
             // The playhead is centred on the trim-after marker's right edge, which is where its
             // position lies.
-            int x = this.posImageMarkerTrimAfter.X + this.ImageMarkerTrimAfter.Width - this.ImageMarkerCurrentPosition.Width / 2;
-            if (x != this.posImageMarkerCurrentPosition.X)
-                this.posImageMarkerCurrentPosition.X = x;
+            if (this.ImageMarkerCurrentPosition != null)
+                this.posImageMarkerCurrentPosition.X = this.posImageMarkerTrimAfter.X + this.ImageMarkerTrimAfter.Width - this.ImageMarkerCurrentPosition.Width / 2;
             double percent1 = this.PixelToPercent(this.posImageMarkerTrimAfter.X + this.ImageMarkerTrimAfter.Width - this.trackBarVolume.Left);
             if (percent1 != this.trackBarVolume.TrimAfterBeginPercent)
                 this.trackBarVolume.TrimAfterBeginPercent = percent1;
-            double percent2 = this.PixelToPercent(this.posImageMarkerCurrentPosition.X + this.ImageMarkerCurrentPosition.Width / 2 - this.trackBarVolume.Left);
+            double percent2 = percent1;
             if (percent2 != this.trackBarVolume.CurrentPositionPercent)
                 this.trackBarVolume.CurrentPositionPercent = percent2;
         }
@@ -759,16 +764,14 @@ namespace Obvoto.BaseClasses.UI
 
           if (this.ImageMarkerCurrentPosition != null && this.trackBarVolume != null)
           {
-              // Markers are reset to the bar's start and end edges. The stored positions are not
-              // reapplied, so after a resize the markers no longer match the positions until those
-              // are set again.
-              this.posImageMarkerCurrentPosition.X = this.trackBarVolume.Left - this.ImageMarkerCurrentPosition.Width / 2;
+              // Markers are placed at the stored positions, measured on the bar's current width.
+              this.posImageMarkerCurrentPosition.X = this.trackBarVolume.Left - this.ImageMarkerCurrentPosition.Width / 2 + this.PositionToPixel(this.currentPosition);
               this.posImageMarkerCurrentPosition.Y = triggerY;
           }
 
           if (this.ImageMarkerTrimBefore != null && this.trackBarVolume != null)
           {
-              this.posImageMarkerTrimBefore.X = this.trackBarVolume.Left;
+              this.posImageMarkerTrimBefore.X = this.trackBarVolume.Left + this.PositionToPixel(this.trimBeforeEndPosition);
               if (this.ImageMarkerCurrentPosition != null)
                   this.posImageMarkerTrimBefore.Y = this.ImageMarkerCurrentPosition.Height + this.trackBarVolume.Height;
               this.posImageMarkerTrimBefore.Y += triggerY;
@@ -776,7 +779,7 @@ namespace Obvoto.BaseClasses.UI
 
           if (this.ImageMarkerTrimAfter != null && this.trackBarVolume != null)
           {
-              this.posImageMarkerTrimAfter.X = this.trackBarVolume.Right - this.ImageMarkerTrimAfter.Width;
+              this.posImageMarkerTrimAfter.X = this.trackBarVolume.Left + this.PositionToPixel(this.trimAfterBeginPosition) - this.ImageMarkerTrimAfter.Width;
               if (this.ImageMarkerCurrentPosition != null)
                   this.posImageMarkerTrimAfter.Y = this.ImageMarkerCurrentPosition.Height + this.trackBarVolume.Height;
               this.posImageMarkerTrimAfter.Y += triggerY;
