@@ -49,11 +49,21 @@ namespace Obvoto.BaseClasses.UIHelper
 		                          {
 			                          var window = UIHelper.GetParentWindow(autoCompleteBox);
 
-			                          // Each Loaded event adds another pair of handlers to the
-			                          // window, and they stay attached for as long as the window
-			                          // lives.
-			                          window.LocationChanged += (d, e) => autoCompleteBox.IsDropDownOpen = false;
-			                          window.SizeChanged += (g, i) => autoCompleteBox.IsDropDownOpen = false;
+			                          // Each Loaded event adds a pair of handlers to the window,
+			                          // and they are removed again when the box is unloaded.
+			                          System.EventHandler onLocationChanged = (d, e) => autoCompleteBox.IsDropDownOpen = false;
+			                          SizeChangedEventHandler onSizeChanged = (g, i) => autoCompleteBox.IsDropDownOpen = false;
+			                          window.LocationChanged += onLocationChanged;
+			                          window.SizeChanged += onSizeChanged;
+
+			                          RoutedEventHandler onUnloaded = null;
+			                          onUnloaded = (j, k) =>
+			                                       {
+				                                       window.LocationChanged -= onLocationChanged;
+				                                       window.SizeChanged -= onSizeChanged;
+				                                       autoCompleteBox.Unloaded -= onUnloaded;
+			                                       };
+			                          autoCompleteBox.Unloaded += onUnloaded;
 		                          };
 	}
 }
