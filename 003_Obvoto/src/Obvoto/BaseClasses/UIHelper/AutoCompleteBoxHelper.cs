@@ -48,6 +48,8 @@ namespace Obvoto.BaseClasses.UIHelper
 		autoCompleteBox.Loaded += (a, b) =>
 		                          {
 			                          var window = UIHelper.GetParentWindow(autoCompleteBox);
+			                          if (window == null)
+				                          return;
 
 			                          // Each Loaded event adds a pair of handlers to the window,
 			                          // and they are removed again when the box is unloaded.

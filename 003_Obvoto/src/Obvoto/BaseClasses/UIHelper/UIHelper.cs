@@ -16,7 +16,7 @@ namespace Obvoto.BaseClasses.UIHelper
 	{
 		// Walks up logical parents only, so an element whose chain never reaches a Window does not
 		// return a Window.
-		while (true)
+		while (frameWorkElement != null)
 		{
 			if (frameWorkElement is Window window)
 			{
@@ -25,6 +25,8 @@ namespace Obvoto.BaseClasses.UIHelper
 
 			frameWorkElement = (FrameworkElement) frameWorkElement.Parent;
 		}
+
+		return null;
 	}
 
 	/// <summary> Find logical children in this collection. </summary>
