@@ -241,9 +241,8 @@ namespace Obvoto.BaseClasses.Upload
         public bool IsCancelled
         {
             get {
-                // True after UploadFile resets it; only UploadFile writes this flag in the base
-                // class.
-                return finishCalled;
+                // True after CancelUpload; UploadFile resets it when a new upload starts.
+                return cancelUpload;
             }
         }
 
@@ -385,7 +384,7 @@ namespace Obvoto.BaseClasses.Upload
                         isSelectedUpload = false;
                         // The child receives this upload's URL before it starts, so a follow-up
                         // step can use the result of this one.
-                        if(UploadUrl != null)
+                        if(UploadUrl != null && childManager.UploadSettings != null)
                             childManager.UploadSettings.url = UploadUrl;
                     
                     // Starts the child synchronously on the current (upload) thread.
