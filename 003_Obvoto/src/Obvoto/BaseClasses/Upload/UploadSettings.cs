@@ -47,9 +47,10 @@ namespace Obvoto.BaseClasses.Upload
 
         public virtual UploadSettings DeepCopy()
         {
-            // MemberwiseClone copies field values only, so outFilePathes is still shared with the
-            // original despite the method name.
-            return (UploadSettings)MemberwiseClone();
+            // MemberwiseClone copies field values only, so outFilePathes is copied separately.
+            var copy = (UploadSettings)MemberwiseClone();
+            copy.outFilePathes = outFilePathes == null ? null : new List<string>(outFilePathes);
+            return copy;
         }
 
         public virtual void Reset()

@@ -15,6 +15,13 @@ namespace Obvoto.BaseClasses.YouTube
         public Common.AccessToken accessToken;
         public bool useCustomUploadCode;
         
+        public override UploadSettings DeepCopy()
+        {
+            // The tag list is copied too, so the copy does not share it with the original.
+            var copy = (YouTubeUploadSettings)base.DeepCopy();
+            copy.tags = tags == null ? null : new List<string>(tags);
+            return copy;
+        }
 
         /// <summary>
         /// Privacy, chunk size and both flags keep their values through a reset.
