@@ -25,6 +25,9 @@ namespace Obvoto.BaseClasses.WPF
         [DllImport("user32.dll")]
         private static extern IntPtr GetActiveWindow();
 
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public AdvancedMessageBoxWPF()
         {
             new Signature.SignatureCheck();
@@ -82,10 +85,25 @@ namespace Obvoto.BaseClasses.WPF
                     {
                         // An icon conversion failure is swallowed, so the dialog is still shown
                         // without an image.
-                        ImageSource icoImg = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(windowIcon.ToBitmap().GetHbitmap(), IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                        this.messageBoxViewModel.Image = icoImg;
+                        using (Bitmap iconBitmap = windowIcon.ToBitmap())
+                        {
+                            IntPtr hBitmap = iconBitmap.GetHbitmap();
+                            try
+                            {
+                                ImageSource icoImg = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                                this.messageBoxViewModel.Image = icoImg;
+                            }
+                            finally
+                            {
+                                DeleteObject(hBitmap);
+                            }
+                        }
                     }
                     catch { }
+                    finally
+                    {
+                        windowIcon.Dispose();
+                    }
                 }
             }
 
@@ -189,9 +207,9 @@ namespace Obvoto.BaseClasses.WPF
 
             if (advancedMessageBoxWPF.messageBoxWindow != null && hwndDialogDelegate != null)
             {
-                // The handle is read before ShowAdvancedMessageBox runs, so it can still be Zero
-                // if the window has not been created yet.
-                IntPtr hwnd = new WindowInteropHelper(advancedMessageBoxWPF.messageBoxWindow).Handle;
+                // The handle is created before ShowAdvancedMessageBox runs, so the delegate
+                // receives a valid window handle.
+                IntPtr hwnd = new WindowInteropHelper(advancedMessageBoxWPF.messageBoxWindow).EnsureHandle();
                 hwndDialogDelegate(hwnd);
             }
 
