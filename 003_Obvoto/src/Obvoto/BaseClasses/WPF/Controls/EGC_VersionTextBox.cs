@@ -8,8 +8,7 @@ namespace Obvoto.BaseClasses.WPF.Controls
 	public class EGC_VersionTextBox : EGC_ValidatableTextBox
 {
 	/// <summary>
-	/// Shared by the dependency property default, the initial text and the validation pattern, so
-	/// all three agree.
+	/// Shared by the dependency property default and the initial text, so both agree.
 	/// </summary>
 	private static readonly Version DefaultVersion = new Version(0, 0, 0, 0);
 
@@ -68,7 +67,7 @@ namespace Obvoto.BaseClasses.WPF.Controls
 	/// <inheritdoc />
 	protected override bool IsTextValid(string text)
 	{
-		var regex = new Regex(Print(DefaultVersion));
+		var regex = new Regex(@"^\d*(\.\d*){0,3}$");
 		var matches = regex.Match(text).Success;
 		if (!matches)
 		{
