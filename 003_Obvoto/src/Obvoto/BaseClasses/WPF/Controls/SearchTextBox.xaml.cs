@@ -15,10 +15,10 @@ namespace Obvoto.BaseClasses.WPF.Controls
         public static readonly DependencyProperty SearchTextProperty = DependencyProperty.Register("SearchText", typeof(string), typeof(SearchTextBox));
         public static readonly DependencyProperty CueTextProperty = DependencyProperty.Register("CueText", typeof(string), typeof(SearchTextBox));
         /// <summary>
-        /// This default list is created once and shared by every SearchTextBox that doesn't assign
-        /// its own, so adding items through one control's default shows them in all of them.
+        /// Each SearchTextBox that doesn't assign its own list gets a separate default list in its
+        /// constructor, so items added through one control's default stay in that control.
         /// </summary>
-        public static readonly DependencyProperty AutoCompleteListProperty = DependencyProperty.Register("AutoCompleteList", typeof(ObservableCollection<string>), typeof(SearchTextBox), new PropertyMetadata(new ObservableCollection<string>()));
+        public static readonly DependencyProperty AutoCompleteListProperty = DependencyProperty.Register("AutoCompleteList", typeof(ObservableCollection<string>), typeof(SearchTextBox), new PropertyMetadata(null));
         public static readonly DependencyProperty AutoCompleteBoxStyleProperty = DependencyProperty.Register("AutoCompleteBoxStyle", typeof(Style), typeof(SearchTextBox));
         public static readonly DependencyProperty BorderStyleProperty = DependencyProperty.Register("BorderStyle", typeof(Style), typeof(SearchTextBox));
         public static readonly DependencyProperty CueTextBlockStyleProperty = DependencyProperty.Register("CueTextBlockStyle", typeof(Style), typeof(SearchTextBox));
@@ -31,6 +31,7 @@ namespace Obvoto.BaseClasses.WPF.Controls
             // Set after InitializeComponent as a local value. Callers can still overwrite it after
             // construction.
             this.CueText = Loc.GetString("LOCStringsSearch");
+            this.SetCurrentValue(AutoCompleteListProperty, new ObservableCollection<string>());
         }
         #endregion Constructors
 
