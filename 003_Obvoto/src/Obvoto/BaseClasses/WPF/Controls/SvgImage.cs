@@ -278,11 +278,11 @@ namespace Obvoto.BaseClasses.WPF.Controls
                 {
                     // load svg from resource
                     StreamResourceInfo info = null;
-                    // Uris naming another assembly's component go through GetRemoteStream; others
-                    // use the application's own resources.
+                    // Uris naming an assembly's component are read from that assembly's resources;
+                    // others use the application's own resources.
                     if (svgSource.ToString().IndexOf(";component/", StringComparison.OrdinalIgnoreCase) >= 0)
                     {
-                        info = Application.GetRemoteStream(svgSource);
+                        info = Application.GetResourceStream(svgSource);
                     }
                     else
                     {
