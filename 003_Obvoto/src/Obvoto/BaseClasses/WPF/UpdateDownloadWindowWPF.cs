@@ -27,6 +27,9 @@ namespace Obvoto.BaseClasses.WPF
         [DllImport("user32.dll")]
         static extern IntPtr GetActiveWindow();
 
+        [DllImport("gdi32.dll")]
+        static extern bool DeleteObject(IntPtr hObject);
+
         private UpdateDownloadWindow win;
         private UpdateDownloadViewModel viewModel;
         private LocalizationManager localizationManager = new LocalizationManager(true);
@@ -59,13 +62,23 @@ namespace Obvoto.BaseClasses.WPF
 
             if (null != icon)
             {
-                var bitmap = new System.Drawing.Bitmap(icon);
-                var bi = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                    bitmap.GetHbitmap(),
-                    IntPtr.Zero,
-                    Int32Rect.Empty,
-                    System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                this.viewModel.Image = bi;
+                using (var bitmap = new System.Drawing.Bitmap(icon))
+                {
+                    IntPtr hBitmap = bitmap.GetHbitmap();
+                    try
+                    {
+                        var bi = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                            hBitmap,
+                            IntPtr.Zero,
+                            Int32Rect.Empty,
+                            System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                        this.viewModel.Image = bi;
+                    }
+                    finally
+                    {
+                        DeleteObject(hBitmap);
+                    }
+                }
             }
             this.viewModel.Message = this.localizationManager.GetString("UpdateManager_DownloadWindow_Label");
             this.viewModel.ProgressText = "";
@@ -217,6 +230,10 @@ namespace Obvoto.BaseClasses.WPF
             if (isInputValid)
             {
                 UpdateDownloadWindowWPF app = new UpdateDownloadWindowWPF(productName, icon, downloadUrl, filePath);
+                if (null == app.win)
+                {
+                    return DialogResult.Cancel;
+                }
 
                 return app.win.ShowUpdateDownloadWindow();
             }
