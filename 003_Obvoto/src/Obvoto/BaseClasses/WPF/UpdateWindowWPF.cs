@@ -24,6 +24,10 @@ namespace Obvoto.BaseClasses.WPF
         [DllImport("user32.dll")]
         static extern IntPtr GetActiveWindow();
 
+        [DllImport("gdi32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         private UpdateWindow win;
         private UpdateViewModel viewModel;
 
@@ -51,13 +55,23 @@ namespace Obvoto.BaseClasses.WPF
             // because the view model's Image is bound to a WPF Image control.
             if (null != icon)
             {
-                var bitmap = new System.Drawing.Bitmap(icon);
-                var bi = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                    bitmap.GetHbitmap(),
-                    IntPtr.Zero,
-                    Int32Rect.Empty,
-                    System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
-                this.viewModel.Image = bi;
+                using (var bitmap = new System.Drawing.Bitmap(icon))
+                {
+                    IntPtr hBitmap = bitmap.GetHbitmap();
+                    try
+                    {
+                        var bi = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                            hBitmap,
+                            IntPtr.Zero,
+                            Int32Rect.Empty,
+                            System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                        this.viewModel.Image = bi;
+                    }
+                    finally
+                    {
+                        DeleteObject(hBitmap);
+                    }
+                }
             }
 
             LocalizationManager localizationManager = new LocalizationManager(true);
