@@ -12,14 +12,15 @@ namespace Obvoto.BaseClasses
         /// </summary>
         public static void SetWebBrowserCompatibility(bool enable, string appExeName)
         {
+            RegistryKey browserEmulationKey = null;
+            RegistryKey appBrowserSettings = null;
+            RegistryKey protocolHandlerSettings = null;
             try
             {
-                RegistryKey browserEmulationKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl", true);
-                // Throws if the FeatureControl key is missing, because OpenSubKey returns null.
-                // The catch below then reports the error, and nothing is written.
+                browserEmulationKey = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl", true);
+                // The FeatureControl key is created if it is missing.
                 string[] browserEmulationSubKeys = browserEmulationKey.GetSubKeyNames();
 
-                RegistryKey appBrowserSettings;
                 if (browserEmulationSubKeys.Contains("FEATURE_BROWSER_EMULATION"))
                 {
                     appBrowserSettings = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION", true);
@@ -32,7 +33,6 @@ namespace Obvoto.BaseClasses
                     appBrowserSettings = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION", true);
                 }
 
-                RegistryKey protocolHandlerSettings;
                 if (browserEmulationSubKeys.Contains("FEATURE_USE_WinInet_PROTOCOL_HANDLER"))
                 {
                     protocolHandlerSettings = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_USE_WinInet_PROTOCOL_HANDLER", true);
@@ -51,25 +51,25 @@ namespace Obvoto.BaseClasses
                 }
                 else
                 {
-                    // DeleteValue throws if the value does not exist. The protocol handler value
-                    // is removed first, so a missing value there also leaves the emulation entry
-                    // in place.
-                    protocolHandlerSettings.DeleteValue(appExeName);
-                    appBrowserSettings.DeleteValue(appExeName);
+                    // A value that does not exist is skipped. The protocol handler value
+                    // is removed first.
+                    protocolHandlerSettings.DeleteValue(appExeName, false);
+                    appBrowserSettings.DeleteValue(appExeName, false);
                 }
-
-                // These calls are skipped when an exception is thrown, so on failure the keys are
-                // left for the finalizer to release.
-                appBrowserSettings.Close();
-                protocolHandlerSettings.Close();
-                browserEmulationKey.Close();
-                appBrowserSettings.Dispose();
-                protocolHandlerSettings.Dispose();
-                browserEmulationKey.Dispose();
             }
             catch (Exception ex)
             {
                 ExceptionHandler.Instance.HandleError(ex, "SetWebBrowserCompatibilityModeFailed", true);
+            }
+            finally
+            {
+                // The keys are released whether or not an exception was thrown.
+                appBrowserSettings?.Close();
+                protocolHandlerSettings?.Close();
+                browserEmulationKey?.Close();
+                appBrowserSettings?.Dispose();
+                protocolHandlerSettings?.Dispose();
+                browserEmulationKey?.Dispose();
             }
         }
     }
