@@ -363,7 +363,17 @@ namespace Obvoto.BaseClasses.YouTube
                 Log.Instance.TraceLine(TraceLevel.Info, "About to make the InsertAsync call!");
                 // Returns at once; completion and progress come back on the handlers wired above,
                 // which is why finishCalled is not set on this path.
-                uploader.InsertAsync(auth, newUpload.YouTubeEntry, this);
+                if (cancelUpload)
+                {
+                    if (!finishCalled)
+                    {
+                        OnFinished(UploadStatus.Cancelled, null);
+                        finishCalled = true;
+                    }
+                    Log.Instance.TraceLine(TraceLevel.Warning, "Cancel pressed before the upload began");
+                }
+                else
+                    uploader.InsertAsync(auth, newUpload.YouTubeEntry, this);
             }
             catch (Exception e)
             {
@@ -559,13 +569,15 @@ namespace Obvoto.BaseClasses.YouTube
                 string url = YOUTUBE_CATEGORIES_DOWNLOAD + languageCode;
 
                 Log.Instance.TraceLine(TraceLevel.Info, "Downloading categories from: " + url);
-                XmlTextReader reader = new XmlTextReader(url);
-                // With no resolver, external entities and DTD references in the downloaded
-                // document are not fetched.
-                reader.XmlResolver = null;
-                System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(ParseYouTubeCategories));
-                categories = (ParseYouTubeCategories)serializer.Deserialize(reader);
-                reader.Close();
+                using (XmlTextReader reader = new XmlTextReader(url))
+                {
+                    // With no resolver, external entities and DTD references in the downloaded
+                    // document are not fetched.
+                    reader.XmlResolver = null;
+                    System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(ParseYouTubeCategories));
+                    categories = (ParseYouTubeCategories)serializer.Deserialize(reader);
+                    reader.Close();
+                }
             }
             catch(Exception e)
             {
