@@ -254,6 +254,8 @@ namespace Obvoto.BaseClasses.YouTube
       upSettings.tags = tags;
 
       System.IO.FileStream uploadedFile = null;
+      string failMessage = null;
+      bool uploadStarted = false;
 
       try
       {
@@ -268,6 +270,7 @@ namespace Obvoto.BaseClasses.YouTube
       catch (System.Exception ex)
       {
         Log.Instance.TraceLine(System.Diagnostics.TraceLevel.Error, ex.Message);
+        failMessage = ex.Message;
       }
 
       // The file is opened only to read its length for progress reporting. It is closed before the
@@ -279,14 +282,27 @@ namespace Obvoto.BaseClasses.YouTube
         uploadedFile.Close();
         uploadedFile.Dispose();
 
-        if (uploadedDataLength > 0)
+        if (uploadedDataLength > 0 && mStreamingManager != null)
         {
           // Reset before starting so that the progress callbacks of this upload can raise
           // OnFinished.
           finishCalled = false;
+
+          lock (lockObject)
+          {
+            dummyData = null;
+          }
+
           Log.Instance.TraceLine(System.Diagnostics.TraceLevel.Info, fi.bra(17932));
           mStreamingManager.UploadVideo(upSettings, new System.Action<Google.Apis.Upload.IUploadProgress>(UploadProgressChanged), new Obvoto.BaseClasses.YouTube.YouTubeManagerV3.UploadVideoFinishedDelegate(UploadVideoFinished));
+          uploadStarted = true;
         }
+      }
+
+      if (!uploadStarted)
+      {
+        OnFinished(Obvoto.BaseClasses.Upload.UploadStatus.Error, failMessage);
+        finishCalled = true;
       }
 
       Log.Instance.TraceOut(fi.bra(18248), fi.bra(18054));
@@ -347,9 +363,8 @@ namespace Obvoto.BaseClasses.YouTube
         statusMessage = loc.GetString(fi.bra(17813));
         long bytesCompleted = progress.BytesSent;
         // Integer progress in whole percent, computed from the length measured in UploadThread.
-        // For example, 50,000,000 bytes gives a step of 500,000, so 12,500,000 bytes sent gives
-        // 25.
-        int percentage = (int) (bytesCompleted / (uploadedDataLength / 100));
+        // For example, 12,500,000 bytes sent of 50,000,000 gives 25.
+        int percentage = (int) (bytesCompleted * 100 / uploadedDataLength);
         OnSetProgress(percentage, bytesCompleted, uploadedDataLength);
         string message = string.Format(fi.bra(17853), bytesCompleted / 1024.0 / 1024.0, uploadedDataLength / 1024.0 / 1024.0, percentage);
         Log.Instance.TraceLine(System.Diagnostics.TraceLevel.Info, message);
