@@ -338,6 +338,36 @@ namespace ControlCenter.Tests
         }
 
         [Fact]
+        public async Task FirmwareUpload_RetriesAChunkRefusedTwice()
+        {
+            var model = await AddAccessoryAsync("KeyLight", "Desk Light (02:00:00:10:20:31)");
+            var image = new byte[128 + 10000];
+            new Random(2).NextBytes(image);
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, image);
+            _standIn.FailNext("PUT firmware-update/data", 408);
+            _standIn.FailNext("PUT firmware-update/data", 408);
+
+            Assert.True(await model.Common.PutFirmwareUpdate(path));
+
+            Assert.Equal(3, _standIn.Requests.Count(r => r == "PUT /obvoto/firmware-update/data?offset=0"));
+            Assert.Equal(image, _standIn.Firmware.ToArray());
+            Assert.True(_standIn.FirmwareExecuted);
+            File.Delete(path);
+        }
+
+        [Fact]
+        public async Task AccessoryWithoutSignalReading_InitializesWithoutTheWiFiIndicator()
+        {
+            _standIn = AppTestSetup.StartStandIn("KeyLight", s => s.AccessoryInfo["wifi-info"] = new Newtonsoft.Json.Linq.JObject { ["ssid"] = "StandIn", ["frequencyMHz"] = 2437 });
+            _model = new WiFiAccessoryModel(new DeviceInfo { UniqueID = "No Rssi (02:00:00:10:20:32)", Name = "KeyLight", IpAddress = $"127.0.0.1:{_standIn.Port}" }, false);
+
+            Assert.True(await _model.InitializeAsync());
+
+            Assert.False(_model.HasWiFiSignalInfo);
+        }
+
+        [Fact]
         public void Settings_SaveAndLoadRoundTrip_AndAFailedSaveRestoresTheBackup()
         {
             var settings = App.AppSettings;
