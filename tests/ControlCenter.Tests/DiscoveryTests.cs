@@ -111,6 +111,39 @@ namespace ControlCenter.Tests
         }
 
         [Fact]
+        public async Task TwoUsbAccessoriesWithoutSerialNumberAreSavedApart()
+        {
+            var usb = new Source { StartResult = true };
+            var service = new DeviceDiscoveryService(new IDeviceDiscoveryService[] { usb }, new CommunicationConfig());
+            var added = new List<DeviceInfo>();
+            service.DeviceAdded += (s, d) => added.Add(d);
+            string first = "/dev/hidraw-test-" + Guid.NewGuid().ToString("N"), second = "/dev/hidraw-test-" + Guid.NewGuid().ToString("N");
+            DeviceInfo Light(string devicePath) => new DeviceInfo { UniqueID = "", Name = "Obvoto Key Light Air", SerialNumber = "", DevicePath = devicePath, ServiceType = UsbDiscovery.UsbServiceType, Manufacturer = "Obvoto", DeviceType = (int)WiFiAccessoryType.KeyLightAir };
+            try
+            {
+                Assert.True(await service.StartAsync(Configuration()));
+
+                // A device that reports no serial number has a blank id: the second one is not the first.
+                usb.Add(Light(first));
+                usb.Add(Light(second));
+                Assert.Equal(new[] { first, second }, added.Select(d => d.DevicePath));
+                Assert.Single(App.AppSettings.Application_Accessories, d => d.DevicePath == first);
+                Assert.Single(App.AppSettings.Application_Accessories, d => d.DevicePath == second);
+            }
+            finally
+            {
+                await service.StopAsync();
+                lock (App.AppSettings.Application_Accessories)
+                {
+                    foreach (var device in App.AppSettings.Application_Accessories.Where(d => d.DevicePath == first || d.DevicePath == second).ToList())
+                    {
+                        App.AppSettings.Application_Accessories.Remove(device);
+                    }
+                }
+            }
+        }
+
+        [Fact]
         public async Task DefaultSourcesFindASavedAccessoryThatAnswersPing()
         {
             string id = NewId();
