@@ -44,6 +44,19 @@ namespace ControlCenter.Tests
         }
 
         [Fact]
+        public void AuthAlgorithms_SuiteAfterAnotherVendorsSuiteIsRead()
+        {
+            // RSN with AKMs 00-40-96 type 0 (another vendor's) and then PSK (2); WPA1 likewise, then PSK.
+            var rsn = Element(48, 0x01, 0x00, 0x00, 0x0F, 0xAC, 0x04, 0x01, 0x00, 0x00, 0x0F, 0xAC, 0x04,
+                0x02, 0x00, 0x00, 0x40, 0x96, 0x00, 0x00, 0x0F, 0xAC, 0x02);
+            var wpa1 = Element(221, 0x00, 0x50, 0xF2, 0x01, 0x01, 0x00, 0x00, 0x50, 0xF2, 0x02, 0x01, 0x00,
+                0x00, 0x50, 0xF2, 0x02, 0x02, 0x00, 0x00, 0x40, 0x96, 0x00, 0x00, 0x50, 0xF2, 0x02);
+
+            Assert.Contains(Dot11AuthAlgorithm.RSNA_PSK, WifiInformationElementParser.GetSupportedAuthAlgorithms(Ies(Ssid, rsn), true, Dot11AuthAlgorithm.IEEE80211_Open));
+            Assert.Contains(Dot11AuthAlgorithm.WPA_PSK, WifiInformationElementParser.GetSupportedAuthAlgorithms(Ies(Ssid, wpa1), true, Dot11AuthAlgorithm.IEEE80211_Open));
+        }
+
+        [Fact]
         public void AuthAlgorithms_SecuredWithoutElements_IsSharedKey()
         {
             var secured = WifiInformationElementParser.GetSupportedAuthAlgorithms(Ssid, true, Dot11AuthAlgorithm.IEEE80211_Open);
