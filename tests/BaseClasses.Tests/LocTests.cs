@@ -52,5 +52,25 @@ namespace BaseClasses.Tests
 				Loc.SetLanguage(before);
 			}
 		}
+
+		[Fact]
+		public void NewManagerWithDefaultStrings_UsesLanguageChosenInLoc()
+		{
+			string before = Loc.GetLanguage();
+			CultureInfo uiBefore = CultureInfo.CurrentUICulture;
+			try
+			{
+				CultureInfo.CurrentUICulture = new CultureInfo("en-US");
+				Loc.SetLanguage("German");
+				var manager = new LocalizationManager(true);
+				Assert.Equal("German", manager.GetLanguage());
+				Assert.Equal("de", manager.GetLanguageCode());
+			}
+			finally
+			{
+				CultureInfo.CurrentUICulture = uiBefore;
+				Loc.SetLanguage(before);
+			}
+		}
 	}
 }
