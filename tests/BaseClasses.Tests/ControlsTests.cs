@@ -291,6 +291,59 @@ namespace BaseClasses.Tests
 			});
 		}
 
+		[Fact]
+		public void AdvancedTreeView_SelectedRowWithoutSelectionImages_StillPaints()
+		{
+			ControlsUi.Run(() =>
+			{
+				AdvancedTreeView tree = new AdvancedTreeView { Size = new Size(200, 100), ItemHeight = 20, HideSelection = false };
+				tree.Nodes.Add("Row 0");
+				tree.Nodes.Add("Row 1");
+				Form form = ControlsUi.Show(tree);
+				tree.SelectedNode = tree.Nodes[1];
+				ControlsUi.Pump(200);
+				// Painting the selected row must not throw (under Mono that tears the tree down).
+				Assert.True(tree.Created);
+				ControlsUi.Render(tree.Controls.OfType<AdvancedTreeViewScrollPanel>().Single());
+				form.Close();
+			});
+		}
+
+		[Fact]
+		public void AdvancedComboBox_PlainEntriesBesideItems_PaintTheSelectedItem()
+		{
+			ControlsUi.Run(() =>
+			{
+				AdvancedComboBox combo = new AdvancedComboBox { Size = new Size(200, 24) };
+				combo.Items.Add("Plain entry");
+				combo.Items.Add(new AdvancedComboBoxItem("First item", 1, null));
+				combo.SelectedIndex = 1;
+				Form form = ControlsUi.Show(combo);
+				ControlsUi.Render(combo);
+				form.Close();
+			});
+		}
+
+		[Fact]
+		public void CircularImageTrackBar_KeepsItsRange_AndFollowsAClickAroundTheDial()
+		{
+			ControlsUi.Run(() =>
+			{
+				CircularImageTrackBar knob = new CircularImageTrackBar { Size = new Size(80, 80) };
+				knob.Minimum = 150; // past the maximum (100): refused
+				Assert.Equal(0.0, knob.Minimum);
+
+				// The default sweep is the full circle clockwise from 0 degrees (right), so
+				// straight up is three quarters of it.
+				Form form = ControlsUi.Show(knob);
+				Point top = new Point(40, 5);
+				Cursor.Position = knob.PointToScreen(top);
+				ControlsUi.Raise(knob, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, top.X, top.Y, 0));
+				Assert.Equal(75.0, knob.Value, 3);
+				form.Close();
+			});
+		}
+
 		private class KeyedVScrollBar : AdvancedVScrollBar
 		{
 			public void Send(int message, int wParam)
