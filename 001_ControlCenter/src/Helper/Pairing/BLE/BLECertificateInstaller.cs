@@ -94,7 +94,6 @@ namespace ControlCenter.Helper.Pairing.BLE
             App.TraceLine(TraceLevel.Info, $"[BLE-Cert] Command sent, polling for response...");
 
             // Poll for response until timeout
-            var finalResponse = (string?)null;
             var stopwatch = Stopwatch.StartNew();
             int pollAttempt = 0;
 
