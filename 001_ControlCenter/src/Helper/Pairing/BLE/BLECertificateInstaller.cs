@@ -116,7 +116,7 @@ namespace ControlCenter.Helper.Pairing.BLE
                     var response = ReadString(readResult.Value);
 
                     // Check if this is an actual device response (ACK or NAK)
-                    if (response.StartsWith("ACK") || response.StartsWith("NAK"))
+                    if (response.StartsWith(BLEConstants.CertAck) || response.StartsWith(BLEConstants.CertNak))
                     {
                         App.TraceLine(TraceLevel.Info, $"[BLE-Cert] Got response after {pollAttempt} polls: {response}");
                         return response;
@@ -164,13 +164,13 @@ namespace ControlCenter.Helper.Pairing.BLE
                     return null;
                 }
 
-                if (response.StartsWith("ACK"))
+                if (response.StartsWith(BLEConstants.CertAck))
                 {
                     // Parse: ACK_STA_SRVC_X_CACR_Y_TLSK_Z
                     // State 0 = None, State 1 = OK
                     return ParseInstallState(response);
                 }
-                else if (response.StartsWith("NAK"))
+                else if (response.StartsWith(BLEConstants.CertNak))
                 {
                     App.TraceLine(TraceLevel.Error, $"[BLE-Cert] Device returned NAK: {response}");
                     return null;
@@ -211,12 +211,12 @@ namespace ControlCenter.Helper.Pairing.BLE
                     return false;
                 }
 
-                if (response.StartsWith("ACK"))
+                if (response.StartsWith(BLEConstants.CertAck))
                 {
                     App.TraceLine(TraceLevel.Info, "[BLE-Cert] Device ready for certificates");
                     return true;
                 }
-                else if (response.StartsWith("NAK"))
+                else if (response.StartsWith(BLEConstants.CertNak))
                 {
                     App.TraceLine(TraceLevel.Error, $"[BLE-Cert] Device returned NAK: {response}");
                     return false;
