@@ -470,15 +470,15 @@ namespace ControlCenter.Helper.Pairing.BLE
                 {
                     switch (type)
                     {
-                        case "SRVC":
+                        case BLEConstants.CertTypeServer:
                             // Only the value 1 counts as installed; any other number reads as not
                             // installed.
                             state.ServerCertInstalled = value == 1;
                             break;
-                        case "CACR":
+                        case BLEConstants.CertTypeCa:
                             state.CaCertInstalled = value == 1;
                             break;
-                        case "TLSK":
+                        case BLEConstants.CertTypeTlsKey:
                             state.TlsKeyInstalled = value == 1;
                             break;
                     }
