@@ -969,7 +969,7 @@ namespace ControlCenter.Helper.Pairing.BLE
 			ushort ssidLength = BitConverter.ToUInt16(data, pos);
 			pos += 2;
 
-			if (ssidLength > 32 || pos + ssidLength > data.Length - 2)
+			if (ssidLength > BLEConstants.MaxSsidLength || pos + ssidLength > data.Length - 2)
 				return null;
 
 		// SSID
@@ -1199,13 +1199,13 @@ namespace ControlCenter.Helper.Pairing.BLE
 			var ssidBytes = Encoding.UTF8.GetBytes(credentials.SSID);
 			var passwordBytes = Encoding.UTF8.GetBytes(credentials.Password);
 
-			if (ssidBytes.Length > 32)
+			if (ssidBytes.Length > BLEConstants.MaxSsidLength)
 			{
 				App.TraceLine(System.Diagnostics.TraceLevel.Warning, $"[BLE] SSID too long: {ssidBytes.Length} bytes (max 32)");
 				return Array.Empty<byte>();
 			}
 
-			if (passwordBytes.Length > 63)
+			if (passwordBytes.Length > BLEConstants.MaxPasswordLength)
 			{
 				App.TraceLine(System.Diagnostics.TraceLevel.Warning, $"[BLE] Password too long: {passwordBytes.Length} bytes (max 63)");
 				return Array.Empty<byte>();
