@@ -1919,14 +1919,14 @@ namespace ControlCenter.Helper.Pairing.BLE
 		{
 			return securityType switch
 			{
-				WiFiSecurityType.None => 0x00,
-				WiFiSecurityType.WEP => 0x01,
-				WiFiSecurityType.WPA3 => 0x012C,
-				WiFiSecurityType.WPA => 0x00C8,
+				WiFiSecurityType.None => (ushort)BLEWiFiSecurityType.Open,
+				WiFiSecurityType.WEP => (ushort)BLEWiFiSecurityType.WepPsk,
+				WiFiSecurityType.WPA3 => (ushort)BLEWiFiSecurityType.Wpa3AesPsk,
+				WiFiSecurityType.WPA => (ushort)BLEWiFiSecurityType.Wpa2AesPsk,
 				// If the profile's authentication is unknown (for example when the
 				// network still needs to be saved), go with the general "try" option
 				// so the device determines the actual security itself.
-				_ => 0xFFFF // Unknown - device tries
+				_ => (ushort)BLEWiFiSecurityType.Unknown // Unknown - device tries
 			};
 		}
 
