@@ -438,8 +438,7 @@ namespace ControlCenter.Helper.Pairing.BLE
 				{
 					try
 					{
-						var adapter = await BluetoothAdapter.GetDefaultAsync();
-						_bluetoothAdapter = adapter;
+						_bluetoothAdapter = await BluetoothAdapter.GetDefaultAsync();
 
 						if (_bluetoothAdapter == null)
 						{
@@ -450,8 +449,7 @@ namespace ControlCenter.Helper.Pairing.BLE
 							return;
 						}
 
-						var radio = await _bluetoothAdapter.GetRadioAsync();
-						_bluetoothRadio = radio;
+						_bluetoothRadio = await _bluetoothAdapter.GetRadioAsync();
 
 						if (_bluetoothRadio != null)
 						{
