@@ -28,7 +28,7 @@ public static class UsbRequestFactory
     /// <returns>UsbRequestMessage object to send via USB</returns>
     public static UsbRequestMessage CreateStatusRequest(ushort reportSize)
     {
-        return new UsbRequestMessage(reportSize, (byte)CMD_STATUS, []);
+        return new UsbRequestMessage(reportSize, CMD_STATUS, []);
     }
 
     /// <summary>

@@ -28,8 +28,8 @@ public sealed class UsbRequestMessage : UsbMessage, IRequestMessage
             // Build the packet
             UsbPacket packet = new UsbPacket(maxPacketLength)
             {
-                SEQ = (byte)i,
-                RCNT = (byte)packetCount,
+                SEQ = i,
+                RCNT = packetCount,
                 CMD = command,
             };
 
