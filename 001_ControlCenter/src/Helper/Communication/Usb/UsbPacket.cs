@@ -60,7 +60,7 @@ public class UsbPacket
 
     public void SetPayload(Span<byte> payload)
     {
-        if (payload.Length > Buffer.Length - 7)
+        if (payload.Length > Buffer.Length - UsbPacket.HeaderAndFooterLength)
         {
             throw new ArgumentOutOfRangeException(nameof(payload));
         }
