@@ -22,8 +22,8 @@ public abstract class UsbMessage
         for (int i = 0; i < Packets.Count; i++)
         {
             var packetPayload = Packets[i].GetPayload();
-            var pathByteSpan = new Span<byte>(payload, offset, packetPayload.Length);
-            packetPayload.CopyTo(pathByteSpan);
+            var payloadPart = new Span<byte>(payload, offset, packetPayload.Length);
+            packetPayload.CopyTo(payloadPart);
             offset += packetPayload.Length;
         }
 

@@ -70,8 +70,8 @@ public class UsbPacket
         this.LEN = (ushort)payload.Length;
         this.ETX = ETX_OK;
 
-        var pathByteSpan = new Span<byte>(Buffer, UsbPacket.HeaderLength, LEN);
-        payload.CopyTo(pathByteSpan);
+        var payloadArea = new Span<byte>(Buffer, UsbPacket.HeaderLength, LEN);
+        payload.CopyTo(payloadArea);
         // Clears everything after ETX so stale bytes from an earlier payload are not sent.
         System.Array.Clear(Buffer, UsbPacket.HeaderAndFooterLength + LEN, Buffer.Length - UsbPacket.HeaderAndFooterLength - LEN);
     }
