@@ -66,7 +66,7 @@ public class UsbResponseMessage : UsbMessage, IResponseMessage
     private HttpStatusCode GetStatusCode(byte stat)
     {
         // USB status codes differ from actual HTTP status codes
-        HttpStatusCode httpStatusCode = stat switch
+        return stat switch
         {
             UsbPacket.STAT_OK => HttpStatusCode.OK,
             UsbPacket.STAT_ACCEPTED => HttpStatusCode.Accepted,
@@ -78,6 +78,5 @@ public class UsbResponseMessage : UsbMessage, IResponseMessage
             UsbPacket.STAT_UNDEFINED_ERROR => HttpStatusCode.InternalServerError,
             _ => HttpStatusCode.InternalServerError,
         };
-        return httpStatusCode;
     }
 }
