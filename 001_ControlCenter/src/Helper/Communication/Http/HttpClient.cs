@@ -32,8 +32,7 @@ internal sealed class HttpClient : System.Net.Http.HttpClient, IClient
 
     public IRequestMessage CreateEmptyRequestMessage<TResponse>(Endpoint<TResponse> endpoint)
     {
-        HttpRequestMessage request = CreateHttpRequest(endpoint);
-        return request;
+        return CreateHttpRequest(endpoint);
     }
 
     public IRequestMessage CreateStringRequestMessage<TResponse>(Endpoint<TResponse> endpoint, string message)
@@ -76,9 +75,7 @@ internal sealed class HttpClient : System.Net.Http.HttpClient, IClient
         }
 
         System.Net.Http.HttpResponseMessage httpResponseMessage = await base.SendAsync(httpRequestMessage, cancellationToken);
-        HttpResponseMessage responseMessage = new HttpResponseMessage(httpResponseMessage);
-
-        return responseMessage;
+        return new HttpResponseMessage(httpResponseMessage);
     }
 
     /// <summary>
