@@ -474,19 +474,19 @@ namespace ControlCenter.Helper
             var i = 0;
             while (i++ < suites)
             {
-                if (!TryReadOui(body, ref pointer, out var oui1))
+                if (!TryReadOui(body, ref pointer, out var suiteOui))
                 {
                     break;
                 }
 
-                if (oui1 == 0x0050F2)
+                if (suiteOui == 0x0050F2)
                 {
-                    if (!TryReadByte(body, ref pointer, out var type1))
+                    if (!TryReadByte(body, ref pointer, out var suiteType))
                     {
                         break;
                     }
 
-                    switch (type1)
+                    switch (suiteType)
                     {
                         case 1: algos.Add(Dot11AuthAlgorithm.WPA); break;
                         case 2: algos.Add(Dot11AuthAlgorithm.WPA_PSK); break;
