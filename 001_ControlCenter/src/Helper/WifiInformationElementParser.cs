@@ -127,7 +127,7 @@ namespace ControlCenter.Helper
             // Dot11PhyType values 6 and above are ERP and newer. The band adds 802.11a on 5 GHz or
             // 802.11b on 2.4 GHz only when neither the fallback nor any element reached that
             // level.
-            if (!phyTypes.Any(type => (uint)type >= 6))
+            if (!phyTypes.Any(type => type >= Dot11PhyType.ERP))
             {
                 if (ControlCenterExtensions.Is5GHz(frequency))
                 {
