@@ -366,7 +366,7 @@ namespace ControlCenter.Helper
             lock (discoveredDevicesWiFi)
             {
                 // Remove device
-                bool deviceRemoved = discoveredDevicesWiFi.Remove(wifiAccessory);
+                discoveredDevicesWiFi.Remove(wifiAccessory);
                 if (configuration.EnableLogging)
                     App.TraceLine(System.Diagnostics.TraceLevel.Info, "[Discovery] Device '" + wifiAccessory.Name + "' removed (not seen)");
 
