@@ -676,17 +676,15 @@ namespace ControlCenter.Helper
             if (!IsDeviceSupported(deviceInfo))
                 return false;
 
-            DeviceInfo discoveredDevice = deviceInfo;
-
             // Lock
             lock (discoveredDevicesWiFi)
             {
                 // Find matching device
                 DeviceInfo knownDevice = discoveredDevicesWiFi.Find((DeviceInfo d) => {
-                    return d.UniqueID == discoveredDevice.UniqueID;
+                    return d.UniqueID == deviceInfo.UniqueID;
                 });
 
-                string displayName = !string.IsNullOrEmpty(discoveredDevice.UserDefinedName) ? discoveredDevice.UserDefinedName : discoveredDevice.Name;
+                string displayName = !string.IsNullOrEmpty(deviceInfo.UserDefinedName) ? deviceInfo.UserDefinedName : deviceInfo.Name;
 
                 // Device already known?
                 if (knownDevice != null)
@@ -699,15 +697,15 @@ namespace ControlCenter.Helper
                     return true;
                 }
 
-                discoveredDevice.LastSeen = DateTime.Now;
-                discoveredDevicesWiFi.Add(discoveredDevice);
+                deviceInfo.LastSeen = DateTime.Now;
+                discoveredDevicesWiFi.Add(deviceInfo);
 
                 if (configuration.EnableLogging)
                     App.TraceLine(System.Diagnostics.TraceLevel.Info, "[Discovery] Device '" + displayName + "' found (new device)");
             }
 
             // Send notify event
-            DeviceAdded?.Invoke(this, discoveredDevice);
+            DeviceAdded?.Invoke(this, deviceInfo);
 
             return true;
         }
