@@ -58,9 +58,8 @@ namespace ControlCenter.Helper.Discovery
 
                 // Every source is awaited even after one has started, so all sources are always
                 // started.
-                var previous = anyStarted;
                 var started = await discoveryService.StartAsync(configuration);
-                anyStarted = previous || started;
+                anyStarted = anyStarted || started;
 
                 TraceLine(TraceLevel.Verbose, discoveryService.GetType().Name + ": Started discovery");
             }
