@@ -391,8 +391,8 @@ namespace ControlCenter.Helper.Utils
 
             // Folds the 32-bit hash to 16 bits by XORing its halves, giving four uppercase hex
             // digits.
-            var xor26 = (hash >> 16) ^ (hash & 0xffff);
-            return xor26.ToString("X4");
+            var foldedHash = (hash >> 16) ^ (hash & 0xffff);
+            return foldedHash.ToString("X4");
         }
 
         public static string? GenerateDeviceName(string? model, string? serialNumber)
