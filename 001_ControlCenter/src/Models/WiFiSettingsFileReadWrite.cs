@@ -285,15 +285,15 @@ namespace ControlCenter.Models
     {
         internal static T ReadXmlSettings<T>(string filePath)
         {
-            var x = new XmlDocument();
+            var document = new XmlDocument();
             // With no resolver, external entities and DTDs referenced by the file are not fetched
             // during Load.
-            x.XmlResolver = null;
-            x.Load(filePath);
+            document.XmlResolver = null;
+            document.Load(filePath);
 
             var serializer = new XmlSerializer(typeof(T));
 
-            var reader = new XmlNodeReader(x);
+            var reader = new XmlNodeReader(document);
 
             // Uses XmlSerializer, not DataContractSerializer, so the DataMember names above do not
             // apply to XML files; elements match public property names.
