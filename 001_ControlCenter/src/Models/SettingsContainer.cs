@@ -383,7 +383,6 @@ namespace ControlCenter.Models
             // gets default settings.
             if (!System.IO.File.Exists(filePath)) return null;
 
-            System.IO.StreamReader reader = null;
             AppSettings settings = null;
 
             try
@@ -395,22 +394,10 @@ namespace ControlCenter.Models
                 // Something went wrong
             }
 
-            if (reader != null)
-            {
-                reader.Close();
-                reader.Dispose();
-                reader = null;
-            }
-
             // Validate newly loaded settings
             if (settings != null)
             {
                 settings.Application.Validate();
-                String defaultLanguage = settings.Application.defaultLanguage;
-                if (settings.Application.overwriteLanguage)
-                {
-                    String language = settings.Application.language;
-                }
                 settings.AutoUpdate.Validate();
             }
 
