@@ -134,12 +134,12 @@ namespace ControlCenter.Models
         private async Task<WiFiAccessoryBatteryInfo> GetBatteryInfo()
         {
             WiFiAccessoryBatteryInfo info = null;
-            if (!TryGetCommunicationClient(out ICommunicationClient cmc))
+            if (!TryGetCommunicationClient(out ICommunicationClient client))
             {
                 return info;
             }
 
-            Response<WiFiAccessoryBatteryInfo> response = await cmc.SendAsync<WiFiAccessoryBatteryInfo>(Endpoints.GetBatteryInfo);
+            Response<WiFiAccessoryBatteryInfo> response = await client.SendAsync<WiFiAccessoryBatteryInfo>(Endpoints.GetBatteryInfo);
 
             if (response.Succeeded)
             {
