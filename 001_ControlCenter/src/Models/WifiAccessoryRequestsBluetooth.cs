@@ -49,13 +49,13 @@ namespace ControlCenter.Models
         /// </summary>
         private async Task<bool> PutBluetoothPairingModeAsync(WiFiAccessoryBluetoothPairingRequestInfo info)
         {
-            var wRequest = new WiFiAccessoryBluetoothPairingRequest { Info = info };
+            var request = new WiFiAccessoryBluetoothPairingRequest { Info = info };
             if (!TryGetCommunicationClient(out ICommunicationClient client))
             {
                 return false;
             }
 
-            var res = await client.SendAsync<WiFiAccessoryBluetoothPairingRequest, EmptyResponse>(Endpoints.PutBlePairing, wRequest);
+            var res = await client.SendAsync<WiFiAccessoryBluetoothPairingRequest, EmptyResponse>(Endpoints.PutBlePairing, request);
             return res.Succeeded;
         }
 
