@@ -34,10 +34,10 @@ namespace ControlCenter.Models
             var lightstripOtherSceneBase = otherSceneBase as LightStripScene;
             TransitionSpeed = lightstripOtherSceneBase.TransitionSpeed;
             this.DurationMs = lightstripOtherSceneBase.DurationMs;
-            var cl = new List<FavoriteColor>();
-            foreach (var fc in lightstripOtherSceneBase.Colors)
-                cl.Add((FavoriteColor)fc.Clone());
-            Colors = cl;
+            var colors = new List<FavoriteColor>();
+            foreach (var color in lightstripOtherSceneBase.Colors)
+                colors.Add((FavoriteColor)color.Clone());
+            Colors = colors;
         }
 
         public override void CopyFromUI(LightStripSceneModel otherScene)
