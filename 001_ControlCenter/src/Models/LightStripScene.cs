@@ -45,9 +45,9 @@ namespace ControlCenter.Models
             base.CopyFromUI(otherScene);
             // Both parameters and the color list must exist on the UI scene, or a
             // NullReferenceException is thrown. An unknown transition value becomes Medium.
-            var ls_param = otherScene.Parameters.OfType<SceneIntEnumParamModel>().FirstOrDefault(p => p.Name == "transition_speed");
+            var transitionSpeedParam = otherScene.Parameters.OfType<SceneIntEnumParamModel>().FirstOrDefault(p => p.Name == "transition_speed");
 
-            TransitionSpeed = TransitionSpeedConverter.ToTransitionSpeed(ls_param.DeviceValue);
+            TransitionSpeed = TransitionSpeedConverter.ToTransitionSpeed(transitionSpeedParam.DeviceValue);
 
             var duration_param = otherScene.Parameters.OfType<SceneIntParamModel>().FirstOrDefault(p => p.Name == "duration");
 
