@@ -57,9 +57,9 @@ namespace ControlCenter.Models
 
         public static LightStripSceneBase CreateFromSchema(LightStripSceneSchemaBase schema, string uniqueDeviceId, string customName = null)
         {
-            if (schema is LightStripSceneSchema scheduleSchema)
+            if (schema is LightStripSceneSchema legacySchema)
             {
-                return CreateFromSchema(scheduleSchema, uniqueDeviceId, customName);
+                return CreateFromSchema(legacySchema, uniqueDeviceId, customName);
             }
             else if (schema is LightStripSceneProSchema lightStripProSchema)
             {
