@@ -367,24 +367,24 @@ namespace ControlCenter.Models
 
             // The stored scene object is kept and overwritten from a fresh schema instance. Name
             // and Id are carried over, so the reset scene stays in the same place in the list.
-            var minimumScene = FileManager.GetDeviceScene(_lights.Parent.UniqueID, scene.Id);
+            var storedScene = FileManager.GetDeviceScene(_lights.Parent.UniqueID, scene.Id);
             var resetScene = LightStripSceneFactory.CreateFromSchema(FileManager.GetDeviceSceneSchema(scene.SchemaId), _lights.Parent.UniqueID, null);
             resetScene.Name = scene.Name;
             resetScene.Id = scene.Id;
-            minimumScene.CopyFromDevice(resetScene);
+            storedScene.CopyFromDevice(resetScene);
             FileManager.SaveScenes();
 
             if (ActiveScene == scene)
             {
                 // Active scene gets set right away
-                scene.CopyFrom(minimumScene, true);
+                scene.CopyFrom(storedScene, true);
                 // Don't await. Causes issues because PUT returns after POST in WiFi remote library.
                 SetActiveSceneAsync(scene, true, options);
             }
             else
             {
                 // Inactive scene does not get set right away. Changes are copied over in case the user decides to select it.
-                scene.CopyFrom(minimumScene, false);
+                scene.CopyFrom(storedScene, false);
             }
         }
 
