@@ -578,13 +578,13 @@ namespace ControlCenter.Models
 
         public string AddScene(string schemaId, SceneOptions options)
         {
-            var scene = FileManager.GetDeviceSceneSchema(schemaId);
-            if (scene == null)
+            var schema = FileManager.GetDeviceSceneSchema(schemaId);
+            if (schema == null)
             {
                 return null;
             }
 
-            var newScene = LightStripSceneFactory.CreateFromSchema(scene, _lights.Parent.UniqueID, string.Empty);
+            var newScene = LightStripSceneFactory.CreateFromSchema(schema, _lights.Parent.UniqueID, string.Empty);
             AddOrUpdateScene(newScene, options);
             return newScene.Id;
         }
