@@ -552,10 +552,10 @@ namespace ControlCenter.Models
                 if (Parent.DeviceInfo.DeviceType != (int)AccessoryInfo.HardwareBoardType)
                 {
                     Parent.DeviceInfo.DeviceType = (int)AccessoryInfo.HardwareBoardType;
-                    var accessoryInfo = App.AppSettings.Application_Accessories.FirstOrDefault(d => d.UniqueID == Parent.UniqueID);
-                    if (accessoryInfo != null)
+                    var savedDevice = App.AppSettings.Application_Accessories.FirstOrDefault(d => d.UniqueID == Parent.UniqueID);
+                    if (savedDevice != null)
                     {
-                        accessoryInfo.DeviceType = (int)AccessoryInfo.HardwareBoardType;
+                        savedDevice.DeviceType = (int)AccessoryInfo.HardwareBoardType;
                         App.AppSettings.SaveSettings();
                     }
                 }
