@@ -238,8 +238,8 @@ namespace ControlCenter.ViewModels
 
             try
             {
-                var an = System.Reflection.Assembly.GetExecutingAssembly().GetName();
-                currentSoftwareVersion = $"Obvoto Control Center {an.Version.Major}.{an.Version.Minor}.{an.Version.Build} ({an.Version.Revision})";
+                var assemblyName = System.Reflection.Assembly.GetExecutingAssembly().GetName();
+                currentSoftwareVersion = $"Obvoto Control Center {assemblyName.Version.Major}.{assemblyName.Version.Minor}.{assemblyName.Version.Build} ({assemblyName.Version.Revision})";
             }
             catch
             {   
