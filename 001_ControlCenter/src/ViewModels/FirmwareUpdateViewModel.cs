@@ -581,13 +581,13 @@ namespace ControlCenter.ViewModels
 				}
 
 				// Each part is a little-endian 16-bit value, e.g. bytes 0x04 0x01 give 260.
-				UInt32 version1 = (UInt32)fileContent[46] | ((UInt32)fileContent[47] << 8);
-				UInt32 version2 = (UInt32)fileContent[48] | ((UInt32)fileContent[49] << 8);
-				UInt32 version3 = (UInt32)fileContent[50] | ((UInt32)fileContent[51] << 8);
-				UInt32 version4 = (UInt32)fileContent[52] | ((UInt32)fileContent[53] << 8);
+				UInt32 versionMajor = (UInt32)fileContent[46] | ((UInt32)fileContent[47] << 8);
+				UInt32 versionMinor = (UInt32)fileContent[48] | ((UInt32)fileContent[49] << 8);
+				UInt32 versionMinor2 = (UInt32)fileContent[50] | ((UInt32)fileContent[51] << 8);
+				UInt32 versionBuildNumber = (UInt32)fileContent[52] | ((UInt32)fileContent[53] << 8);
 
-				firmwareVersion = $"{version1}.{version2}.{version3}";
-				firmwareBuildNumber = version4.ToString();
+				firmwareVersion = $"{versionMajor}.{versionMinor}.{versionMinor2}";
+				firmwareBuildNumber = versionBuildNumber.ToString();
 
 				return true;
 			}
