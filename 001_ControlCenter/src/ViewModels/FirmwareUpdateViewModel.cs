@@ -380,8 +380,7 @@ namespace ControlCenter.ViewModels
 
 		private void OnUpdateStart()
 		{
-			String hardwareDeviceID = this.parentViewModel.Device.UniqueID;
-			this.updateDeviceID = hardwareDeviceID;
+			this.updateDeviceID = this.parentViewModel.Device.UniqueID;
 
 			if (File.Exists(this.updateFileName))
 			{
