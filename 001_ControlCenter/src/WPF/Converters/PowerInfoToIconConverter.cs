@@ -12,9 +12,7 @@ namespace ControlCenter.WPF.Converters
         /// </summary>
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            OperationMode opMode;
-            if (value is OperationMode op) opMode = op;
-            else
+            if (value is not OperationMode opMode)
                 return string.Empty;
             Uri res;
             // Cases are tried in ascending order and the first match wins, e.g. 62 falls past "<=
