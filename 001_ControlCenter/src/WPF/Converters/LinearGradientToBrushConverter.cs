@@ -20,7 +20,7 @@ namespace ControlCenter.WPF.Converters
             {
                 return new SolidColorBrush(color);
             }
-            var lgb = values[0] as LinearGradientBrush;
+            var gradientBrush = values[0] as LinearGradientBrush;
             if(values[1] == null || values[2] == null || values[3] == null
                 || !(values[1] is double) || !(values[2] is double) || !(values[3] is double))
             {
@@ -30,9 +30,9 @@ namespace ControlCenter.WPF.Converters
             double value = (double)values[1];
             double start = (double)values[2];
             double end = (double)values[3];
-            if (lgb != null)
+            if (gradientBrush != null)
             {
-                var stops = lgb.GradientStops;
+                var stops = gradientBrush.GradientStops;
                 double range = end - start;
                 // Maps the value to a fraction of the range, e.g. value 30 with start 10 and end
                 // 50 gives (30 - 10) / 40 = 0.5.
