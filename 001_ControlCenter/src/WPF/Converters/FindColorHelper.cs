@@ -62,11 +62,11 @@ namespace ControlCenter.WPF.Converters
 
                     if (values.Length > 2)
                     {
-                        if (values[2] is LightStripSceneModel sourceColor)
+                        if (values[2] is LightStripSceneModel scene)
                         {
                             // Only the first scene colour's hue and saturation are used. An empty
                             // colour list keeps white.
-                            var color = sourceColor.Colors.FirstOrDefault();
+                            var color = scene.Colors.FirstOrDefault();
                             if (color is { })
                             {
 				                ResultColor = new SolidColorBrush(ControlCenterExtensions.ColorFromHSV(color.Hue, color.Saturation, 1));
