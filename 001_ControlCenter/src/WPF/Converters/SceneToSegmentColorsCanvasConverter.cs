@@ -25,7 +25,7 @@ namespace ControlCenter.WPF.Converters
             {
                 var list = colors.ToList();
                 // Outer radius of the ring: half the width, 13.
-                double intervalSector = canvasRect.Width / 2;
+                double outerRadius = canvasRect.Width / 2;
                 if (list.Count > 1)
                 {
                     // Each colour gets an equal slice, e.g. three colours give 120 degrees each.
@@ -35,9 +35,9 @@ namespace ControlCenter.WPF.Converters
 
                     double sectorOffset = 0;
                     // Inner radius 13 - 4.5 = 8.5, so each segment is a 4.5-wide band of the ring.
-                    double radius = canvasRect.Width / 2 - spacing;
-                    Size sizeToCenter = new Size(intervalSector, intervalSector);
-                    Size parentSize = new Size(radius, radius);
+                    double innerRadius = canvasRect.Width / 2 - spacing;
+                    Size outerArcSize = new Size(outerRadius, outerRadius);
+                    Size innerArcSize = new Size(innerRadius, innerRadius);
                     Point center = new Point(0, 0);
 
                     foreach (var color in list)
@@ -46,16 +46,16 @@ namespace ControlCenter.WPF.Converters
                         var pathFigure = new PathFigure();
 
                         //Compute Arc
-                        Point innerArcStart = sectorOffset.ComputeCartesianCoordinate(radius);
+                        Point innerArcStart = sectorOffset.ComputeCartesianCoordinate(innerRadius);
                         // Computed points are relative to the origin and are shifted onto the
                         // canvas centre.
                         innerArcStart.Offset(startPoint.X + center.X, startPoint.Y + center.Y);
-                        Point outerArcStart = sectorOffset.ComputeCartesianCoordinate(intervalSector);
+                        Point outerArcStart = sectorOffset.ComputeCartesianCoordinate(outerRadius);
                         outerArcStart.Offset(startPoint.X + center.X, startPoint.Y + center.Y);
 
-                        Point innerArcEnd = (sectorOffset + tileSector).ComputeCartesianCoordinate(radius);
+                        Point innerArcEnd = (sectorOffset + tileSector).ComputeCartesianCoordinate(innerRadius);
                         innerArcEnd.Offset(startPoint.X + center.X, startPoint.Y + center.Y);
-                        Point outerArcEnd = (sectorOffset + tileSector).ComputeCartesianCoordinate(intervalSector);
+                        Point outerArcEnd = (sectorOffset + tileSector).ComputeCartesianCoordinate(outerRadius);
                         outerArcEnd.Offset(startPoint.X + center.X, startPoint.Y + center.Y);
 
                         ArcSegment innerArcSeg = new ArcSegment()
@@ -64,7 +64,7 @@ namespace ControlCenter.WPF.Converters
                             IsLargeArc = false,
                             RotationAngle = 0,
                             Point = innerArcStart,
-                            Size = parentSize
+                            Size = innerArcSize
                         };
 
                         ArcSegment outerArcSeg = new ArcSegment()
@@ -73,19 +73,19 @@ namespace ControlCenter.WPF.Converters
                             IsLargeArc = false,
                             RotationAngle = 0d,
                             Point = outerArcEnd,
-                            Size = sizeToCenter
+                            Size = outerArcSize
                         };
 
-                        LineSegment seg1 = new LineSegment() { Point = innerArcEnd };
-                        LineSegment seg2 = new LineSegment() { Point = outerArcStart };
+                        LineSegment inwardLine = new LineSegment() { Point = innerArcEnd };
+                        LineSegment outwardLine = new LineSegment() { Point = outerArcStart };
 
                         // The outline runs from the inner start outward, clockwise along the outer
                         // arc, back inward, then counterclockwise along the inner arc to close.
                         // Changing the order or the sweep directions breaks the segment shape.
                         pathFigure.StartPoint = innerArcStart;
-                        pathFigure.Segments.Add(seg2);
+                        pathFigure.Segments.Add(outwardLine);
                         pathFigure.Segments.Add(outerArcSeg);
-                        pathFigure.Segments.Add(seg1);
+                        pathFigure.Segments.Add(inwardLine);
                         pathFigure.Segments.Add(innerArcSeg);
 
                         var drawingBrush = new SolidColorBrush(ControlCenterExtensions.ColorFromHSV(color.Hue, color.Saturation, 1));
@@ -104,13 +104,13 @@ namespace ControlCenter.WPF.Converters
                 {
                     PathFigureCollection pathFigureCollection = new PathFigureCollection();
                     PathFigure pathFigure = new PathFigure();
-                    Point center = new Point(intervalSector, 0);
+                    Point center = new Point(outerRadius, 0);
                     var drawingBrush = new SolidColorBrush(ControlCenterExtensions.ColorFromHSV(list.First().Hue, list.First().Saturation, 1));
                     var borderColor = new SolidColorBrush(Color.FromRgb(28, 28, 33));
-                    var drawing = new GeometryDrawing(drawingBrush, new Pen(borderColor, 1), new EllipseGeometry(center, intervalSector, intervalSector));
+                    var drawing = new GeometryDrawing(drawingBrush, new Pen(borderColor, 1), new EllipseGeometry(center, outerRadius, outerRadius));
                     // The inner disc has radius 13 - 4 = 9 and a zero-width pen, so only its fill
                     // shows.
-                    var border = new GeometryDrawing(borderColor, new Pen(borderColor, 0), new EllipseGeometry(center, intervalSector - 4, intervalSector - 4));
+                    var border = new GeometryDrawing(borderColor, new Pen(borderColor, 0), new EllipseGeometry(center, outerRadius - 4, outerRadius - 4));
                     drawingGroup.Children.Add(drawing);
                     drawingGroup.Children.Add(border);
                 }
