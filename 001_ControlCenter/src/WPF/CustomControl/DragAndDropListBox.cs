@@ -84,13 +84,13 @@ namespace ControlCenter.WPF.CustomControl
                 // Only the first data format is read. If the dragged object is not an item of this
                 // list, IndexOf gives -1, and that -1 is passed on unchanged.
                 var format = e.Data.GetFormats().FirstOrDefault();
-                var obj1 = e.Data.GetData(format);
-                var obj2 = item.DataContext;
-                var index1 = Items.IndexOf(obj1);
-                var index2 = Items.IndexOf(obj2);
+                var draggedItem = e.Data.GetData(format);
+                var targetItem = item.DataContext;
+                var draggedIndex = Items.IndexOf(draggedItem);
+                var targetIndex = Items.IndexOf(targetItem);
                 // The parameter is a (dragged index, target index) tuple. For example, dragging
                 // item 0 onto item 3 sends (0, 3).
-                DropCommand?.Execute((index1, index2));
+                DropCommand?.Execute((draggedIndex, targetIndex));
                 // The drop clears the highlight itself rather than leaving it to DragLeave.
                 SetIsDraggedOver(item, false);
             }
