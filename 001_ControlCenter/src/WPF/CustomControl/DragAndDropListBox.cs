@@ -33,12 +33,12 @@ namespace ControlCenter.WPF.CustomControl
                         // A new style based on the given one is built rather than changing it,
                         // because a style already in use is sealed and cannot take more setters.
                         var style = new Style(typeof(ListBoxItem), newItemContainerStyle);
-                        var eventSetter1 = new EventSetter(DragEnterEvent, new DragEventHandler(OnDragEnter));
-                        var eventSetter2 = new EventSetter(DragLeaveEvent, new DragEventHandler(OnDragLeave));
-                        var eventSetter3 = new EventSetter(DropEvent, new DragEventHandler(OnDrop));
-                        style.Setters.Add(eventSetter1);
-                        style.Setters.Add(eventSetter2);
-                        style.Setters.Add(eventSetter3);
+                        var dragEnterSetter = new EventSetter(DragEnterEvent, new DragEventHandler(OnDragEnter));
+                        var dragLeaveSetter = new EventSetter(DragLeaveEvent, new DragEventHandler(OnDragLeave));
+                        var dropSetter = new EventSetter(DropEvent, new DragEventHandler(OnDrop));
+                        style.Setters.Add(dragEnterSetter);
+                        style.Setters.Add(dragLeaveSetter);
+                        style.Setters.Add(dropSetter);
                         ItemContainerStyle = style;
                     }
                 }
