@@ -138,13 +138,13 @@ namespace ControlCenter.WPF.CustomControl
         {
             if (d is SceneColorPopover popover)
             {
-                if (e.NewValue is SolidColorBrush scb)
+                if (e.NewValue is SolidColorBrush newBrush)
                 {
-                    var c = scb.Color;
-                    var oce = e.OldValue as SolidColorBrush;
+                    var newColor = newBrush.Color;
+                    var oldBrush = e.OldValue as SolidColorBrush;
                     // Colours are compared rather than brush instances, so a new brush with the
                     // same colour writes nothing back. A null old brush always counts as a change.
-                    if (!c.Equals(oce?.Color))
+                    if (!newColor.Equals(oldBrush?.Color))
                     {
                         popover.UpdateColor();
                     }
