@@ -188,8 +188,8 @@ namespace ControlCenter.WPF.CustomControl
         /// </summary>
         private void OnRearrangeFavoriteColors((int, int) indices)
         {
-            var (s, t) = indices;
-            DeviceSettings.Device.Lights.SceneManager.RearrangeFavoriteColor(s, t);
+            var (sourceIndex, targetIndex) = indices;
+            DeviceSettings.Device.Lights.SceneManager.RearrangeFavoriteColor(sourceIndex, targetIndex);
         }
 
         public SceneColorPopover()
