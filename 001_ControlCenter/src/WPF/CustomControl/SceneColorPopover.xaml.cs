@@ -218,15 +218,15 @@ namespace ControlCenter.WPF.CustomControl
             {
                 FavoriteColorIndex = -1;
                 var favoriteColor = CurrentSceneEditColor.ToFavoriteColor(CurrentSceneEditBrightness);
-                if (InitialSceneParam is SceneColorParamModel lscm)
+                if (InitialSceneParam is SceneColorParamModel colorParam)
                 {
-                    lscm.Color = favoriteColor;
+                    colorParam.Color = favoriteColor;
                 }
-                else if (InitialSceneParam is SceneColorListParamModel lsclm)
+                else if (InitialSceneParam is SceneColorListParamModel colorListParam)
                 {
                     if (_sceneColorIndex >= 0)
                     {
-                        lsclm.Colors[_sceneColorIndex] = favoriteColor;
+                        colorListParam.Colors[_sceneColorIndex] = favoriteColor;
                     }
                 }
             }
