@@ -59,7 +59,7 @@ namespace ControlCenter
                                 // Only values strictly between DoNothing and DoNothingMaxOp pass,
                                 // so 1 to 3; "0", "4", negative numbers and non-numeric lines are
                                 // dropped silently.
-                                if (int.TryParse(command, out int opVal) && opVal > 0 && opVal < (int)ControlOperation.DoNothingMaxOp)
+                                if (int.TryParse(command, out int opVal) && opVal > (int)ControlOperation.DoNothing && opVal < (int)ControlOperation.DoNothingMaxOp)
                                 {
                                     // Handlers run on this background thread, not the UI thread.
                                     OnCommandReceived?.Invoke((ControlOperation)opVal);
