@@ -36,7 +36,7 @@ namespace ControlCenter.WPF.Converters
                 {
                     if (values.Count() > 2)
                     {
-                        if (values[2] != null && values[2] is LightStripSceneModel lightStripSceneModel)
+                        if (values[2] != null && values[2] is LightStripSceneModel)
                         {
                             sourceType = ColorSource.SceneColor;
                         }
