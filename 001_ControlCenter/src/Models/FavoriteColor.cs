@@ -119,8 +119,8 @@ namespace ControlCenter.Models
         {
             // HSV components are passed as 0–1 fractions. For example, Saturation 87 is passed as
             // 0.87.
-            var hex = ControlCenterExtensions.ColorFromHSV(Hue, Saturation / 100d, Brightness / 100d);
-            return $"#{hex.R:X2}{hex.G:X2}{hex.B:X2}";
+            var color = ControlCenterExtensions.ColorFromHSV(Hue, Saturation / 100d, Brightness / 100d);
+            return $"#{color.R:X2}{color.G:X2}{color.B:X2}";
         }
 
         /// <summary>
