@@ -93,9 +93,9 @@ namespace ControlCenter.Views
                 return;
             }
 
-            var fwuWindow = new Obvoto.BaseClasses.FirmwareUpdate.Views.FirmwareUpdateWindow(viewModel.FirmwareUpdateViewModel);
-            fwuWindow.Owner = this;
-            fwuWindow.ShowDialog();
+            var firmwareUpdateWindow = new Obvoto.BaseClasses.FirmwareUpdate.Views.FirmwareUpdateWindow(viewModel.FirmwareUpdateViewModel);
+            firmwareUpdateWindow.Owner = this;
+            firmwareUpdateWindow.ShowDialog();
 
             // Close this window if the device is no longer initialized.
             if (viewModel.Device?.IsInitialized != true)
