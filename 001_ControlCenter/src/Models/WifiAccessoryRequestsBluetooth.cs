@@ -55,8 +55,8 @@ namespace ControlCenter.Models
                 return false;
             }
 
-            var res = await client.SendAsync<WiFiAccessoryBluetoothPairingRequest, EmptyResponse>(Endpoints.PutBlePairing, request);
-            return res.Succeeded;
+            var response = await client.SendAsync<WiFiAccessoryBluetoothPairingRequest, EmptyResponse>(Endpoints.PutBlePairing, request);
+            return response.Succeeded;
         }
 
         #endregion
