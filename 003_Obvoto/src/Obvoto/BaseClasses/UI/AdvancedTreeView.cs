@@ -894,26 +894,26 @@ namespace Obvoto.BaseClasses.UI
 			{
 				return;
 			}
-			Brush brush = new SolidBrush(primaryBackColor);
-			Brush brush2 = new SolidBrush(secondaryBackColor);
+			Brush primaryBrush = new SolidBrush(primaryBackColor);
+			Brush secondaryBrush = new SolidBrush(secondaryBackColor);
 			// Stripe parity comes from the absolute y divided by ItemHeight, matching the row
 			// index parity used in DrawNode only while the panel top is a whole number of rows
 			// from zero. Example: ItemHeight 20, y 60 gives index 3, secondary color.
-			for (int num = panel.Bottom; num <= Height; num += base.ItemHeight)
+			for (int y = panel.Bottom; y <= Height; y += base.ItemHeight)
 			{
-				int num2 = base.ItemHeight;
+				int stripeHeight = base.ItemHeight;
                 // The last stripe is clipped to the control height so it never extends past the
                 // bottom edge.
-                if (num + num2 > Height)
+                if (y + stripeHeight > Height)
                 {
-                    num2 = Height - num;
+                    stripeHeight = Height - y;
                 }
-				Rectangle rect = new Rectangle(0, num, Width, num2);
-				Brush brush3 = ((num / base.ItemHeight % 2 == 0) ? brush : brush2);
-				pevent.Graphics.FillRectangle(brush3, rect);
+				Rectangle rect = new Rectangle(0, y, Width, stripeHeight);
+				Brush stripeBrush = ((y / base.ItemHeight % 2 == 0) ? primaryBrush : secondaryBrush);
+				pevent.Graphics.FillRectangle(stripeBrush, rect);
 			}
-			brush.Dispose();
-			brush2.Dispose();
+			primaryBrush.Dispose();
+			secondaryBrush.Dispose();
 		}
 
 		protected override void OnPaint(PaintEventArgs e)
