@@ -929,18 +929,18 @@ namespace Obvoto.BaseClasses.UI
 		private void UpdatePanel()
 		{
 			Collection<TreeNode> visibleNodes = GetVisibleNodes();
-			int num = Width;
+			int panelWidth = Width;
 			// Example: 12 visible nodes at ItemHeight 20 gives a 240 pixel tall panel.
-			int num2 = visibleNodes.Count * base.ItemHeight;
-            if (num2 > Height)
+			int panelHeight = visibleNodes.Count * base.ItemHeight;
+            if (panelHeight > Height)
             {
-                num -= panelScroll.Width;
+                panelWidth -= panelScroll.Width;
             }
             else
             {
                 panel.Location = new Point(0, 0);
             }
-			panel.Size = new Size(num, num2);
+			panel.Size = new Size(panelWidth, panelHeight);
 		}
 
 		private void panel_Paint(object sender, PaintEventArgs e)
