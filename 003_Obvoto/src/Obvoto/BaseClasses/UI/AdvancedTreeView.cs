@@ -946,13 +946,13 @@ namespace Obvoto.BaseClasses.UI
 		private void panel_Paint(object sender, PaintEventArgs e)
 		{
 			Collection<TreeNode> visibleNodes = GetVisibleNodes();
-			TreeNode[] array = new TreeNode[visibleNodes.Count];
-            visibleNodes.CopyTo(array,0);
-            int num = 0;
-            while (num < array.Length)
+			TreeNode[] nodes = new TreeNode[visibleNodes.Count];
+            visibleNodes.CopyTo(nodes,0);
+            int index = 0;
+            while (index < nodes.Length)
             {
-                DrawNode(e.Graphics, array[num], num);
-                num++;
+                DrawNode(e.Graphics, nodes[index], index);
+                index++;
             }
 		}
 
