@@ -966,10 +966,9 @@ namespace Obvoto.BaseClasses.UI
 			{
 				return;
 			}
-			RightToLeft rightToLeft = RightToLeft;
 			// Icons are drawn in a horizontally mirrored space so they appear from the right; the
 			// transform is reset before the text, which uses a right-to-left flag.
-			if (rightToLeft == RightToLeft.Yes)
+			if (RightToLeft == RightToLeft.Yes)
 			{
 				graphics.TranslateTransform((float)panel.Width, 0f);
 				graphics.ScaleTransform(-1f, 1f);
