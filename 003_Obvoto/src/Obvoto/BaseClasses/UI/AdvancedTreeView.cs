@@ -973,18 +973,18 @@ namespace Obvoto.BaseClasses.UI
 				graphics.TranslateTransform((float)panel.Width, 0f);
 				graphics.ScaleTransform(-1f, 1f);
 			}
-			int num;
+			int x;
 			// With HideSelection on, the selection images are shown only while the control has
 			// focus; otherwise the row gets normal stripes.
 			if (node.IsSelected && (!HideSelection || Focused) && selectionLeft != null && selectionMiddle != null && selectionRight != null)
 			{
-				num = 0;
+				x = 0;
 				// Left and right caps keep their own widths and the middle image fills what
 				// remains of the panel width.
 				int width = panel.Width - selectionLeft.Width - selectionRight.Width;
-				num = GraphicsHelper.DrawImageHorizontal(graphics, selectionLeft, num, index * base.ItemHeight, selectionLeft.Width, 0, false, false, 0.8f);
-				num = GraphicsHelper.DrawImageHorizontal(graphics, selectionMiddle, num, index * base.ItemHeight, width, 0, true, false, 0.8f);
-				num = GraphicsHelper.DrawImageHorizontal(graphics, selectionRight, num, index * base.ItemHeight, selectionRight.Width, 0, false, false, 0.8f);
+				x = GraphicsHelper.DrawImageHorizontal(graphics, selectionLeft, x, index * base.ItemHeight, selectionLeft.Width, 0, false, false, 0.8f);
+				x = GraphicsHelper.DrawImageHorizontal(graphics, selectionMiddle, x, index * base.ItemHeight, width, 0, true, false, 0.8f);
+				x = GraphicsHelper.DrawImageHorizontal(graphics, selectionRight, x, index * base.ItemHeight, selectionRight.Width, 0, false, false, 0.8f);
 			}
 			else
 			{
@@ -1002,63 +1002,63 @@ namespace Obvoto.BaseClasses.UI
 				brush.Dispose();
 			}
 			// Example: Indent 19, level 2, IconOffset 1 gives the expander at x 39.
-			num = base.Indent * node.Level;
+			x = base.Indent * node.Level;
 			if (iconMinus != null && iconPlus != null)
 			{
-				num += iconOffset;
+				x += iconOffset;
 				if (node.Nodes != null && node.Nodes.Count > 0)
 				{
-					Image image = iconPlus;
+					Image expanderIcon = iconPlus;
 					if (node.IsExpanded)
 					{
-						image = iconMinus;
+						expanderIcon = iconMinus;
 					}
-					num = GraphicsHelper.DrawImageHorizontal(graphics, image, num, index * base.ItemHeight, image.Width, 0, false, false, 1f);
+					x = GraphicsHelper.DrawImageHorizontal(graphics, expanderIcon, x, index * base.ItemHeight, expanderIcon.Width, 0, false, false, 1f);
 				}
 				else
 				{
 					// Leaves blank space the width of the plus icon on leaf nodes so their icons
 					// and text line up with nodes that have children.
-					num += iconPlus.Width;
+					x += iconPlus.Width;
 				}
 			}
-			Image image2 = null;
+			Image nodeImage = null;
 			// An expanded node uses NodeOpenIcon when set, and falls back to NodeIcon.
 			if (node.IsExpanded && nodeOpenIcon != null)
 			{
-				image2 = nodeOpenIcon;
+				nodeImage = nodeOpenIcon;
 			}
 			else if (nodeIcon != null)
 			{
-				image2 = nodeIcon;
+				nodeImage = nodeIcon;
 			}
-			if (image2 != null)
+			if (nodeImage != null)
 			{
-				num += nodeIconOffset;
-				num = GraphicsHelper.DrawImageHorizontal(graphics, image2, num, index * base.ItemHeight, image2.Width, 0, false, false, 1f);
+				x += nodeIconOffset;
+				x = GraphicsHelper.DrawImageHorizontal(graphics, nodeImage, x, index * base.ItemHeight, nodeImage.Width, 0, false, false, 1f);
 			}
 			if (RightToLeft == RightToLeft.Yes)
 			{
 				graphics.ResetTransform();
 			}
-			num += textOffset;
-			int width2 = panel.Width - num;
-			Rectangle layoutRectangle = new Rectangle(num, index * base.ItemHeight, width2, base.ItemHeight);
+			x += textOffset;
+			int textWidth = panel.Width - x;
+			Rectangle layoutRectangle = new Rectangle(x, index * base.ItemHeight, textWidth, base.ItemHeight);
 			StringFormat stringFormat = new StringFormat();
 			stringFormat.LineAlignment = StringAlignment.Center;
 			stringFormat.Trimming = StringTrimming.EllipsisCharacter;
 			stringFormat.FormatFlags = StringFormatFlags.NoWrap;
 			graphics.TextRenderingHint = textRenderingHint;
-			Brush brush2 = (node.IsSelected ? new SolidBrush(selectedForeColor) : new SolidBrush(ForeColor));
+			Brush textBrush = (node.IsSelected ? new SolidBrush(selectedForeColor) : new SolidBrush(ForeColor));
 			if (RightToLeft == RightToLeft.Yes)
 			{
 				stringFormat.FormatFlags |= StringFormatFlags.DirectionRightToLeft;
 				// In right-to-left mode the text box spans from zero to the mirrored start of the
 				// text, so the right-aligned text ends just left of the icons.
-				layoutRectangle = new Rectangle(0, index * base.ItemHeight, panel.Width - num, base.ItemHeight);
+				layoutRectangle = new Rectangle(0, index * base.ItemHeight, panel.Width - x, base.ItemHeight);
 			}
-			graphics.DrawString(node.Text, Font, brush2, layoutRectangle, stringFormat);
-			brush2.Dispose();
+			graphics.DrawString(node.Text, Font, textBrush, layoutRectangle, stringFormat);
+			textBrush.Dispose();
 			stringFormat.Dispose();
 		}
 
