@@ -1069,7 +1069,7 @@ namespace Obvoto.BaseClasses.UI
 		/// </summary>
 		private void panel_MouseClick(object sender, MouseEventArgs e)
 		{
-			bool flag = Focus();
+			Focus();
             TreeNode node = GetNode(e.Location);
 			if (node == null)
 			{
