@@ -1078,10 +1078,10 @@ namespace Obvoto.BaseClasses.UI
             int count = node.Nodes.Count;
             for (int i = 0; i < count && iconPlus != null && iconMinus != null; i++)
             {
-                int num = base.Indent * node.Level + iconOffset;
+                int expanderLeft = base.Indent * node.Level + iconOffset;
                 // Hit range is the expander's left edge through its width inclusive; this uses
                 // unmirrored x, so it follows the left-to-right layout.
-                if (e.Location.X < num || e.Location.X > num + iconPlus.Width)
+                if (e.Location.X < expanderLeft || e.Location.X > expanderLeft + iconPlus.Width)
                 {
                     break;
                 }
