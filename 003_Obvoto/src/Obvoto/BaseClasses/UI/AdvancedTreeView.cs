@@ -1132,9 +1132,7 @@ namespace Obvoto.BaseClasses.UI
             {
                 TreeNode node = (TreeNode)n;
 
-                Collection<TreeNode> collection = visibleNodes;
-                TreeNode item = node;
-                collection.Add(item);
+                visibleNodes.Add(node);
                 if (!node.IsExpanded)
                 {
                     continue;
