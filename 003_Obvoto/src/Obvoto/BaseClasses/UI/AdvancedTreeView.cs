@@ -1128,10 +1128,8 @@ namespace Obvoto.BaseClasses.UI
 				return;
 			}
 
-            foreach (var n in nodes)
+            foreach (TreeNode node in nodes)
             {
-                TreeNode node = (TreeNode)n;
-
                 visibleNodes.Add(node);
                 if (!node.IsExpanded)
                 {
