@@ -1177,8 +1177,7 @@ namespace Obvoto.BaseClasses.UI
 		/// </summary>
 		private Rectangle GetNodeRectangle(TreeNode node)
 		{
-			TreeNode treeNode = node;
-			if (treeNode == null)
+			if (node == null)
 			{
 				return Rectangle.Empty;
 			}
