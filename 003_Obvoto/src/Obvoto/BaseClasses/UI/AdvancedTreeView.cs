@@ -1182,14 +1182,14 @@ namespace Obvoto.BaseClasses.UI
 				return Rectangle.Empty;
 			}
 			Collection<TreeNode> visibleNodes = GetVisibleNodes();
-			int num = 0;
-			while (num < visibleNodes.Count)
+			int index = 0;
+			while (index < visibleNodes.Count)
 			{
-				if (visibleNodes[num] == node)
+				if (visibleNodes[index] == node)
 				{
-					return new Rectangle(0, num * base.ItemHeight, panel.Width, base.ItemHeight);
+					return new Rectangle(0, index * base.ItemHeight, panel.Width, base.ItemHeight);
 				}
-				num++;
+				index++;
 			}
 			return Rectangle.Empty;
 		}
