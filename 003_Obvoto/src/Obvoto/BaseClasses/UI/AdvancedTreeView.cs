@@ -337,7 +337,7 @@ namespace Obvoto.BaseClasses.UI
 			{
 				// Reference comparison: assigning an equal but distinct image still repaints,
 				// while assigning the same instance does not.
-				if ((object)selectionLeft != value)
+				if (selectionLeft != value)
 				{
 					selectionLeft = value;
 					Invalidate();
@@ -356,7 +356,7 @@ namespace Obvoto.BaseClasses.UI
 			}
 			set
 			{
-				if ((object)selectionMiddle != value)
+				if (selectionMiddle != value)
 				{
 					selectionMiddle = value;
 					Invalidate();
@@ -375,7 +375,7 @@ namespace Obvoto.BaseClasses.UI
 			}
 			set
 			{
-				if ((object)selectionRight != value)
+				if (selectionRight != value)
 				{
 					selectionRight = value;
 					Invalidate();
@@ -413,7 +413,7 @@ namespace Obvoto.BaseClasses.UI
 			}
 			set
 			{
-				if ((object)nodeIcon != value)
+				if (nodeIcon != value)
 				{
 					nodeIcon = value;
 					Invalidate();
@@ -432,7 +432,7 @@ namespace Obvoto.BaseClasses.UI
 			}
 			set
 			{
-				if ((object)nodeOpenIcon != value)
+				if (nodeOpenIcon != value)
 				{
 					nodeOpenIcon = value;
 					Invalidate();
@@ -470,7 +470,7 @@ namespace Obvoto.BaseClasses.UI
 			}
 			set
 			{
-				if ((object)iconPlus != value)
+				if (iconPlus != value)
 				{
 					iconPlus = value;
 					Invalidate();
@@ -489,7 +489,7 @@ namespace Obvoto.BaseClasses.UI
 			}
 			set
 			{
-				if ((object)iconMinus != value)
+				if (iconMinus != value)
 				{
 					iconMinus = value;
 					Invalidate();
