@@ -970,7 +970,7 @@ namespace Obvoto.BaseClasses.UI
 			// transform is reset before the text, which uses a right-to-left flag.
 			if (RightToLeft == RightToLeft.Yes)
 			{
-				graphics.TranslateTransform((float)panel.Width, 0f);
+				graphics.TranslateTransform(panel.Width, 0f);
 				graphics.ScaleTransform(-1f, 1f);
 			}
 			int x;
