@@ -43,7 +43,7 @@ namespace Obvoto.BaseClasses.UI
     private Image imageMarkerTrimAfter;
     private Image imageMarkerTrimAfterSelected;
     private bool isCurrentPositionSelected;
-    private bool trimAfterBeginSelected;
+    private bool isTrimBeforeEndSelected;
     private bool isTrimAfterBeginSelected;
     private TimelineControl.Selected selected;
     private Point posImageMarkerCurrentPosition = new Point(0, 0);
@@ -555,7 +555,7 @@ namespace Obvoto.BaseClasses.UI
       if (this.IsMouseOverRectangle(e.Location, this.posImageMarkerTrimBefore, this.ImageMarkerTrimBefore.Size))
       {
         selected = TimelineControl.Selected.TrimBefore;
-        this.trimAfterBeginSelected = true;
+        this.isTrimBeforeEndSelected = true;
         if (this.TrimBeforeEndSelected != null)
           this.TrimBeforeEndSelected(this, new EventArgs());
       }
@@ -626,9 +626,7 @@ namespace Obvoto.BaseClasses.UI
         this.MoveCurrentPosition();
         return;
       }
-        // The flag named trimAfterBeginSelected is the one set when the trim-before marker is
-        // grabbed in MouseDown.
-        if (this.ImageMarkerTrimBefore != null && this.trimAfterBeginSelected)
+        if (this.ImageMarkerTrimBefore != null && this.isTrimBeforeEndSelected)
         {
             // The trim-before marker moves from the bar's left edge up to the right edge of the
             // trim-after marker, so the two trim positions cannot cross while dragging.
@@ -698,7 +696,7 @@ namespace Obvoto.BaseClasses.UI
         // All drag flags are cleared on every mouse-up. SeekingEnd is raised even when no seek
         // began, so handlers must tolerate unmatched calls.
         this.isCurrentPositionSelected = false;
-        this.trimAfterBeginSelected = false;
+        this.isTrimBeforeEndSelected = false;
         this.isTrimAfterBeginSelected = false;
         if (this.SeekingEnd == null)
           return;
