@@ -493,37 +493,37 @@ namespace Obvoto.BaseClasses.UI
     protected override void OnPaint(PaintEventArgs e)
     {
           base.OnPaint(e);
-          Image image = null;
+          Image currentPositionImage = null;
           // The selected image is used only when one is set. Otherwise the normal marker image is
           // drawn, so selection has no visual cue without it.
           if (this.selected == TimelineControl.Selected.CurrentPosition && this.ImageMarkerCurrentPositionSelected != null)
-              image = this.ImageMarkerCurrentPositionSelected;
+              currentPositionImage = this.ImageMarkerCurrentPositionSelected;
           else
-              image = this.ImageMarkerCurrentPosition;
-          if (image != null)
+              currentPositionImage = this.ImageMarkerCurrentPosition;
+          if (currentPositionImage != null)
           {
-              Rectangle rect = new Rectangle(this.posImageMarkerCurrentPosition, image.Size);
-              e.Graphics.DrawImage(image, rect);
+              Rectangle rect = new Rectangle(this.posImageMarkerCurrentPosition, currentPositionImage.Size);
+              e.Graphics.DrawImage(currentPositionImage, rect);
           }
-          Image image1 = null;
+          Image trimBeforeImage = null;
           if (this.selected == TimelineControl.Selected.TrimBefore && this.ImageMarkerTrimBeforeSelected != null)
-              image1 = this.ImageMarkerTrimBeforeSelected;
+              trimBeforeImage = this.ImageMarkerTrimBeforeSelected;
           else
-              image1 = this.ImageMarkerTrimBefore;
-          if (image1 != null)
+              trimBeforeImage = this.ImageMarkerTrimBefore;
+          if (trimBeforeImage != null)
           {
-              Rectangle rect = new Rectangle(this.posImageMarkerTrimBefore, image1.Size);
-              e.Graphics.DrawImage(image1, rect);
+              Rectangle rect = new Rectangle(this.posImageMarkerTrimBefore, trimBeforeImage.Size);
+              e.Graphics.DrawImage(trimBeforeImage, rect);
           }
-          Image image2 = null;
+          Image trimAfterImage = null;
           if (this.selected == TimelineControl.Selected.TrimAfter && this.ImageMarkerTrimAfterSelected != null)
-              image2 = this.ImageMarkerTrimAfterSelected;
+              trimAfterImage = this.ImageMarkerTrimAfterSelected;
           else
-              image2 = this.ImageMarkerTrimAfter;
-          if (image2 != null)
+              trimAfterImage = this.ImageMarkerTrimAfter;
+          if (trimAfterImage != null)
           {
-              Rectangle rect = new Rectangle(this.posImageMarkerTrimAfter, image2.Size);
-              e.Graphics.DrawImage(image2, rect);
+              Rectangle rect = new Rectangle(this.posImageMarkerTrimAfter, trimAfterImage.Size);
+              e.Graphics.DrawImage(trimAfterImage, rect);
           }
           // Text is drawn beside the playhead and flips to its left once the marker passes the
           // bar's middle, so it stays inside the control. This path dereferences
