@@ -530,13 +530,13 @@ namespace Obvoto.BaseClasses.UI
           // ImageMarkerCurrentPosition, so Text must be empty while that image is null.
           if (this.Text.Length > 0)
           {
-              SizeF sizeF = e.Graphics.MeasureString(this.Text, this.Font);
-              int num = 2;
+              SizeF textSize = e.Graphics.MeasureString(this.Text, this.Font);
+              int textGap = 2;
               // Bottom-aligns the text with the playhead image, one pixel above its lower edge.
-              int y = this.posImageMarkerCurrentPosition.Y + (int) (this.ImageMarkerCurrentPosition.Height - (sizeF.Height + 1f));
-              Point position = new Point(this.posImageMarkerCurrentPosition.X + this.ImageMarkerCurrentPosition.Width + num, y);
+              int y = this.posImageMarkerCurrentPosition.Y + (int) (this.ImageMarkerCurrentPosition.Height - (textSize.Height + 1f));
+              Point position = new Point(this.posImageMarkerCurrentPosition.X + this.ImageMarkerCurrentPosition.Width + textGap, y);
               if (this.posImageMarkerCurrentPosition.X - this.ImageMarkerCurrentPosition.Width / 2 > this.trackBarVolume.Width / 2)
-                  position.X = this.posImageMarkerCurrentPosition.X - (int) (sizeF.Width + 0.5f) - num;
+                  position.X = this.posImageMarkerCurrentPosition.X - (int) (textSize.Width + 0.5f) - textGap;
               e.Graphics.DrawString(this.Text, this.Font, Brushes.Black, position);
           }
     }
