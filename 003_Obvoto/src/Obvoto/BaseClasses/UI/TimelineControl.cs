@@ -123,8 +123,7 @@ namespace Obvoto.BaseClasses.UI
         this.trimBeforeEndPosition = value;
         if (this.trackBarVolume != null)
         {
-          int num = this.trackBarVolume.Left + this.PositionToPixel(this.trimBeforeEndPosition);
-          this.posImageMarkerTrimBefore.X = num;
+          this.posImageMarkerTrimBefore.X = this.trackBarVolume.Left + this.PositionToPixel(this.trimBeforeEndPosition);
           this.trackBarVolume.TrimBeforeEndPercent = this.PixelToPercent(this.posImageMarkerTrimBefore.X - this.trackBarVolume.Left);
         }
         if (this.TrimBeforeEndPositionChanged != null)
