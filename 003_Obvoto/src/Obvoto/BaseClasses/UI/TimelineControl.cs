@@ -596,10 +596,10 @@ namespace Obvoto.BaseClasses.UI
           // changes.
           if (this.trackBarVolume.TrimBeforeSelected || this.trackBarVolume.TrimAfterSelected)
           {
-            ulong num = this.trackBarVolume.TrimBeforeSelected ? this.trimBeforeEndPosition : this.trimAfterBeginPosition;
-            if (num != this.currentPosition)
+            ulong trimPosition = this.trackBarVolume.TrimBeforeSelected ? this.trimBeforeEndPosition : this.trimAfterBeginPosition;
+            if (trimPosition != this.currentPosition)
             {
-              this.currentPosition = num;
+              this.currentPosition = trimPosition;
               if (this.ImageMarkerCurrentPosition != null)
                 this.posImageMarkerCurrentPosition.X = this.trackBarVolume.Left - this.ImageMarkerCurrentPosition.Width / 2 + this.PositionToPixel(this.currentPosition);
               if (this.CurrentPositionChanged != null)
@@ -631,10 +631,10 @@ namespace Obvoto.BaseClasses.UI
             // trim-after marker, so the two trim positions cannot cross while dragging.
             if (!this.MoveImage(this.ImageMarkerTrimBefore, TimelineControl.ImageAligment.Left, ref this.posImageMarkerTrimBefore, this.trackBarVolume.Left, this.posImageMarkerTrimAfter.X + this.ImageMarkerTrimAfter.Width))
                 return;
-            ulong num = this.PixelToPosition(this.posImageMarkerTrimBefore.X - this.trackBarVolume.Left);
-            if (num != this.trimBeforeEndPosition)
+            ulong position = this.PixelToPosition(this.posImageMarkerTrimBefore.X - this.trackBarVolume.Left);
+            if (position != this.trimBeforeEndPosition)
             {
-                this.trimBeforeEndPosition = num;
+                this.trimBeforeEndPosition = position;
                 if (this.TrimBeforeEndPositionChanged != null)
                     this.TrimBeforeEndPositionChanged(this.trimBeforeEndPosition);
                 // The playhead follows the trim marker only while the bar reports that marker as
@@ -664,10 +664,10 @@ namespace Obvoto.BaseClasses.UI
         {
             // The trim-after position is read at the marker's right edge, because the marker is
             // drawn Right-aligned.
-            ulong num = this.PixelToPosition(this.posImageMarkerTrimAfter.X + this.ImageMarkerTrimAfter.Width - this.trackBarVolume.Left);
-            if (num != this.trimAfterBeginPosition)
+            ulong position = this.PixelToPosition(this.posImageMarkerTrimAfter.X + this.ImageMarkerTrimAfter.Width - this.trackBarVolume.Left);
+            if (position != this.trimAfterBeginPosition)
             {
-                this.trimAfterBeginPosition = num;
+                this.trimAfterBeginPosition = position;
                 if (this.TrimAfterBeginPositionChanged != null)
                     this.TrimAfterBeginPositionChanged(this.trimAfterBeginPosition);
                 if (this.trackBarVolume.TrimAfterSelected && this.currentPosition != this.trimAfterBeginPosition)
@@ -832,10 +832,10 @@ namespace Obvoto.BaseClasses.UI
         return;
       if (this.trackBarVolume != null)
       {
-        ulong num = this.PixelToPosition(this.posImageMarkerCurrentPosition.X + this.ImageMarkerCurrentPosition.Width / 2 - this.trackBarVolume.Left);
-        if (num != this.currentPosition)
+        ulong position = this.PixelToPosition(this.posImageMarkerCurrentPosition.X + this.ImageMarkerCurrentPosition.Width / 2 - this.trackBarVolume.Left);
+        if (position != this.currentPosition)
         {
-          this.currentPosition = num;
+          this.currentPosition = position;
           if (this.CurrentPositionChanged != null)
             this.CurrentPositionChanged(this.currentPosition);
         }
