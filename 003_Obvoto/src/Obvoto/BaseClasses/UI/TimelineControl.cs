@@ -793,8 +793,8 @@ namespace Obvoto.BaseClasses.UI
         return 0;
       // Pixels per position unit. It is rounded to the nearest pixel, so with a 400 px bar and
       // MaxPosition 100, position 37 maps to pixel 148.
-      double num = (double) this.trackBarVolume.Width / (double) this.maxPosition;
-      return (int) ((double) position * num + 0.5);
+      double pixelsPerPosition = (double) this.trackBarVolume.Width / (double) this.maxPosition;
+      return (int) ((double) position * pixelsPerPosition + 0.5);
     }
 
     private double PixelToPercent(int pixel)
@@ -811,8 +811,8 @@ namespace Obvoto.BaseClasses.UI
       // A MaxPosition of zero divides by zero here. The double result is then infinite, and
       // converting that to ulong is undefined. A negative pixel, from a cursor left of the bar,
       // gives a negative double before the cast.
-      double num = (double) this.trackBarVolume.Width / (double) this.maxPosition;
-      return (ulong) ((double) pixel / num + 0.5);
+      double pixelsPerPosition = (double) this.trackBarVolume.Width / (double) this.maxPosition;
+      return (ulong) ((double) pixel / pixelsPerPosition + 0.5);
     }
 
     private bool IsMouseOverRectangle(Point mousePos, Point location, Size size)
