@@ -653,9 +653,8 @@ namespace Obvoto.BaseClasses.UI
             double percent1 = this.PixelToPercent(this.posImageMarkerTrimBefore.X - this.trackBarVolume.Left);
             if (percent1 != this.trackBarVolume.TrimBeforeEndPercent)
                 this.trackBarVolume.TrimBeforeEndPercent = percent1;
-            double percent2 = percent1;
-            if (percent2 != this.trackBarVolume.CurrentPositionPercent)
-                this.trackBarVolume.CurrentPositionPercent = percent2;
+            if (percent1 != this.trackBarVolume.CurrentPositionPercent)
+                this.trackBarVolume.CurrentPositionPercent = percent1;
             return;
         }
         // The trim-after marker's lower limit is the trim-before marker's X minus the trim-after
@@ -684,9 +683,8 @@ namespace Obvoto.BaseClasses.UI
             double percent1 = this.PixelToPercent(this.posImageMarkerTrimAfter.X + this.ImageMarkerTrimAfter.Width - this.trackBarVolume.Left);
             if (percent1 != this.trackBarVolume.TrimAfterBeginPercent)
                 this.trackBarVolume.TrimAfterBeginPercent = percent1;
-            double percent2 = percent1;
-            if (percent2 != this.trackBarVolume.CurrentPositionPercent)
-                this.trackBarVolume.CurrentPositionPercent = percent2;
+            if (percent1 != this.trackBarVolume.CurrentPositionPercent)
+                this.trackBarVolume.CurrentPositionPercent = percent1;
         }
     }
 
