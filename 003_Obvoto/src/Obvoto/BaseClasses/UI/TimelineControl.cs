@@ -650,11 +650,11 @@ namespace Obvoto.BaseClasses.UI
             // position lies.
             if (this.ImageMarkerCurrentPosition != null)
                 this.posImageMarkerCurrentPosition.X = this.posImageMarkerTrimBefore.X - this.ImageMarkerCurrentPosition.Width / 2;
-            double percent1 = this.PixelToPercent(this.posImageMarkerTrimBefore.X - this.trackBarVolume.Left);
-            if (percent1 != this.trackBarVolume.TrimBeforeEndPercent)
-                this.trackBarVolume.TrimBeforeEndPercent = percent1;
-            if (percent1 != this.trackBarVolume.CurrentPositionPercent)
-                this.trackBarVolume.CurrentPositionPercent = percent1;
+            double percent = this.PixelToPercent(this.posImageMarkerTrimBefore.X - this.trackBarVolume.Left);
+            if (percent != this.trackBarVolume.TrimBeforeEndPercent)
+                this.trackBarVolume.TrimBeforeEndPercent = percent;
+            if (percent != this.trackBarVolume.CurrentPositionPercent)
+                this.trackBarVolume.CurrentPositionPercent = percent;
             return;
         }
         // The trim-after marker's lower limit is the trim-before marker's X minus the trim-after
@@ -680,11 +680,11 @@ namespace Obvoto.BaseClasses.UI
             // position lies.
             if (this.ImageMarkerCurrentPosition != null)
                 this.posImageMarkerCurrentPosition.X = this.posImageMarkerTrimAfter.X + this.ImageMarkerTrimAfter.Width - this.ImageMarkerCurrentPosition.Width / 2;
-            double percent1 = this.PixelToPercent(this.posImageMarkerTrimAfter.X + this.ImageMarkerTrimAfter.Width - this.trackBarVolume.Left);
-            if (percent1 != this.trackBarVolume.TrimAfterBeginPercent)
-                this.trackBarVolume.TrimAfterBeginPercent = percent1;
-            if (percent1 != this.trackBarVolume.CurrentPositionPercent)
-                this.trackBarVolume.CurrentPositionPercent = percent1;
+            double percent = this.PixelToPercent(this.posImageMarkerTrimAfter.X + this.ImageMarkerTrimAfter.Width - this.trackBarVolume.Left);
+            if (percent != this.trackBarVolume.TrimAfterBeginPercent)
+                this.trackBarVolume.TrimAfterBeginPercent = percent;
+            if (percent != this.trackBarVolume.CurrentPositionPercent)
+                this.trackBarVolume.CurrentPositionPercent = percent;
         }
     }
 
