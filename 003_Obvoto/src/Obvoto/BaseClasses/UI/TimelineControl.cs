@@ -292,7 +292,7 @@ namespace Obvoto.BaseClasses.UI
       }
     }
 
-    [Category("Images"), DefaultValue((string) null), Description("Marker (Current position)")]
+    [Category("Images"), DefaultValue(null), Description("Marker (Current position)")]
     public Image ImageMarkerCurrentPosition
     {
       get
@@ -306,7 +306,7 @@ namespace Obvoto.BaseClasses.UI
       }
     }
 
-    [Description("Marker (Current position) - Selected"), DefaultValue((string) null), Category("Images")]
+    [Description("Marker (Current position) - Selected"), DefaultValue(null), Category("Images")]
     public Image ImageMarkerCurrentPositionSelected
     {
       get
@@ -319,7 +319,7 @@ namespace Obvoto.BaseClasses.UI
       }
     }
 
-    [DefaultValue((string) null), Category("Images"), Description("Marker (Trim before)")]
+    [DefaultValue(null), Category("Images"), Description("Marker (Trim before)")]
     public Image ImageMarkerTrimBefore
     {
       get
@@ -333,7 +333,7 @@ namespace Obvoto.BaseClasses.UI
       }
     }
 
-    [Description("Marker (Trim before) - Selected"), DefaultValue((string) null), Category("Images")]
+    [Description("Marker (Trim before) - Selected"), DefaultValue(null), Category("Images")]
     public Image ImageMarkerTrimBeforeSelected
     {
       get
@@ -346,7 +346,7 @@ namespace Obvoto.BaseClasses.UI
       }
     }
 
-    [DefaultValue((string) null), Category("Images"), Description("Marker (Trim after)")]
+    [DefaultValue(null), Category("Images"), Description("Marker (Trim after)")]
     public Image ImageMarkerTrimAfter
     {
       get
@@ -360,7 +360,7 @@ namespace Obvoto.BaseClasses.UI
       }
     }
 
-    [Category("Images"), Description("Marker (Trim after) - Selected"), DefaultValue((string) null)]
+    [Category("Images"), Description("Marker (Trim after) - Selected"), DefaultValue(null)]
     public Image ImageMarkerTrimAfterSelected
     {
       get
@@ -373,7 +373,7 @@ namespace Obvoto.BaseClasses.UI
       }
     }
 
-    [Category("Images"), DefaultValue((string) null), Description("Slider left")]
+    [Category("Images"), DefaultValue(null), Description("Slider left")]
     public Image ImageSliderLeft
     {
       get
@@ -386,7 +386,7 @@ namespace Obvoto.BaseClasses.UI
       }
     }
 
-    [Category("Images"), Description("Slider middle left"), DefaultValue((string) null)]
+    [Category("Images"), Description("Slider middle left"), DefaultValue(null)]
     public Image ImageSliderMiddleLeft
     {
       get
@@ -399,7 +399,7 @@ namespace Obvoto.BaseClasses.UI
       }
     }
 
-    [Category("Images"), Description("Slider middle"), DefaultValue((string) null)]
+    [Category("Images"), Description("Slider middle"), DefaultValue(null)]
     public Image ImageSliderMiddle
     {
       get
@@ -412,7 +412,7 @@ namespace Obvoto.BaseClasses.UI
       }
     }
 
-    [Category("Images"), Description("Slider middle right"), DefaultValue((string) null)]
+    [Category("Images"), Description("Slider middle right"), DefaultValue(null)]
     public Image ImageSliderMiddleRight
     {
       get
@@ -425,7 +425,7 @@ namespace Obvoto.BaseClasses.UI
       }
     }
 
-    [Category("Images"), Description("Slider right"), DefaultValue((string) null)]
+    [Category("Images"), Description("Slider right"), DefaultValue(null)]
     public Image ImageSliderRight
     {
       get
@@ -438,7 +438,7 @@ namespace Obvoto.BaseClasses.UI
       }
     }
 
-    [DefaultValue((string) null), Category("Images"), Description("Trim marker")]
+    [DefaultValue(null), Category("Images"), Description("Trim marker")]
     public Image ImageSliderTrim
     {
       get
@@ -452,7 +452,7 @@ namespace Obvoto.BaseClasses.UI
       }
     }
 
-    [DefaultValue((string) null), Description("Trim marker (Selected)"), Category("Images")]
+    [DefaultValue(null), Description("Trim marker (Selected)"), Category("Images")]
     public Image ImageSliderTrimSelected
     {
       get
