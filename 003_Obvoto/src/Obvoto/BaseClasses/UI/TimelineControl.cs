@@ -792,14 +792,14 @@ namespace Obvoto.BaseClasses.UI
       // Pixels per position unit. It is rounded to the nearest pixel, so with a 400 px bar and
       // MaxPosition 100, position 37 maps to pixel 148.
       double pixelsPerPosition = (double) this.trackBarVolume.Width / (double) this.maxPosition;
-      return (int) ((double) position * pixelsPerPosition + 0.5);
+      return (int) (position * pixelsPerPosition + 0.5);
     }
 
     private double PixelToPercent(int pixel)
     {
       // Returns a 0 to 100 share of the bar width, as TimelineBar's *Percent properties take it. A
       // zero-width bar divides by zero and yields infinity or NaN.
-      return (double) pixel * 100.0 / (double) this.trackBarVolume.Width;
+      return pixel * 100.0 / this.trackBarVolume.Width;
     }
 
     private ulong PixelToPosition(int pixel)
@@ -810,7 +810,7 @@ namespace Obvoto.BaseClasses.UI
       // converting that to ulong is undefined. A negative pixel, from a cursor left of the bar,
       // gives a negative double before the cast.
       double pixelsPerPosition = (double) this.trackBarVolume.Width / (double) this.maxPosition;
-      return (ulong) ((double) pixel / pixelsPerPosition + 0.5);
+      return (ulong) (pixel / pixelsPerPosition + 0.5);
     }
 
     private bool IsMouseOverRectangle(Point mousePos, Point location, Size size)
