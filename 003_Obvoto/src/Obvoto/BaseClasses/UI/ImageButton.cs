@@ -1069,8 +1069,7 @@ namespace Obvoto.BaseClasses.UI
 		{
 			// Degrees per tick = 360 * rotations per second / ticks per second. Example: 360 * 0.3
 			// / (1000/50) = 5.4, which the (int) cast below truncates to 5 degrees.
-			float degreeTotal = 360*this.loadingIconRotationSpeedSeconds/(1000.0f/this.timerSpinner.Interval);
-			float degreeStep = degreeTotal;
+			float degreeStep = 360*this.loadingIconRotationSpeedSeconds/(1000.0f/this.timerSpinner.Interval);
 			this.angle += (int)degreeStep;
 			// An angle of exactly 180 is never kept; the step is added a second time so that value
 			// is skipped.
