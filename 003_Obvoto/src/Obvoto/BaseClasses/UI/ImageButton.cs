@@ -100,7 +100,7 @@ namespace Obvoto.BaseClasses.UI
 			this.timerBlend.Tick += this.timerBlend_Tick;
 			// Integer division: the defaults give 50/10 = 5 ms per blend tick. BlendNumSteps must
 			// not be zero or this throws.
-			this.timerBlend.Interval = (int)this.stateBlendSpeed/this.stateBlendSteps;
+			this.timerBlend.Interval = this.stateBlendSpeed/this.stateBlendSteps;
 			this.timerSpinner = new Timer();
 			this.timerSpinner.Enabled = false;
 			this.timerSpinner.Tick += this.timerSpinner_Tick;
@@ -809,7 +809,7 @@ namespace Obvoto.BaseClasses.UI
 			{
 				this.timerBlend = new Timer();
 				this.timerBlend.Tick += this.timerBlend_Tick;
-				this.timerBlend.Interval = (int)this.stateBlendSpeed/this.stateBlendSteps;
+				this.timerBlend.Interval = this.stateBlendSpeed/this.stateBlendSteps;
 				this.timerBlend.Enabled = this.imagePrev != null;
 			}
 			if (this.timerSpinner == null)
@@ -1348,12 +1348,12 @@ namespace Obvoto.BaseClasses.UI
 						if(((this.imagePrev == this.imageHighlight) && (this.imageCalculated == this.imageRegular)) ||
                             ((this.imagePrev == this.imageRegular) && (this.imageCalculated == this.imageHighlight)))
 						{
-                            this.timerBlend.Interval = (int)this.stateBlendHighlightSpeed/this.stateBlendHighlightSteps;
+                            this.timerBlend.Interval = this.stateBlendHighlightSpeed/this.stateBlendHighlightSteps;
 							this.opacityStep = 1.0f/(float)this.stateBlendHighlightSteps;
 						}
 						else
 						{
-                            this.timerBlend.Interval = (int)this.stateBlendSpeed/this.stateBlendSteps;
+                            this.timerBlend.Interval = this.stateBlendSpeed/this.stateBlendSteps;
                             this.opacityStep = 1.0f / (float)this.stateBlendSteps;
 						}
 						
