@@ -1349,12 +1349,12 @@ namespace Obvoto.BaseClasses.UI
                             ((this.imagePrev == this.imageRegular) && (this.imageCalculated == this.imageHighlight)))
 						{
                             this.timerBlend.Interval = this.stateBlendHighlightSpeed/this.stateBlendHighlightSteps;
-							this.opacityStep = 1.0f/(float)this.stateBlendHighlightSteps;
+							this.opacityStep = 1.0f/this.stateBlendHighlightSteps;
 						}
 						else
 						{
                             this.timerBlend.Interval = this.stateBlendSpeed/this.stateBlendSteps;
-                            this.opacityStep = 1.0f / (float)this.stateBlendSteps;
+                            this.opacityStep = 1.0f / this.stateBlendSteps;
 						}
 						
 						this.timerBlend.Enabled = true;
