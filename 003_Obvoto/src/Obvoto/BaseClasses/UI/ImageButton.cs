@@ -1289,7 +1289,6 @@ namespace Obvoto.BaseClasses.UI
 								// Together with the EllipsisCharacter trimming, this shortens text
 								// that is too long.
 								int textLeft = Math.Min(textSize.Width, (this.Width - xpos));
-								int textWidth = textSize.Width;
 								int textHeight = textSize.Height;
 								Rectangle foregroundRect = new Rectangle(xpos,textTop,textLeft,textHeight);
 								foregroundRect.X += textMargin.Left;
