@@ -1288,9 +1288,9 @@ namespace Obvoto.BaseClasses.UI
 								// The width is capped at the space left to the right of the icon.
 								// Together with the EllipsisCharacter trimming, this shortens text
 								// that is too long.
-								int textLeft = Math.Min(textSize.Width, (this.Width - xpos));
+								int textWidth = Math.Min(textSize.Width, (this.Width - xpos));
 								int textHeight = textSize.Height;
-								Rectangle foregroundRect = new Rectangle(xpos,textTop,textLeft,textHeight);
+								Rectangle foregroundRect = new Rectangle(xpos,textTop,textWidth,textHeight);
 								foregroundRect.X += textMargin.Left;
 								foregroundRect.Y += textMargin.Top;
 								if (shadow)
