@@ -703,10 +703,10 @@ namespace Obvoto.BaseClasses.UI
             {
               if (RightToLeft == RightToLeft.No)
               {
-                int left1 = width - filledWidth;
+                int remaining = width - filledWidth;
                 if (drawBackgroundForProgress)
                 {
-                  left1 = width;
+                  remaining = width;
                 }
                 else
                 {
@@ -727,7 +727,7 @@ namespace Obvoto.BaseClasses.UI
                     // left, middle and right pieces are drawn end to end.
                     x = GraphicsHelper.DrawImageHorizontal(e.Graphics, imageActiveLeftOrTop, x, y, diff, imageActiveLeftOrTop.Width - diff);
 
-                    left1 -= diff;
+                    remaining -= diff;
                   }
                 }
 
@@ -742,7 +742,7 @@ namespace Obvoto.BaseClasses.UI
 
                     x = GraphicsHelper.DrawImageHorizontal(e.Graphics, imageActiveMiddle, x, y, diff, 0, true);
 
-                    left1 -= diff;
+                    remaining -= diff;
                   }
                 }
 
@@ -758,7 +758,7 @@ namespace Obvoto.BaseClasses.UI
 
                     x = GraphicsHelper.DrawImageHorizontal(e.Graphics, imageActiveRightOrBottom, x, y, diff, imageActiveRightOrBottom.Width - diff);
 
-                    left1 -= diff;
+                    remaining -= diff;
                   }
                 }
               }
@@ -772,7 +772,7 @@ namespace Obvoto.BaseClasses.UI
                 e.Graphics.ScaleTransform(-1, 1);
                 e.Graphics.TranslateTransform(-2.0f * x, 0);
 
-                int left1 = width - filledWidth;
+                int remaining = width - filledWidth;
 
                 // right picture
                 if (imageActiveRightOrBottom != null)
@@ -787,7 +787,7 @@ namespace Obvoto.BaseClasses.UI
 
                     x = GraphicsHelper.DrawImageHorizontal(e.Graphics, imageActiveRightOrBottom, x, y, diff, imageActiveRightOrBottom.Width - diff);
 
-                    left1 -= diff;
+                    remaining -= diff;
                   }
                 }
 
@@ -805,7 +805,7 @@ namespace Obvoto.BaseClasses.UI
 
                     x = GraphicsHelper.DrawImageHorizontal(e.Graphics, imageActiveMiddle, x, y, diff, 0, true);
 
-                    left1 -= diff;
+                    remaining -= diff;
                   }
                 }
 
@@ -822,7 +822,7 @@ namespace Obvoto.BaseClasses.UI
 
                     x = GraphicsHelper.DrawImageHorizontal(e.Graphics, imageActiveLeftOrTop, x, y, diff, imageActiveLeftOrTop.Width - diff);
 
-                    left1 -= diff;
+                    remaining -= diff;
                   }
                 }
 
@@ -834,12 +834,12 @@ namespace Obvoto.BaseClasses.UI
             // draw filled
             if (filledWidth > 0)
             {
-              int left1 = filledWidth;
+              int remaining = filledWidth;
 
               x = imageKnob.Width / 2;
 
               // draw left picture
-              if (left1 >= 0)
+              if (remaining >= 0)
               {
                 Image leftImage = imageFilledLeftOrTop;
                 if ((Enabled == false) && (imageFilledDisabledLeftOrTop != null))
@@ -847,15 +847,15 @@ namespace Obvoto.BaseClasses.UI
                   leftImage = imageFilledDisabledLeftOrTop;
                 }
 
-                int diffLocal = Math.Min(left1, leftImage.Width);
+                int diffLocal = Math.Min(remaining, leftImage.Width);
 
                 x = GraphicsHelper.DrawImageHorizontal(e.Graphics, leftImage, x, y, diffLocal, 0);
 
-                left1 -= diffLocal;
+                remaining -= diffLocal;
               }
 
               // draw middle picture
-              if (left1 >= 0)
+              if (remaining >= 0)
               {
                 Image middle = imageFilledMiddle;
                 if ((Enabled == false) && (imageFilledDisabledMiddle != null))
@@ -863,15 +863,15 @@ namespace Obvoto.BaseClasses.UI
                   middle = imageFilledDisabledMiddle;
                 }
 
-                int diffLocal = Math.Min(left1, activeWidth);
+                int diffLocal = Math.Min(remaining, activeWidth);
 
                 x = GraphicsHelper.DrawImageHorizontal(e.Graphics, middle, x, y, diffLocal, 0, true);
 
-                left1 -= diffLocal;
+                remaining -= diffLocal;
               }
 
               // draw right picture
-              if (left1 >= 0)
+              if (remaining >= 0)
               {
                 Image rightImage = imageFilledRightOrBottom;
                 if ((Enabled == false) && (imageFilledDisabledRightOrBottom != null))
@@ -879,11 +879,11 @@ namespace Obvoto.BaseClasses.UI
                   rightImage = imageFilledDisabledRightOrBottom;
                 }
 
-                int diffLocal = Math.Min(left1, rightImage.Width);
+                int diffLocal = Math.Min(remaining, rightImage.Width);
 
                 x = GraphicsHelper.DrawImageHorizontal(e.Graphics, rightImage, x, y, diffLocal, 0);
 
-                left1 -= diffLocal;
+                remaining -= diffLocal;
               }
             }
 
@@ -978,11 +978,11 @@ namespace Obvoto.BaseClasses.UI
 
             if (drawBackground)
             {
-              int left1 = width - filledWidth;
+              int remaining = width - filledWidth;
 
               if (drawBackgroundForProgress)
               {
-                left1 = width;
+                remaining = width;
               }
               else
               {
@@ -1000,7 +1000,7 @@ namespace Obvoto.BaseClasses.UI
 
                   x = GraphicsHelper.DrawImageVertical(e.Graphics, imageActiveLeftOrTop, y, x, diff, imageActiveLeftOrTop.Height - diff);
 
-                  left1 -= diff;
+                  remaining -= diff;
                 }
               }
 
@@ -1015,7 +1015,7 @@ namespace Obvoto.BaseClasses.UI
 
                   x = GraphicsHelper.DrawImageVertical(e.Graphics, imageActiveMiddle, y, x, diff, 0, true);
 
-                  left1 -= diff;
+                  remaining -= diff;
                 }
               }
 
@@ -1031,7 +1031,7 @@ namespace Obvoto.BaseClasses.UI
 
                   x = GraphicsHelper.DrawImageVertical(e.Graphics, imageActiveRightOrBottom, y, x, diff, imageActiveRightOrBottom.Height - diff);
 
-                  left1 -= diff;
+                  remaining -= diff;
                 }
               }
             }
@@ -1039,12 +1039,12 @@ namespace Obvoto.BaseClasses.UI
             // draw filled
             if (filledWidth > 0)
             {
-              int left1 = filledWidth;
+              int remaining = filledWidth;
 
               x = imageKnob.Height / 2;
 
               // draw left picture
-              if (left1 >= 0)
+              if (remaining >= 0)
               {
                 Image left = imageFilledLeftOrTop;
                 if ((Enabled == false) && (imageFilledDisabledLeftOrTop != null))
@@ -1052,31 +1052,31 @@ namespace Obvoto.BaseClasses.UI
                   left = imageFilledDisabledLeftOrTop;
                 }
 
-                int diffLocal = Math.Min(left1, left.Height);
+                int diffLocal = Math.Min(remaining, left.Height);
 
                 x = GraphicsHelper.DrawImageVertical(e.Graphics, left, y, x, diffLocal, 0);
 
-                left1 -= diffLocal;
+                remaining -= diffLocal;
               }
 
               // draw middle picture
-              if (left1 >= 0)
+              if (remaining >= 0)
               {
-                int diffLocal = Math.Min(left1, activeWidth);
+                int diffLocal = Math.Min(remaining, activeWidth);
 
                 x = GraphicsHelper.DrawImageVertical(e.Graphics, imageFilledMiddle, y, x, diffLocal, 0, true);
 
-                left1 -= diffLocal;
+                remaining -= diffLocal;
               }
 
               // draw right picture
-              if (left1 >= 0)
+              if (remaining >= 0)
               {
-                int diffLocal = Math.Min(left1, imageFilledRightOrBottom.Height);
+                int diffLocal = Math.Min(remaining, imageFilledRightOrBottom.Height);
 
                 x = GraphicsHelper.DrawImageVertical(e.Graphics, imageFilledRightOrBottom, y, x, diffLocal, 0);
 
-                left1 -= diffLocal;
+                remaining -= diffLocal;
               }
             }
 
