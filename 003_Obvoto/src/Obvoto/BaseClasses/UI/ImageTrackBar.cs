@@ -686,7 +686,7 @@ namespace Obvoto.BaseClasses.UI
             {
               // The fill is proportional to the progress value. For example, a width of 180, a
               // progress of 50 and a progress range of 100 give a fill 90 wide.
-              filledWidth = (int)(((ulong)width * (ulong)progressValue) / (progressMaximum - progressMinimum));
+              filledWidth = (int)(((ulong)width * progressValue) / (progressMaximum - progressMinimum));
             }
 
             bool drawBackgroundLeft = true;
@@ -961,7 +961,7 @@ namespace Obvoto.BaseClasses.UI
 
             if ((progressValue > 0) && (imageFilledLeftOrTop != null) && (imageActiveMiddle != null) && (imageFilledRightOrBottom != null))
             {
-              filledWidth = (int)(((ulong)width * (ulong)progressValue) / (progressMaximum - progressMinimum));
+              filledWidth = (int)(((ulong)width * progressValue) / (progressMaximum - progressMinimum));
             }
 
             // draw background
