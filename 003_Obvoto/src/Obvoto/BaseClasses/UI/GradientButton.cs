@@ -198,9 +198,9 @@ namespace Obvoto.BaseClasses.UI
                 System.Drawing.Drawing2D.LinearGradientBrush reflectionBrush = new System.Drawing.Drawing2D.LinearGradientBrush(
                         new Point(0, 0), new Point(0, this.Height / 2), EndColor, bottomGradientColor);
 
-                Rectangle normalRect1 = this.ClientRectangle;
-                Rectangle topRect = normalRect1;
-                Rectangle rightclip = normalRect1;
+                Rectangle buttonRect = this.ClientRectangle;
+                Rectangle topRect = buttonRect;
+                Rectangle rightclip = buttonRect;
 
                 topRect.Y = ClientRectangle.Height / 2;
                 topRect.Height = 6;
@@ -209,7 +209,7 @@ namespace Obvoto.BaseClasses.UI
 
                 // Base fill for the whole pressed button; the band and reflection are then painted
                 // over its lower half.
-                pe.Graphics.FillRectangle(selectedTopBrush, normalRect1); ;
+                pe.Graphics.FillRectangle(selectedTopBrush, buttonRect); ;
                 pe.Graphics.FillRectangle(fillBrush, topRect);
                 pe.Graphics.FillRectangle(reflectionBrush, rightclip);
 
@@ -233,12 +233,12 @@ namespace Obvoto.BaseClasses.UI
                 // disabled.
                 textBrush = new SolidBrush(Color.FromArgb(80, ForeColor.R, ForeColor.G, ForeColor.B));
 
-                Rectangle normalRect1 = this.ClientRectangle;
+                Rectangle buttonRect = this.ClientRectangle;
 
                 System.Drawing.Drawing2D.LinearGradientBrush fillBrush = new System.Drawing.Drawing2D.LinearGradientBrush(
                     new Point(0, 0), new Point(0, this.Height), StartColor, bottomGradientColor);
 
-                pe.Graphics.FillRectangle(fillBrush, normalRect1); ;
+                pe.Graphics.FillRectangle(fillBrush, buttonRect); ;
                 fillBrush.Dispose();
             }
 
