@@ -200,18 +200,18 @@ namespace Obvoto.BaseClasses.UI
 
                 Rectangle buttonRect = this.ClientRectangle;
                 Rectangle topRect = buttonRect;
-                Rectangle rightclip = buttonRect;
+                Rectangle reflectionRect = buttonRect;
 
                 topRect.Y = ClientRectangle.Height / 2;
                 topRect.Height = 6;
 
-                rightclip.Y = ClientRectangle.Height / 2 + 2;
+                reflectionRect.Y = ClientRectangle.Height / 2 + 2;
 
                 // Base fill for the whole pressed button; the band and reflection are then painted
                 // over its lower half.
                 pe.Graphics.FillRectangle(selectedTopBrush, buttonRect); ;
                 pe.Graphics.FillRectangle(fillBrush, topRect);
-                pe.Graphics.FillRectangle(reflectionBrush, rightclip);
+                pe.Graphics.FillRectangle(reflectionBrush, reflectionRect);
 
                 selectedTopBrush.Dispose();
                 fillBrush.Dispose();
