@@ -167,27 +167,27 @@ namespace Obvoto.BaseClasses.UI
             else if (ScrollBarRenderer.IsSupported)
             {
                 Rectangle rect = new Rectangle(0, 0, SystemInformation.VerticalScrollBarWidth, SystemInformation.VerticalScrollBarArrowHeight);
-                ScrollBarArrowButtonState state = ScrollBarArrowButtonState.UpNormal;
+                ScrollBarArrowButtonState upState = ScrollBarArrowButtonState.UpNormal;
                 if (!Enabled)
-                    state = ScrollBarArrowButtonState.UpDisabled;
+                    upState = ScrollBarArrowButtonState.UpDisabled;
                 // A pressed state overrides disabled here, unlike the image branch.
                 if (lineUp)
-                    state = ScrollBarArrowButtonState.UpPressed;
-                ScrollBarRenderer.DrawArrowButton(e.Graphics, rect, state);
+                    upState = ScrollBarArrowButtonState.UpPressed;
+                ScrollBarRenderer.DrawArrowButton(e.Graphics, rect, upState);
 
                 rect = new Rectangle(0, SystemInformation.VerticalScrollBarArrowHeight, SystemInformation.VerticalScrollBarWidth, Height - 2 * SystemInformation.VerticalScrollBarArrowHeight);
-                ScrollBarState state2 = ScrollBarState.Normal;
+                ScrollBarState trackState = ScrollBarState.Normal;
                 if (!Enabled)
-                    state2 = ScrollBarState.Disabled;
-                ScrollBarRenderer.DrawUpperVerticalTrack(e.Graphics, rect, state2);
+                    trackState = ScrollBarState.Disabled;
+                ScrollBarRenderer.DrawUpperVerticalTrack(e.Graphics, rect, trackState);
 
                 rect = new Rectangle(0, Height - SystemInformation.VerticalScrollBarArrowHeight, SystemInformation.VerticalScrollBarWidth, SystemInformation.VerticalScrollBarArrowHeight);
-                ScrollBarArrowButtonState state3 = ScrollBarArrowButtonState.DownNormal;
+                ScrollBarArrowButtonState downState = ScrollBarArrowButtonState.DownNormal;
                 if (!Enabled)
-                    state3 = ScrollBarArrowButtonState.DownDisabled;
+                    downState = ScrollBarArrowButtonState.DownDisabled;
                 if (lineDown)
-                    state3 = ScrollBarArrowButtonState.DownPressed;
-                ScrollBarRenderer.DrawArrowButton(e.Graphics, rect, state3);
+                    downState = ScrollBarArrowButtonState.DownPressed;
+                ScrollBarRenderer.DrawArrowButton(e.Graphics, rect, downState);
             }
         }
 
