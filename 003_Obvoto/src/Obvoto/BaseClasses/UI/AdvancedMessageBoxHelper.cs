@@ -12,7 +12,7 @@ namespace Obvoto.BaseClasses.UI
             {
                 // Stores the answer as an int under the id; any registry error is silently
                 // dropped.
-                Registry.SetValue(AdvancedMessageBoxHelper.GetRegPath(false), id, (object)(int)result);
+                Registry.SetValue(AdvancedMessageBoxHelper.GetRegPath(false), id, (int)result);
             }
             catch
             {
@@ -26,7 +26,7 @@ namespace Obvoto.BaseClasses.UI
             {
                 // A missing value defaults to 0, which is DialogResult.None and reads as "no
                 // stored answer"; a non-int value throws and returns false.
-                result = (DialogResult)(int)Registry.GetValue(AdvancedMessageBoxHelper.GetRegPath(false), id, (object)0);
+                result = (DialogResult)(int)Registry.GetValue(AdvancedMessageBoxHelper.GetRegPath(false), id, 0);
             }
             catch
             {
