@@ -938,7 +938,7 @@ namespace Obvoto.BaseClasses.UI {
                 }
 
                 e.Graphics.TextRenderingHint = textRenderingHint;
-                e.Graphics.DrawString(Text, Font, fontbrush, (RectangleF)textRect, format);
+                e.Graphics.DrawString(Text, Font, fontbrush, textRect, format);
                 format.Dispose();
 
                 fontbrush.Dispose();
@@ -1031,7 +1031,7 @@ namespace Obvoto.BaseClasses.UI {
                 textRect.X += textOffsetRight;
             }
 
-            e.Graphics.DrawString(text, Font, fontbrush, (RectangleF)textRect, textFormat);
+            e.Graphics.DrawString(text, Font, fontbrush, textRect, textFormat);
             textFormat.Dispose();
 
             fontbrush.Dispose();
