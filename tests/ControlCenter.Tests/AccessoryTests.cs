@@ -246,7 +246,7 @@ namespace ControlCenter.Tests
             _standIn.BatteryInfo["powerSource"] = 1;
             await WaitForAsync(() => battery.IsConnectedToPowerSupply);
 
-            // A battery info without level counts as 0 (slip 24: it threw).
+            // A battery info without level counts as 0.
             Assert.True(battery.UpdateBatteryInfo(new WiFiAccessoryBatteryInfo { PowerSource = WiFiAccessoryPowerSource.PowerAdapter }));
             Assert.Equal(0, battery.BatteryLevel);
 
