@@ -25,8 +25,7 @@ namespace BaseClasses.UI
 		{
 			// Only when nothing holds the mouse capture, so an ongoing drag or other captured
 			// control is not disturbed.
-			bool flag = e.LeftButton == MouseButtonState.Pressed && e.MouseDevice.Captured == null;
-			if (flag)
+			if (e.LeftButton == MouseButtonState.Pressed && e.MouseDevice.Captured == null)
 			{
 				// A fake left-button press makes the Thumb begin dragging as if it had been
 				// clicked.
