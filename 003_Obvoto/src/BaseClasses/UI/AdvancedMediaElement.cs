@@ -32,8 +32,7 @@ namespace BaseClasses.UI
 			}
 			set
 			{
-				bool flag = _currentPosition != value;
-				if (flag)
+				if (_currentPosition != value)
 				{
 					// The value is stored first, so the millisecond view reads the new
 					// position from _currentPosition when notified.
@@ -68,8 +67,7 @@ namespace BaseClasses.UI
 			}
 			set
 			{
-				bool flag = _currentPosition.TotalMilliseconds != value;
-				if (flag)
+				if (_currentPosition.TotalMilliseconds != value)
 				{
 					NotifyPropertyChanged("CurrentPositionMSNotifiable");
 				}
@@ -88,10 +86,7 @@ namespace BaseClasses.UI
 			}
 			set
 			{
-				double fileDurationInMs = _fileDurationInMs;
-				double num = value;
-				bool flag = fileDurationInMs != num;
-				if (flag)
+				if (_fileDurationInMs != value)
 				{
 					_fileDurationInMs = value;
 				}
@@ -133,8 +128,7 @@ namespace BaseClasses.UI
 
 		private void StopTimer()
 		{
-			Timer timer = this.timerPosition;
-			if (timer != null)
+			if (this.timerPosition != null)
 			{
 				this.timerPosition.Dispose();
 			}
@@ -160,12 +154,9 @@ namespace BaseClasses.UI
 
 		private void AdvancedMediaElement_MediaOpened(object sender, RoutedEventArgs e)
 		{
-			Duration naturalDuration = NaturalDuration;
-			bool flag = naturalDuration.HasTimeSpan;
-			if (flag)
+			if (NaturalDuration.HasTimeSpan)
 			{
-				naturalDuration = base.NaturalDuration;
-				CurrentFileLengthInMsNotifiable = naturalDuration.TimeSpan.TotalMilliseconds;
+				CurrentFileLengthInMsNotifiable = base.NaturalDuration.TimeSpan.TotalMilliseconds;
 			}
 			else
 			{
