@@ -30,27 +30,27 @@ namespace Obvoto.BaseClasses.Hotkeys
         {
             add
             {
-                Action<int> action1 = this.processHotkey;
-                Action<int> action2;
+                Action<int> current = this.processHotkey;
+                Action<int> expected;
                 do
                 {
-                    action2 = action1;
-                    Action<int> action3 = action2 + value;
-                    action1 = Interlocked.CompareExchange<Action<int>>(ref this.processHotkey, action3, action2);
+                    expected = current;
+                    Action<int> combined = expected + value;
+                    current = Interlocked.CompareExchange<Action<int>>(ref this.processHotkey, combined, expected);
                 }
-                while ((object)action1 != (object)action2);
+                while ((object)current != (object)expected);
             }
             remove
             {
-                Action<int> action1 = this.processHotkey;
-                Action<int> action2;
+                Action<int> current = this.processHotkey;
+                Action<int> expected;
                 do
                 {
-                    action2 = action1;
-                    Action<int> action3 = action2 - value;
-                    action1 = Interlocked.CompareExchange<Action<int>>(ref this.processHotkey, action3, action2);
+                    expected = current;
+                    Action<int> reduced = expected - value;
+                    current = Interlocked.CompareExchange<Action<int>>(ref this.processHotkey, reduced, expected);
                 }
-                while ((object)action1 != (object)action2);
+                while ((object)current != (object)expected);
             }
         }
 
