@@ -103,14 +103,14 @@ namespace Obvoto.BaseClasses.Hotkeys
             if (msg == 786)
             {
                 // High word of lParam holds the virtual-key code, e.g. 0x00410002 gives 0x41.
-                int num = (int)lParam >> 16 & (int)ushort.MaxValue;
+                int virtualKey = (int)lParam >> 16 & (int)ushort.MaxValue;
                 foreach (HotkeyRegistrar.HotkeyInfo hotkey in (IEnumerable<HotkeyRegistrar.HotkeyInfo>)this.hotkeys)
                 {
                     if (hotkey.Id == wParam.ToInt32())
                     {
                         // Both the id and the key must match before the handler runs; an id match
                         // alone still marks the message handled.
-                        if ((long)hotkey.VirtualKey == (long)num)
+                        if ((long)hotkey.VirtualKey == (long)virtualKey)
                         {
                             Action<int> handler = this.processHotkey;
                             if (handler != null)
