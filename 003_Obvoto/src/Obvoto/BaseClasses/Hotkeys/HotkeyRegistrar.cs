@@ -13,7 +13,7 @@ namespace Obvoto.BaseClasses.Hotkeys
         private Action<int> processHotkey;
         private IntPtr windowHandle = IntPtr.Zero;
         private HwndSource source;
-        private readonly IList<HotkeyRegistrar.HotkeyInfo> hotkeys = (IList<HotkeyRegistrar.HotkeyInfo>)new List<HotkeyRegistrar.HotkeyInfo>();
+        private readonly IList<HotkeyRegistrar.HotkeyInfo> hotkeys = new List<HotkeyRegistrar.HotkeyInfo>();
         private bool processingDisabled;
 
         [DllImport("user32.dll", SetLastError = true)]
@@ -72,7 +72,7 @@ namespace Obvoto.BaseClasses.Hotkeys
         ~HotkeyRegistrar()
         {
             this.source?.RemoveHook(new HwndSourceHook(this.HwndHook));
-            foreach (HotkeyRegistrar.HotkeyInfo hotkey in (IEnumerable<HotkeyRegistrar.HotkeyInfo>)this.hotkeys)
+            foreach (HotkeyRegistrar.HotkeyInfo hotkey in this.hotkeys)
                 HotkeyRegistrar.UnregisterHotKey(this.windowHandle, hotkey.Id);
         }
 
@@ -103,14 +103,14 @@ namespace Obvoto.BaseClasses.Hotkeys
             if (msg == 786)
             {
                 // High word of lParam holds the virtual-key code, e.g. 0x00410002 gives 0x41.
-                int virtualKey = (int)lParam >> 16 & (int)ushort.MaxValue;
-                foreach (HotkeyRegistrar.HotkeyInfo hotkey in (IEnumerable<HotkeyRegistrar.HotkeyInfo>)this.hotkeys)
+                int virtualKey = (int)lParam >> 16 & ushort.MaxValue;
+                foreach (HotkeyRegistrar.HotkeyInfo hotkey in this.hotkeys)
                 {
                     if (hotkey.Id == wParam.ToInt32())
                     {
                         // Both the id and the key must match before the handler runs; an id match
                         // alone still marks the message handled.
-                        if ((long)hotkey.VirtualKey == (long)virtualKey)
+                        if (hotkey.VirtualKey == virtualKey)
                         {
                             Action<int> handler = this.processHotkey;
                             if (handler != null)
