@@ -126,9 +126,9 @@ namespace Obvoto.BaseClasses.HttpServer
 					cancellation = null;
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				ExceptionHandler.Instance.HandleWarning(ex2, "", rethrow: false);
+				ExceptionHandler.Instance.HandleWarning(ex, "", rethrow: false);
 			}
 		}
 
@@ -177,12 +177,12 @@ namespace Obvoto.BaseClasses.HttpServer
 			{
 				return false;
 			}
-			if (!clients.TryGetValue(webSocket, out var value))
+			if (!clients.TryGetValue(webSocket, out var webSocketClient))
 			{
 				return false;
 			}
 			string text = Json.Serialize(response);
-			value.Send(text);
+			webSocketClient.Send(text);
 			return true;
 		}
 
@@ -222,11 +222,11 @@ namespace Obvoto.BaseClasses.HttpServer
 		/// </summary>
 		private async void OnWebSocketDisconnected(object client)
 		{
-			if (client is WebSocket client2 && clients.TryRemove(client2, out var value))
+			if (client is WebSocket webSocket && clients.TryRemove(webSocket, out var webSocketClient))
 			{
-				value.OnRequestReceived -= OnWebSocketRequestReceived;
-				value.OnDisconnected -= OnWebSocketDisconnected;
-				await value.DisposeAsync().ConfigureAwait(continueOnCapturedContext: false);
+				webSocketClient.OnRequestReceived -= OnWebSocketRequestReceived;
+				webSocketClient.OnDisconnected -= OnWebSocketDisconnected;
+				await webSocketClient.DisposeAsync().ConfigureAwait(continueOnCapturedContext: false);
 				this.OnClientDisconnected?.Invoke(client);
 			}
 		}
