@@ -188,9 +188,8 @@ namespace Obvoto.BaseClasses.HttpServer
 
 		public bool SendResponseError(object client, int code, string message, object id)
 		{
-			WebSocketResponseError webSocketResponseError = new WebSocketResponseError();
-			webSocketResponseError.ID = id;
-			WebSocketResponseError response = webSocketResponseError;
+			WebSocketResponseError response = new WebSocketResponseError();
+			response.ID = id;
 			response.Error.Code = code;
 			response.Error.Message = message;
 			return SendResponse(client, response);
