@@ -517,16 +517,16 @@ namespace Obvoto.BaseClasses.AutoUpdate
             bool ret = false;
             try
             {
-                Dictionary<string, object> obj = JsonConvert.DeserializeObject<Dictionary<string, object>>(m_SystemConfigData);
+                Dictionary<string, object> services = JsonConvert.DeserializeObject<Dictionary<string, object>>(m_SystemConfigData);
                 object svckey = "";
-                if (false == obj.TryGetValue(service, out svckey))
+                if (false == services.TryGetValue(service, out svckey))
                 {
                     return false;
                 }
 
-                Dictionary<string, object> obj2 = JsonConvert.DeserializeObject<Dictionary<string, object>>(svckey.ToString());
+                Dictionary<string, object> serviceSettings = JsonConvert.DeserializeObject<Dictionary<string, object>>(svckey.ToString());
                 object settingValue = "";
-                if (false == obj2.TryGetValue(setting, out settingValue))
+                if (false == serviceSettings.TryGetValue(setting, out settingValue))
                 {
                     return false;
                 }
