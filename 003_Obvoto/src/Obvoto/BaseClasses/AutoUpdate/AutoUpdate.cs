@@ -618,15 +618,15 @@ namespace Obvoto.BaseClasses.AutoUpdate
                 }
             }
 
-            string OsVersion = Environment.Is64BitOperatingSystem ? Common.Resources.Version_OS_6432 : Common.Resources.Version_OS_32;
-            string OsVersion2 = Environment.Is64BitProcess ? Common.Resources.Version_OS_6432 : Common.Resources.Version_OS_32;
+            string osBitness = Environment.Is64BitOperatingSystem ? Common.Resources.Version_OS_6432 : Common.Resources.Version_OS_32;
+            string processBitness = Environment.Is64BitProcess ? Common.Resources.Version_OS_6432 : Common.Resources.Version_OS_32;
 
             UriBuilder builder = new UriBuilder(url);
             NameValueCollection queryString = HttpUtility.ParseQueryString(builder.Query);
             queryString.Add(Common.Resources.Query_Version, HttpUtility.UrlEncode(SystemInfo.GetOSVersionNumber()));
-            queryString.Add(Common.Resources.Query_OSVersion, HttpUtility.UrlEncode(OsVersion));
+            queryString.Add(Common.Resources.Query_OSVersion, HttpUtility.UrlEncode(osBitness));
             queryString.Add(Common.Resources.Query_ProductVersion, HttpUtility.UrlEncode(Application.ProductVersion));
-            queryString.Add(Common.Resources.Query_OSVersion2, HttpUtility.UrlEncode(OsVersion2));
+            queryString.Add(Common.Resources.Query_OSVersion2, HttpUtility.UrlEncode(processBitness));
             queryString.Add(Common.Resources.Query_Language, HttpUtility.UrlEncode(Loc.GetLanguageCode()));
 
             builder.Query = queryString.ToString();
