@@ -359,10 +359,9 @@ namespace Obvoto.BaseClasses
         /// </summary>
         private void RegistryChanged(object sender, System.Management.EventArrivedEventArgs e)
         {
-            bool ret;
             lock (m_sync)
             {
-                ret = ReadRegistryValues();
+                ReadRegistryValues();
             }
 
             // inform the Application
