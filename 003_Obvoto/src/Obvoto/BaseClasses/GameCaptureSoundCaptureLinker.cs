@@ -316,10 +316,10 @@ namespace Obvoto.BaseClasses
                 }
                 // WMI registry events cannot watch HKEY_CURRENT_USER, so the per-user key is
                 // addressed under HKEY_USERS by the current user's SID.
-                string m_userSID = securityPrincipal.User.Value;
+                string userSid = securityPrincipal.User.Value;
                 // WQL string literals need doubled backslashes, so Software\Obvoto
                 // Systems\GameCapture becomes Software\\Obvoto Systems\\GameCapture.
-                string query = String.Format(@"SELECT * FROM RegistryKeyChangeEvent WHERE Hive = 'HKEY_USERS' AND KeyPath = '{0}\\{1}'", m_userSID, RegSubKey.Replace(@"\", @"\\"));
+                string query = String.Format(@"SELECT * FROM RegistryKeyChangeEvent WHERE Hive = 'HKEY_USERS' AND KeyPath = '{0}\\{1}'", userSid, RegSubKey.Replace(@"\", @"\\"));
                 System.Management.WqlEventQuery wql = new System.Management.WqlEventQuery(query);
                 StopRegistryListener();
                 m_watcher = new System.Management.ManagementEventWatcher(wql);
