@@ -118,9 +118,9 @@ namespace Obvoto.BaseClasses
                 }
                 return currentTheme;
             }
-            catch (Exception counterex)
+            catch (Exception ex)
             {
-                ExceptionHandler.Instance.HandleWarning(counterex, "NoWindowsThemeFound", true);
+                ExceptionHandler.Instance.HandleWarning(ex, "NoWindowsThemeFound", true);
                 return currentTheme;
             }
         }
