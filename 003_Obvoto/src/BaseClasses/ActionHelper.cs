@@ -38,10 +38,9 @@ namespace BaseClasses
 				delay = TimeSpan.FromMilliseconds(0);
 			}
 			
-			var lockObj = lockObject;
 			bool lockTaken = false;
 			try {
-				System.Threading.Monitor.Enter(lockObj, ref lockTaken);
+				System.Threading.Monitor.Enter(lockObject, ref lockTaken);
 				
 				System.Threading.Timer tmr;
 				// A repeat call within the delay reuses the pending timer.
@@ -82,10 +81,9 @@ namespace BaseClasses
 				delay = TimeSpan.FromMilliseconds(0);
 			}
 			
-			var lockObj = lockObject;
 			bool lockTaken = false;
 			try {
-				System.Threading.Monitor.Enter(lockObj, ref lockTaken);
+				System.Threading.Monitor.Enter(lockObject, ref lockTaken);
 				
 				// Parameters queue up per delegate until the timer fires.
 				var parameterList = parameters.GetOrCreate(action);
@@ -141,10 +139,9 @@ namespace BaseClasses
 		{
 			Action normalAction = state as Action;
 			if(normalAction != null) {
-				var lockObj = lockObject;
 				bool lockTaken = false;
 				try {
-					System.Threading.Monitor.Enter(lockObj, ref lockTaken);
+					System.Threading.Monitor.Enter(lockObject, ref lockTaken);
 					// The timer is removed before the invoke, so a call made inside the action
 					// schedules a new timer.
 					if(timers.ContainsKey(normalAction)) {
@@ -157,7 +154,7 @@ namespace BaseClasses
 				}
 				finally {
 					if(lockTaken) {
-						System.Threading.Monitor.Exit(lockObj);
+						System.Threading.Monitor.Exit(lockObject);
 					}
 				}
 				// Plain actions run outside the lock.
@@ -166,10 +163,9 @@ namespace BaseClasses
 			
 			Action<T> actionT = state as Action<T>;
 			if(actionT != null) {
-				var lockObj = lockObject;
 				bool lockTaken = false;
 				try {
-					System.Threading.Monitor.Enter(lockObj, ref lockTaken);
+					System.Threading.Monitor.Enter(lockObject, ref lockTaken);
 					
 					if(timers.ContainsKey(actionT)) {
 						Timer timer = timers[actionT];			
@@ -191,17 +187,16 @@ namespace BaseClasses
 				}
 				finally {
 					if(lockTaken) {
-						System.Threading.Monitor.Exit(lockObj);
+						System.Threading.Monitor.Exit(lockObject);
 					}
 				}
 			}
 			
 			Func<T, Task> taskAction = state as Func<T, Task>;
 			if(taskAction != null) {
-				var lockObj = lockObject;
 				bool lockTaken = false;
 				try {
-					System.Threading.Monitor.Enter(lockObj, ref lockTaken);
+					System.Threading.Monitor.Enter(lockObject, ref lockTaken);
 					
 					if(timers.ContainsKey(taskAction)) {
 						Timer timer = timers[taskAction];			
@@ -223,7 +218,7 @@ namespace BaseClasses
 				}
 				finally {
 					if(lockTaken) {
-						System.Threading.Monitor.Exit(lockObj);
+						System.Threading.Monitor.Exit(lockObject);
 					}
 				}
 			}
