@@ -97,7 +97,7 @@ namespace Obvoto.BaseClasses.HttpServer
 				{
 					// Removing while enumerating is allowed on a ConcurrentDictionary; a failure
 					// on one client is logged and the rest are still closed.
-					clients.TryRemove(client.Key, out var tmp);
+					clients.TryRemove(client.Key, out _);
 					client.Value.OnRequestReceived -= OnWebSocketRequestReceived;
 					client.Value.OnDisconnected -= OnWebSocketDisconnected;
 					await client.Value.DisposeAsync().ConfigureAwait(continueOnCapturedContext: false);
