@@ -88,6 +88,23 @@ namespace BaseClasses.Tests
 			Assert.True(eachDone.Wait(5000));
 			// "a2" replaces "a1" in its place
 			Assert.Equal(new[] { "a2", "b1" }, each.ToArray());
+
+			// An action that queues itself again while it runs gets a run for the new parameter,
+			// after the ones already queued.
+			var chained = new List<int>();
+			var chainedDone = new CountdownEvent(3);
+			Action<int> queueAgain = null;
+			queueAgain = value =>
+			{
+				lock (chained) chained.Add(value);
+				if (value == 1)
+					ActionHelper.ExecuteAsync(queueAgain, 2, TimeSpan.FromMilliseconds(100), comparer: EqualityComparer<int>.Default);
+				chainedDone.Signal();
+			};
+			foreach (int value in new[] { 1, 3 })
+				ActionHelper.ExecuteAsync(queueAgain, value, TimeSpan.FromMilliseconds(100), comparer: EqualityComparer<int>.Default);
+			Assert.True(chainedDone.Wait(5000));
+			Assert.Equal(new[] { 1, 3, 2 }, chained.ToArray());
 		}
 
 		private class FirstLetterComparer : IEqualityComparer<string>

@@ -177,12 +177,14 @@ namespace BaseClasses
 					
 					if(parameters.ContainsKey(actionT)) {
 						var paramList = parameters[actionT];
+						// The list leaves the table before the calls, so a call made inside the action
+						// queues its parameter for a new run.
+						parameters.Remove(actionT);
 						foreach(var param in paramList) {
 							// Typed actions run while holding the lock, so other scheduling calls
 							// block until they finish.
 							actionT.Invoke((T)param);
 						}
-						parameters.Remove(actionT);
 					}
 				}
 				finally {
@@ -208,12 +210,14 @@ namespace BaseClasses
 					
 					if(parameters.ContainsKey(taskAction)) {
 						var paramList = parameters[taskAction];
+						// The list leaves the table before the calls, so a call made inside the action
+						// queues its parameter for a new run.
+						parameters.Remove(taskAction);
 						foreach(var param in paramList) {
 							// The returned tasks are not awaited; only their synchronous parts run
 							// under the lock.
 							taskAction.Invoke((T)param);
 						}
-						parameters.Remove(taskAction);
 					}
 				}
 				finally {
