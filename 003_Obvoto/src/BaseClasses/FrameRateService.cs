@@ -12,10 +12,10 @@ namespace BaseClasses
 		#region Properties
 
 		/// <summary>
-		/// Built lazily from every public static field, each of which must be a double or the cast
-		/// throws, and sorted ascending.
+		/// Built lazily from every public static field of FrameRates, each of which must be a double
+		/// or the cast throws, and sorted ascending.
 		/// </summary>
-		public static IList<double> AllFrameRates => allFrameRates ?? (allFrameRates = typeof(FrameRateService)
+		public static IList<double> AllFrameRates => allFrameRates ?? (allFrameRates = typeof(FrameRates)
 			.GetFields(BindingFlags.Public | BindingFlags.Static)
 			.Select(fieldInfo => (double)fieldInfo.GetValue(null))
 			.OrderBy(o => o)
