@@ -112,14 +112,16 @@ namespace Obvoto.BaseClasses.Streaming
 
         private void TimerCallback(Object state)
         {
+            bool slotsReturned;
             lock (this.startTestLock)
             {
                 // A new round starts only after every probe from the previous round has returned
-                // its slot.
-                if (this.testConnectionCountdown >= StreamingServerList.TEST_CONNECTION_BURST_TIME)
-                {
-                    this.TestConnections();
-                }
+                // its slot. The round runs outside the lock, so that finished probes can return theirs.
+                slotsReturned = this.testConnectionCountdown >= StreamingServerList.TEST_CONNECTION_BURST_TIME;
+            }
+            if (slotsReturned)
+            {
+                this.TestConnections();
             }
         }
 
@@ -181,7 +183,9 @@ namespace Obvoto.BaseClasses.Streaming
                     }
                 }
 
-                if (testThisServer && !this.pendingCancelation)
+                // A taken slot is handed on even when a cancellation came meanwhile, as the probe
+                // then gives it back.
+                if (testThisServer)
                 {
                     TestForResponseTimeMs(server);
                 }
@@ -195,7 +199,7 @@ namespace Obvoto.BaseClasses.Streaming
 
         /// <summary>
         /// Runs the probe on a BackgroundWorker. A worker that runs gives its slot back after the
-        /// probe, whether it succeeded or threw.
+        /// probe, whether it succeeded or threw; a probe that is not started gives it back at once.
         /// </summary>
         private void TestForResponseTimeMs(StreamingServer server)
         {
@@ -221,6 +225,18 @@ namespace Obvoto.BaseClasses.Streaming
                             success = asyncResult.AsyncWaitHandle.WaitOne(1500);
                         }
                         stopwatch.Stop();
+                        if (success)
+                        {
+                            // A refused connection also completes; only EndConnect tells them apart.
+                            try
+                            {
+                                client.EndConnect(asyncResult);
+                            }
+                            catch (SocketException)
+                            {
+                                success = false;
+                            }
+                        }
 
                         client.Close();
 
@@ -254,12 +270,22 @@ namespace Obvoto.BaseClasses.Streaming
                     }
                 };
 
+            bool started = false;
             lock (this.backgroundWorkerLock)
             {
                 if (!this.pendingCancelation)
                 {
                     this.backgroundWorkers.Add(backgroundWorker);
                     backgroundWorker.RunWorkerAsync();
+                    started = true;
+                }
+            }
+
+            if (!started)
+            {
+                lock (this.startTestLock)
+                {
+                    this.testConnectionCountdown = this.testConnectionCountdown + 1;
                 }
             }
         }
