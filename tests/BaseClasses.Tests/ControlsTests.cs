@@ -37,6 +37,16 @@ namespace BaseClasses.Tests
 				bar.Maximum = 10;
 				Assert.Equal(20UL, bar.Minimum);
 				Assert.Equal(60UL, bar.Maximum);
+				bar.ProgressMaximum = 50;
+				bar.ProgressMinimum = 80;
+				bar.ProgressMinimum = 20;
+				bar.ProgressMaximum = 10;
+				Assert.Equal(20UL, bar.ProgressMinimum);
+				Assert.Equal(50UL, bar.ProgressMaximum);
+
+				// A click before the skin's images are set changes nothing.
+				ControlsUi.Raise(bar, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+				Assert.Equal(20UL, bar.Value);
 			});
 		}
 

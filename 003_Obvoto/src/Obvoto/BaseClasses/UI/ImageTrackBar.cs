@@ -397,7 +397,7 @@ namespace Obvoto.BaseClasses.UI
       {
         if (value == progressMinimum) return; // nothing to do
 
-        if (progressMinimum > progressMaximum) return;
+        if (value > progressMaximum) return;
 
         progressMinimum = value;
         // The progress value is reassigned through its property so that it is pulled inside the
@@ -421,7 +421,7 @@ namespace Obvoto.BaseClasses.UI
       {
         if (value == progressMaximum) return; // nothing to do
 
-        if (progressMaximum < progressMinimum) return;
+        if (value < progressMinimum) return;
 
         progressMaximum = value;
         // The progress value is reassigned through its property so that it is pulled inside the
@@ -682,7 +682,7 @@ namespace Obvoto.BaseClasses.UI
 
             int filledWidth = 0;
 
-            if ((progressValue > 0) && (imageFilledLeftOrTop != null) && (imageActiveMiddle != null) && (imageFilledRightOrBottom != null))
+            if ((progressValue > 0) && (imageFilledLeftOrTop != null) && (imageFilledMiddle != null) && (imageFilledRightOrBottom != null))
             {
               // The fill is proportional to the progress value. For example, a width of 180, a
               // progress of 50 and a progress range of 100 give a fill 90 wide.
@@ -959,7 +959,7 @@ namespace Obvoto.BaseClasses.UI
 
             int filledWidth = 0;
 
-            if ((progressValue > 0) && (imageFilledLeftOrTop != null) && (imageActiveMiddle != null) && (imageFilledRightOrBottom != null))
+            if ((progressValue > 0) && (imageFilledLeftOrTop != null) && (imageFilledMiddle != null) && (imageFilledRightOrBottom != null))
             {
               filledWidth = (int)(((ulong)width * progressValue) / (progressMaximum - progressMinimum));
             }
@@ -1240,6 +1240,8 @@ namespace Obvoto.BaseClasses.UI
     /// </summary>
     private void UpdateValue()
     {
+      if (imageKnob == null) return;
+
       // The position is read from the cursor, not from event arguments, so both MouseDown and
       // MouseMove can call this method without passing a point.
       Point pos = PointToClient(Cursor.Position);
