@@ -248,6 +248,17 @@ namespace BaseClasses.Tests
 
 				Assert.Equal(50UL, timeline.CurrentPosition);
 				Assert.Equal(new[] { "position 50", "begin", "end" }, events);
+
+				// A wider trim-after marker (right edge on position 70), dragged left of the bar,
+				// stops at the trim-before marker.
+				timeline.ImageMarkerTrimAfter = ControlsUi.Solid(20, 8, Color.Black);
+				timeline.TrimAfterBeginPosition = 70;
+				Point marker = new Point(bar.Left + bar.Width * 70 / 100 - 4, bar.Bottom + 3), left = new Point(-5, bar.Bottom + 3);
+				ControlsUi.Raise(timeline, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, marker.X, marker.Y, 0));
+				Cursor.Position = timeline.PointToScreen(left);
+				ControlsUi.Raise(timeline, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 1, left.X, left.Y, 0));
+				ControlsUi.Raise(timeline, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, left.X, left.Y, 0));
+				Assert.Equal(0UL, timeline.TrimAfterBeginPosition);
 				form.Close();
 			});
 		}

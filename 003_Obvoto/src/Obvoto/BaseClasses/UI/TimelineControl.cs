@@ -808,9 +808,9 @@ namespace Obvoto.BaseClasses.UI
         return 0UL;
       // A MaxPosition of zero divides by zero here. The double result is then infinite, and
       // converting that to ulong is undefined. A negative pixel, from a cursor left of the bar,
-      // gives a negative double before the cast.
+      // gives position 0.
       double pixelsPerPosition = (double) this.trackBarVolume.Width / (double) this.maxPosition;
-      return (ulong) (pixel / pixelsPerPosition + 0.5);
+      return (ulong) Math.Max(0.0, pixel / pixelsPerPosition + 0.5);
     }
 
     private bool IsMouseOverRectangle(Point mousePos, Point location, Size size)
