@@ -14,17 +14,17 @@ namespace Obvoto.BaseClasses.UI
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IEnumFORMATETC
     {
-        [PreserveSig]
-        int Clone([Out, MarshalAs(UnmanagedType.LPArray)] IEnumFORMATETC[] ppenum);
         /// <summary>
         /// pceltFetched receives how many elements were actually returned, which may be fewer than
         /// celt.
         /// </summary>
         [PreserveSig]
-        int Next([In, MarshalAs(UnmanagedType.U4)] int celt, [Out] FORMATETC rgelt, [In, Out, MarshalAs(UnmanagedType.LPArray)] int[] pceltFetched);
+        int Next([In, MarshalAs(UnmanagedType.U4)] int celt, [Out, MarshalAs(UnmanagedType.LPArray)] FORMATETC[] rgelt, [In, Out, MarshalAs(UnmanagedType.LPArray)] int[] pceltFetched);
+        [PreserveSig]
+        int Skip([In, MarshalAs(UnmanagedType.U4)] int celt);
         [PreserveSig]
         int Reset();
         [PreserveSig]
-        int Skip([In, MarshalAs(UnmanagedType.U4)] int celt);
+        int Clone([Out, MarshalAs(UnmanagedType.LPArray)] IEnumFORMATETC[] ppenum);
     }
 }
