@@ -44,8 +44,8 @@ namespace Obvoto.BaseClasses
 
                 if (enable)
                 {
-                    // The emulation value is written as zero.
-                    uint browserEmulationMode = 0000;
+                    // 11000 lets the browser control show pages in Internet Explorer 11 standards mode.
+                    uint browserEmulationMode = 11000;
                     appBrowserSettings.SetValue(appExeName, browserEmulationMode, RegistryValueKind.DWord);
                     protocolHandlerSettings.SetValue(appExeName, 1, RegistryValueKind.DWord);
                 }
