@@ -29,8 +29,9 @@ namespace Obvoto.BaseClasses.ITunes {
 				}
 				OnFinished(UploadStatus.Succeeded, null);
 			} catch(Exception ex) {
-				// Failures are logged only, so no finished status is reported on this path.
+				// A failure is logged and reported as the finished status.
 				Common.WriteExceptionToEventLog(ex);
+				OnFinished(UploadStatus.Error, ex.Message);
 			}
 		}
 	}
