@@ -1847,6 +1847,11 @@ namespace ControlCenter.Helper.Pairing.BLE
 			if (didConnectForIdentify)
 			{
 				await DisconnectAsync();
+				// A connect that succeeded stopped the watcher; discovery starts again.
+				if (wasDiscovering && _watcher == null)
+				{
+					await StartDiscoveryAsync(cancellationToken);
+				}
 				if (wasDiscovering && _watcher != null)
 				{
 					(device as BLEPairableDevice)?.MarkSeen();
