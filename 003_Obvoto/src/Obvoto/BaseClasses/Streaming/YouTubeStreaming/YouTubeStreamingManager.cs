@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Text;
@@ -323,7 +324,7 @@ namespace Obvoto.BaseClasses.Streaming.YouTubeStreaming
 
         public async Task ClearCredentials(string accountId)
         {
-            var dataStore = new FileDataStore(accountId, false);
+            var dataStore = new FileDataStore(CredentialBasePath+@"/Google/"+accountId, false);
             if (dataStore != null)
             {
                 await dataStore.ClearAsync();
@@ -1369,7 +1370,7 @@ namespace Obvoto.BaseClasses.Streaming.YouTubeStreaming
                 {
                 string url = YOUTUBE_API_GET_STATISTICS_URL;
                 // The query keeps its fixed id and then adds the tracked broadcast id, asking for
-                // live details and statistics.
+                // live details and statistics; the count is read from the tracked broadcast's item.
                 url += "id=1fDzFBYaFiY";
                 url = String.Concat(url, MY_YOUTUBE_VIDEO_ID, m_liveStreamId);
                 url += "&part=liveStreamingDetails%2Cstatistics";
@@ -1394,7 +1395,7 @@ namespace Obvoto.BaseClasses.Streaming.YouTubeStreaming
                 int numConcurrentViewers = -1;
                 try
                 {
-                    JToken jT = JObject.Parse(jsonResult)["items"][0]["liveStreamingDetails"];
+                    JToken jT = JObject.Parse(jsonResult)["items"].First(item => (string)item["id"] == m_liveStreamId)["liveStreamingDetails"];
                     if (jT != null)
                         numConcurrentViewers = jT.Value<int>("concurrentViewers");
                 }
@@ -2356,8 +2357,10 @@ namespace Obvoto.BaseClasses.Streaming.YouTubeStreaming
                     timer = new Stopwatch();
                     timer.Start();
 
-                    VideoInsert.Upload();
+                    IUploadProgress uploadProgress = VideoInsert.Upload();
                     timer.Stop();
+                    if (uploadProgress.Status == Google.Apis.Upload.UploadStatus.Failed)
+                        throw uploadProgress.Exception;
 
                     if (uploadProgressChanged != null)
                         VideoInsert.ProgressChanged -= uploadProgressChanged;
@@ -2379,22 +2382,32 @@ namespace Obvoto.BaseClasses.Streaming.YouTubeStreaming
                     }
                     m_uploadFileStream.Close();
 
-                    // Need to wait till here, if not Live Page will show generic Video instead of header .... this will wait, too
-                    var videoId = VideoInsert.ResponseBody.Id;
-                    Google.Apis.YouTube.v3.VideosResource.ListRequest verifyVideoRequest = youTubeService.Videos.List(MY_YOUTUBE_SNIPPET_ID);
-                    verifyVideoRequest.Id = videoId;
-                    var videoResponse = verifyVideoRequest.Execute();
-                    if (videoResponse.Items.Count > 0)
+                    // The upload is done and reported: a failure from here on leaves the video
+                    // in place, with its marker still in the description.
+                    try
                     {
-                        videoResponse.Items[0].Snippet.Description = uploadSettings.description;
-                        Google.Apis.YouTube.v3.VideosResource.UpdateRequest request = new Google.Apis.YouTube.v3.VideosResource.UpdateRequest(youTubeService, videoResponse.Items[0], MY_YOUTUBE_SNIPPET_ID);
-                        request.Execute();
+                        // Need to wait till here, if not Live Page will show generic Video instead of header .... this will wait, too
+                        var videoId = VideoInsert.ResponseBody.Id;
+                        Google.Apis.YouTube.v3.VideosResource.ListRequest verifyVideoRequest = youTubeService.Videos.List(MY_YOUTUBE_SNIPPET_ID);
+                        verifyVideoRequest.Id = videoId;
+                        var videoResponse = verifyVideoRequest.Execute();
+                        if (videoResponse.Items.Count > 0)
+                        {
+                            videoResponse.Items[0].Snippet.Description = uploadSettings.description;
+                            Google.Apis.YouTube.v3.VideosResource.UpdateRequest request = new Google.Apis.YouTube.v3.VideosResource.UpdateRequest(youTubeService, videoResponse.Items[0], MY_YOUTUBE_SNIPPET_ID);
+                            request.Execute();
+                        }
+                    }
+                    catch (Exception error)
+                    {
+                        Log.Instance.TraceLine(TraceLevel.Error, error.Message);
                     }
                 }
                 catch (Exception error)
                 {
 
                     Log.Instance.TraceLine(TraceLevel.Error, error.Message);
+                    m_uploadFileStream?.Close();
 
                     if (UploadVideoFinished != null)
                     {
